@@ -106,16 +106,19 @@ namespace CustomControlLibrary
 		{
 			bimage = Image; 
 			this.Image = image2; 
+			base.OnMouseEnter(e);
 		}
 
 		protected override void OnMouseLeave(EventArgs e)
 		{
 			this.Image = bimage; 
+			base.OnMouseLeave(e);
 		}
 		
 		protected override void OnMouseDown(MouseEventArgs e)
 		{
 			this.Image = image3; 
+			base.OnMouseDown(e);
 		}
 
 		/// <summary>
@@ -125,6 +128,7 @@ namespace CustomControlLibrary
 		protected override void OnMouseUp(MouseEventArgs e)
 		{
 			this.Image = image2; 
+			base.OnMouseUp(e);
 		}
 		#endregion		
 		
