@@ -5,10 +5,12 @@ using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Xml;
-using FlavourPropertiesExtender;
 
 namespace FlavourWinLib
 {
+    public delegate void FlavourEditStartHandler(object sender, EventArgs e);
+    public delegate void FlavourEditFinishHandler(object sender, EventArgs e);
+
     public class Config : IDisposable
     {
         private class treeNode
@@ -414,23 +416,19 @@ namespace FlavourWinLib
             if (Flavour.FlavourDesc == "")
                 return;
 
-            xmlDir = string.Format("{0}Themes\\{1}", AppDomain.CurrentDomain.BaseDirectory, Flavour.FlavourDesc);
+            SetXmlPaths();
             // Creates the theme folder up front so that a later save can write into it.
             Directory.CreateDirectory(xmlDir);
-            xmlFile = string.Format("{0}\\{1}.xml", xmlDir, TargetForm.Name);
-            StreamReader myReader;
-
-            if (File.Exists(xmlFile))
-            {
-                myReader = new StreamReader(xmlFile);
-                xmlData.ReadXml(myReader);
-                myReader.Close();
-            }
 
             try
             {
-                // A failed denormalize leaves configSettings as the dataset cleared above, so
+                // A malformed file leaves configSettings as the dataset cleared above, so
                 // nothing is applied.
+                if (File.Exists(xmlFile))
+                {
+                    using (StreamReader myReader = new StreamReader(xmlFile))
+                        xmlData.ReadXml(myReader);
+                }
                 configSettings = csHelper.Denormalize(xmlData);
             }
             catch (System.Xml.XmlException)		 
@@ -458,6 +456,12 @@ namespace FlavourWinLib
                     dynamicLabels.DeserializeAll(r.ItemKey);
                 }
             }
+        }
+
+        private void SetXmlPaths()
+        {
+            xmlDir = string.Format("{0}Themes\\{1}", AppDomain.CurrentDomain.BaseDirectory, Flavour.FlavourDesc);
+            xmlFile = string.Format("{0}\\{1}.xml", xmlDir, TargetForm.Name);
         }
 
         /// <summary>
@@ -521,6 +525,7 @@ namespace FlavourWinLib
             {
                 // Theme Name changed
                 Flavour.Rename(Flavour.FlavourDesc, pf.themeName.Text);
+                SetXmlPaths();
             }
 
             this.clearAllResizeControls();
@@ -1122,7 +1127,7 @@ namespace FlavourWinLib
         public string GetKey(object o){
             if (this.propertiesExtender != null)
             {
-                string extenderKey = this.propertiesExtender.GetKey(o);
+                string extenderKey = this.propertiesExtender.GetKey((MarshalByRefObject)o);
                 if (extenderKey != null && extenderKey.Trim() != "")
                     return extenderKey;
             }

@@ -5,6 +5,8 @@ using System.Collections;
 
 namespace FlavourWinLib
 {
+	public delegate void FlavourSwitchedHandler(object sender, EventArgs e);
+
 	/// <summary>
 	/// Summary description for Flavour.
 	/// </summary>

@@ -77,6 +77,8 @@ namespace FlavourWinLib
             AddProperty(_FONT);
             AddProperty(_FORECOLOUR);
             AddProperty(_BACKCOLOUR);
+            AddProperty(_LOCATION);
+            AddProperty(_SIZE);
             AddProperty(_TABINDEX);
             AddProperty(_ALIGN);
             AddProperty(_IMAGE);
@@ -557,6 +559,8 @@ namespace FlavourWinLib
             CacheImage(e.Value, e.Property.Name, false);
             SynchronizeRow();
             SetValue(e.Property.Name, e.Value);
+            if (e.Property.Name == _TABINDEX)
+                ParentConfig.registerReorder(ItemKey);
         }
 
 

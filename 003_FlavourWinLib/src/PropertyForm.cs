@@ -352,7 +352,6 @@ namespace FlavourWinLib
             this.miLeft.Name = "miLeft";
             this.miLeft.Size = new System.Drawing.Size(23, 22);
             this.miLeft.Text = "Align Left";
-            this.miLeft.Visible = false;
             this.miLeft.Click += new System.EventHandler(this.tLeft_Click);
             // 
             // miTop
@@ -363,14 +362,12 @@ namespace FlavourWinLib
             this.miTop.Name = "miTop";
             this.miTop.Size = new System.Drawing.Size(23, 22);
             this.miTop.Text = "Align Top";
-            this.miTop.Visible = false;
             this.miTop.Click += new System.EventHandler(this.tTop_Click);
             // 
             // toolStripSeparator2
             // 
             this.toolStripSeparator2.Name = "toolStripSeparator2";
             this.toolStripSeparator2.Size = new System.Drawing.Size(6, 25);
-            this.toolStripSeparator2.Visible = false;
             // 
             // miUp
             // 
@@ -409,7 +406,6 @@ namespace FlavourWinLib
             this.miReset.Name = "miReset";
             this.miReset.Size = new System.Drawing.Size(32, 22);
             this.miReset.Text = "Reset Properties";
-            this.miReset.Visible = false;
             // 
             // miResetOne
             // 
@@ -425,7 +421,6 @@ namespace FlavourWinLib
             this.miResetAll.Size = new System.Drawing.Size(202, 22);
             this.miResetAll.Text = "Reset All Properties";
             this.miResetAll.ToolTipText = "Reset all properties";
-            this.miResetAll.Visible = false;
             this.miResetAll.Click += new System.EventHandler(this.tResetAll_Click);
             // 
             // miResetScreen
@@ -436,7 +431,6 @@ namespace FlavourWinLib
             this.miResetScreen.Size = new System.Drawing.Size(202, 22);
             this.miResetScreen.Text = "Reset Screen";
             this.miResetScreen.ToolTipText = "Reset the whole screen";
-            this.miResetScreen.Visible = false;
             this.miResetScreen.Click += new System.EventHandler(this.tResetScreen_Click);
             // 
             // miOK

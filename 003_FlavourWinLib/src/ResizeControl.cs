@@ -6,6 +6,9 @@ using System.Runtime.CompilerServices;
 
 namespace FlavourWinLib
 {
+	public delegate void ControlMovedHandler(object sender, EventArgs e);
+	public delegate void ControlResizedHandler(object sender, EventArgs e);
+
 	/// <summary>
 	/// Selection frame drawn around BaseControl, which must have a parent; the frame must share
 	/// that parent for the coordinate math to hold.

@@ -58,10 +58,8 @@ namespace FlavourWinLib
 					if(dr.RowState==DataRowState.Deleted)
 					{ 
 						//Remove the row from the dataset
-						int origFlavourID=int.Parse(dr["FlavourID",DataRowVersion.Original].ToString());
-						string origFormID=dr["FormID",DataRowVersion.Original].ToString();
 						string origItemKey=dr["ItemKey",DataRowVersion.Original].ToString();
-						for(int maps=3;maps<colCount;maps++)
+						for(int maps=1;maps<colCount;maps++)
 						{
 							string PropertyKey=sc.ScreenConfig.Columns[maps].ColumnName;
 							FlavourConfigData.FlavourPropertyRow rd=dbConfig.FlavourProperty.FindByItemKeyPropertyKey(origItemKey, PropertyKey);
