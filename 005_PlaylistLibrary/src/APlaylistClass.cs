@@ -11,6 +11,7 @@ using System.IO;
 using System.Drawing.Drawing2D;
 using Microsoft.Win32;
 using CustomControlLibrary;
+using iTunesAlbumBrowser;
 
 namespace PlaylistLibrary {
     public class APlaylistClass : UserControl {
@@ -842,7 +843,7 @@ namespace PlaylistLibrary {
                                     gr.FillRectangle(br3, albR);
                                 }
                                 int xPos = 5;
-                                Image im = am.GetCover(t._artist, t._album, t._compilation);
+                                Image im = am.GetCover(t._compilation ? "" : t._artist, t._album, false, false);
                                 if (im != null) {
                                     xPos = imgSize + 5;
                                     im = Imaging.GenerateThumbnail(im, new Size(imgSize, imgSize));
@@ -913,7 +914,7 @@ namespace PlaylistLibrary {
                                 gr.DrawRectangle(p, tr);
                             }
                             int xPos = 5;
-                            Image im = am.GetCover(t._artist, t._album, t._compilation);
+                            Image im = am.GetCover(t._compilation ? "" : t._artist, t._album, false, false);
                             if (im != null) {
                                 xPos = 35;
                                 im = Imaging.GenerateThumbnail(im, new Size(30, 30));

@@ -107,13 +107,13 @@ namespace iTunesLib
     }
 
     /// <summary>A track as it stands in one playlist (the library is a playlist too).</summary>
-    class Track : IITFileOrCDTrack, IITArtworkCollection, IITArtwork
+    class PlayerTrack : IITFileOrCDTrack, IITArtworkCollection, IITArtwork
     {
         public TrackData Data;
-        public Playlist Owner;
+        public PlayerPlaylist Owner;
         byte[] picture;
 
-        public Track(TrackData data, Playlist owner) { Data = data; Owner = owner; }
+        public PlayerTrack(TrackData data, PlayerPlaylist owner) { Data = data; Owner = owner; }
 
         public string Name { get { return Data.Name; } }
         public string Artist { get { return Data.Artist; } }
@@ -144,7 +144,7 @@ namespace iTunesLib
             lock (Player.Lock)
             {
                 if (Owner == Player.Library)
-                    foreach (Playlist p in Player.AllPlaylists())
+                    foreach (PlayerPlaylist p in Player.AllPlaylists())
                         p.Entries.RemoveAll(t => t.Data == Data);
                 else
                     Owner.Entries.Remove(this);
@@ -153,7 +153,7 @@ namespace iTunesLib
 
         public IITArtworkCollection Artwork { get { return this; } }
         int IITArtworkCollection.Count { get { return Data.Artwork.Count; } }
-        IITArtwork IITArtworkCollection.this[int index] { get { return new Track(Data, Owner) { picture = Data.Artwork[index - 1] }; } }
+        IITArtwork IITArtworkCollection.this[int index] { get { return new PlayerTrack(Data, Owner) { picture = Data.Artwork[index - 1] }; } }
         public void SaveArtworkToFile(string filePath) { File.WriteAllBytes(filePath, picture); }
 
         public IITArtwork AddArtworkFromFile(string filePath)
@@ -166,10 +166,10 @@ namespace iTunesLib
     }
 
     /// <summary>Tracks of a playlist as they stand now, or a fixed list of search results.</summary>
-    class TrackCollection : IITTrackCollection, IITOperationStatus
+    class PlayerTracks : IITTrackCollection, IITOperationStatus
     {
-        List<Track> tracks;
-        public TrackCollection(List<Track> tracks) { this.tracks = tracks; }
+        List<PlayerTrack> tracks;
+        public PlayerTracks(List<PlayerTrack> tracks) { this.tracks = tracks; }
         public int Count { get { lock (Player.Lock) return tracks.Count; } }
         public IITTrack this[int index] { get { lock (Player.Lock) return tracks[index - 1]; } }
         public IITTrackCollection Tracks { get { return this; } }
@@ -181,21 +181,21 @@ namespace iTunesLib
         }
     }
 
-    public class Playlist : IITUserPlaylist
+    public class PlayerPlaylist : IITUserPlaylist
     {
-        internal List<Track> Entries = new List<Track>();
+        internal List<PlayerTrack> Entries = new List<PlayerTrack>();
         string name;
         ITPlaylistKind kind;
 
-        internal Playlist(string name, ITPlaylistKind kind) { this.name = name; this.kind = kind; }
+        internal PlayerPlaylist(string name, ITPlaylistKind kind) { this.name = name; this.kind = kind; }
         public string Name { get { return name; } }
         public ITPlaylistKind Kind { get { return kind; } }
-        public IITTrackCollection Tracks { get { return new TrackCollection(Entries); } }
+        public IITTrackCollection Tracks { get { return new PlayerTracks(Entries); } }
         public void Delete() { lock (Player.Lock) Player.UserPlaylists.Remove(this); }
 
-        internal Track Append(TrackData data)
+        internal PlayerTrack Append(TrackData data)
         {
-            Track t = new Track(data, this);
+            PlayerTrack t = new PlayerTrack(data, this);
             lock (Player.Lock) Entries.Add(t);
             return t;
         }
@@ -203,24 +203,24 @@ namespace iTunesLib
         public IITOperationStatus AddFile(string filePath)
         {
             TrackData data = Player.FindOrAddFile(filePath);
-            Track t = this == Player.Library ? Player.Library.Entries.Find(e => e.Data == data) : Append(data);
-            return new TrackCollection(new List<Track> { t });
+            PlayerTrack t = this == Player.Library ? Player.Library.Entries.Find(e => e.Data == data) : Append(data);
+            return new PlayerTracks(new List<PlayerTrack> { t });
         }
 
         public IITTrack AddTrack(ref object iTrackToAdd)
         {
-            return Append(((Track)iTrackToAdd).Data);
+            return Append(((PlayerTrack)iTrackToAdd).Data);
         }
 
         public IITTrackCollection Search(string searchText, ITPlaylistSearchField searchFields)
         {
             string[] words = searchText.ToUpper().Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-            List<Track> hits;
+            List<PlayerTrack> hits;
             lock (Player.Lock)
                 hits = Entries.FindAll(t => Array.TrueForAll(words, w =>
                     t.Artist.ToUpper().Contains(w) || (searchFields == ITPlaylistSearchField.ITPlaylistSearchFieldAll
                         && (t.Name.ToUpper().Contains(w) || t.Album.ToUpper().Contains(w)))));
-            return hits.Count == 0 ? null : new TrackCollection(hits);
+            return hits.Count == 0 ? null : new PlayerTracks(hits);
         }
     }
 
@@ -235,7 +235,7 @@ namespace iTunesLib
         public IEnumerator GetEnumerator()
         {
             lock (Player.Lock)
-                return new List<Playlist>(Player.UserPlaylists).GetEnumerator();
+                return new List<PlayerPlaylist>(Player.UserPlaylists).GetEnumerator();
         }
     }
 
@@ -253,10 +253,10 @@ namespace iTunesLib
     static class Player
     {
         public static readonly object Lock = new object();
-        public static Playlist Library = new Playlist("Library", ITPlaylistKind.ITPlaylistKindLibrary);
-        public static List<Playlist> UserPlaylists = new List<Playlist>();
+        public static PlayerPlaylist Library = new PlayerPlaylist("Library", ITPlaylistKind.ITPlaylistKindLibrary);
+        public static List<PlayerPlaylist> UserPlaylists = new List<PlayerPlaylist>();
         public static ITPlayerState State = ITPlayerState.ITPlayerStateStopped;
-        public static Track Current;
+        public static PlayerTrack Current;
         public static int Position, Volume = 100;
         public static Window EQ = new Window();
         public static event _IiTunesEvents_OnPlayerPlayEventEventHandler PlayEvent;
@@ -275,9 +275,9 @@ namespace iTunesLib
             clock = new Timer(Tick, null, 1000, 1000);
         }
 
-        public static List<Playlist> AllPlaylists()
+        public static List<PlayerPlaylist> AllPlaylists()
         {
-            List<Playlist> all = new List<Playlist>(UserPlaylists);
+            List<PlayerPlaylist> all = new List<PlayerPlaylist>(UserPlaylists);
             all.Add(Library);
             return all;
         }
@@ -332,7 +332,7 @@ namespace iTunesLib
                 XmlNode name = dict.SelectSingleNode("key[.='Name']/following-sibling::*[1]");
                 if (name == null || dict.SelectSingleNode("key[.='Master']") != null)
                     continue;
-                Playlist p = new Playlist(name.InnerText, ITPlaylistKind.ITPlaylistKindUser);
+                PlayerPlaylist p = new PlayerPlaylist(name.InnerText, ITPlaylistKind.ITPlaylistKindUser);
                 foreach (XmlNode item in dict.SelectNodes("array/dict/integer"))
                     if (byId.ContainsKey(item.InnerText))
                         p.Append(byId[item.InnerText]);
@@ -352,7 +352,7 @@ namespace iTunesLib
         {
             lock (Lock)
             {
-                Track known = Library.Entries.Find(t => t.Location == filePath);
+                PlayerTrack known = Library.Entries.Find(t => t.Location == filePath);
                 if (known != null)
                     return known.Data;
                 TrackData data = new TrackData { Location = filePath, Name = Path.GetFileNameWithoutExtension(filePath), DateAdded = DateTime.Now };
@@ -361,7 +361,7 @@ namespace iTunesLib
             }
         }
 
-        public static void Play(Track t)
+        public static void Play(PlayerTrack t)
         {
             lock (Lock)
             {
@@ -375,7 +375,7 @@ namespace iTunesLib
 
         public static void PlayPause()
         {
-            Track t = Current;
+            PlayerTrack t = Current;
             if (t == null)
                 return;
             bool playing = State == ITPlayerState.ITPlayerStatePlaying;
@@ -385,7 +385,7 @@ namespace iTunesLib
 
         public static void Stop()
         {
-            Track t = Current;
+            PlayerTrack t = Current;
             State = ITPlayerState.ITPlayerStateStopped;
             Current = null;
             if (t != null)
@@ -395,12 +395,12 @@ namespace iTunesLib
         /// <summary>Moves by step entries in the playlist being played; past either end it stops.</summary>
         public static void Move(int step)
         {
-            Track next = null;
+            PlayerTrack next = null;
             lock (Lock)
             {
                 if (Current == null)
                     return;
-                List<Track> entries = Current.Owner.Entries;
+                List<PlayerTrack> entries = Current.Owner.Entries;
                 int i = entries.IndexOf(Current);
                 i = i >= 0 ? i + step : (step > 0 ? currentIndex : currentIndex - 1);
                 if (i >= 0 && i < entries.Count)
@@ -428,7 +428,7 @@ namespace iTunesLib
                 Move(1);
         }
 
-        static void Raise(bool play, Track t)
+        static void Raise(bool play, PlayerTrack t)
         {
             lock (events)
             {
@@ -467,10 +467,10 @@ namespace iTunesLib
         public event _IiTunesEvents_OnCOMCallsDisabledEventEventHandler OnCOMCallsDisabledEvent;
         public event _IiTunesEvents_OnCOMCallsEnabledEventEventHandler OnCOMCallsEnabledEvent;
 
-        public Playlist LibraryPlaylist { get { return Player.Library; } }
+        public PlayerPlaylist LibraryPlaylist { get { return Player.Library; } }
         public Source LibrarySource { get { return new Source(); } }
         public IITTrack CurrentTrack { get { return Player.Current; } }
-        public IITPlaylist CurrentPlaylist { get { Track t = Player.Current; return t == null ? null : t.Owner; } }
+        public IITPlaylist CurrentPlaylist { get { PlayerTrack t = Player.Current; return t == null ? null : t.Owner; } }
         public ITPlayerState PlayerState { get { return Player.State; } }
         public int PlayerPosition { get { return Player.Position; } set { Player.Position = value; } }
         public int SoundVolume { get { return Player.Volume; } set { Player.Volume = Math.Max(0, Math.Min(100, value)); } }
@@ -486,7 +486,7 @@ namespace iTunesLib
 
         public IITPlaylist CreatePlaylist(string playlistName)
         {
-            Playlist p = new Playlist(playlistName, ITPlaylistKind.ITPlaylistKindUser);
+            PlayerPlaylist p = new PlayerPlaylist(playlistName, ITPlaylistKind.ITPlaylistKindUser);
             lock (Player.Lock) Player.UserPlaylists.Add(p);
             return p;
         }

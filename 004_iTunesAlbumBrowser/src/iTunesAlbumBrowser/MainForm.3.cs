@@ -401,7 +401,7 @@ namespace iTunesAlbumBrowser
                     else
                     {
                         newImage = GetImageFromURL(s);
-                        this.ShowMsg(s);
+                        ShowMsg(s);
                     }
                 }
                 else
@@ -427,7 +427,7 @@ namespace iTunesAlbumBrowser
                         }
 
                         newImage = GetImageFromURL(url);
-                        this.ShowMsg(url);
+                        ShowMsg(url);
                     }
                     else
                     {
@@ -589,7 +589,7 @@ namespace iTunesAlbumBrowser
             Program.Plays++;
             if (!Program.Licenced && Program.Plays >= 10)
             {
-                this.ShowMsg("NOTE: Trial version limited to 10 album/track plays.");
+                ShowMsg("NOTE: Trial version limited to 10 album/track plays.");
                 return;
             }
 
@@ -612,11 +612,11 @@ namespace iTunesAlbumBrowser
                         ((IITFileOrCDTrack)t).Location,
                         false,
                         doEnqueue);
-                    this.ShowMsg("Queued Track: " + t.Artist + " - " + t.Name);
+                    ShowMsg("Queued Track: " + t.Artist + " - " + t.Name);
                 }
                 else
                 {
-                    this.ShowMsg("Could not locate Track: " + ((IITFileOrCDTrack)t).Location);
+                    ShowMsg("Could not locate Track: " + ((IITFileOrCDTrack)t).Location);
                 }
             }
             catch
@@ -631,7 +631,7 @@ namespace iTunesAlbumBrowser
             Program.Plays++;
             if (!Program.Licenced && Program.Plays >= 10)
             {
-                this.ShowMsg("NOTE: Trial version limited to 10 album/track plays.");
+                ShowMsg("NOTE: Trial version limited to 10 album/track plays.");
                 return;
             }
 
@@ -643,7 +643,7 @@ namespace iTunesAlbumBrowser
                 if (t.Location == "SHARED")
                 {
                     mainPlaylist.AddTrack(t.Artist, t.Album, t.Compilation, t.Name, t.Rating / 20, t.TotalTime, t.ItunesTrack, false, doEnqueue);
-                    this.ShowMsg("Queued Track: " + t.Artist + " - " + t.Name);
+                    ShowMsg("Queued Track: " + t.Artist + " - " + t.Name);
                 }
                 else
                 {
@@ -652,11 +652,11 @@ namespace iTunesAlbumBrowser
                     if (File.Exists(t.Location))
                     {
                         mainPlaylist.AddTrack(t.Artist, t.Album, t.Compilation, t.Name, t.Rating / 20, t.TotalTime, fileLocation, false, doEnqueue);
-                        this.ShowMsg("Queued Track: " + t.Artist + " - " + t.Name);
+                        ShowMsg("Queued Track: " + t.Artist + " - " + t.Name);
                     }
                     else
                     {
-                        this.ShowMsg("Could not locate Track: " + t.Location);
+                        ShowMsg("Could not locate Track: " + t.Location);
                     }
                 }
             }
@@ -683,12 +683,12 @@ namespace iTunesAlbumBrowser
             Program.Plays++;
             if (!Program.Licenced && Program.Plays >= 10)
             {
-                this.ShowMsg("NOTE: Trial version limited to 10 album/track plays.");
+                ShowMsg("NOTE: Trial version limited to 10 album/track plays.");
                 return;
             }
 
-            bool isAlbum = this.ptype == Playlist.PlaylistClass.Album;
-            this.ShowMsg("Adding Album: " + p.Artist + " - " + p.Name + " ...");
+            bool isAlbum = ptype == Playlist.PlaylistClass.Album;
+            ShowMsg("Adding Album: " + p.Artist + " - " + p.Name + " ...");
             // Lets the message paint before the queueing, which may be slow.
             Application.DoEvents();
 
@@ -705,7 +705,7 @@ namespace iTunesAlbumBrowser
             int found = 0;
             Track[] ts;
             // Playlist type 0 or a forced order keeps the track order; other types shuffle.
-            if ((int)this.ptype == 0 || forceOrder)
+            if ((int)ptype == 0 || forceOrder)
             {
                 ts = p.Tracks();
             }
@@ -729,7 +729,7 @@ namespace iTunesAlbumBrowser
             found = this.mainPlaylist.AddTracks(al, doRandom);
 
             msg = "Queued Album: " + p.Artist + " - " + p.Name + " (" + found + " tracks found).";
-            this.ShowMsg(msg);
+            ShowMsg(msg);
 
             Cursor.Current = Cursors.Default;
         }
@@ -758,7 +758,7 @@ namespace iTunesAlbumBrowser
         {
             // Kept for the menu item handlers, which act on the control the menu was opened over.
             this.srcControl = ((ContextMenuStrip)sender).SourceControl;
-            if ((int)this.ptype == 0)
+            if ((int)ptype == 0)
             {
                 this.deleteAlbumToolStripMenuItem.Enabled = true;
                 this.importAlbumArtintoiTunesToolStripMenuItem.Enabled = true;
@@ -826,7 +826,7 @@ namespace iTunesAlbumBrowser
             try
             {
                 Cursor.Current = Cursors.WaitCursor;
-                this.ShowMsg("Pushing Album Art to iTunes ...");
+                ShowMsg("Pushing Album Art to iTunes ...");
                 Application.DoEvents();
                 this.progress.Visible = true;
                 this.progress.Value = 0;
@@ -880,16 +880,16 @@ namespace iTunesAlbumBrowser
 
                 if (missing > 0 || found > 0)
                 {
-                    this.ShowMsg("Synchronized album art with iTunes (" + found + " pushed to iTunes)");
+                    ShowMsg("Synchronized album art with iTunes (" + found + " pushed to iTunes)");
                 }
                 else
                 {
-                    this.ShowMsg("Nothing found to synchronize");
+                    ShowMsg("Nothing found to synchronize");
                 }
             }
             catch (Exception ee)
             {
-                this.ShowMsg(ee.Message);
+                ShowMsg(ee.Message);
             }
             finally
             {
@@ -910,11 +910,11 @@ namespace iTunesAlbumBrowser
             Cursor.Current = Cursors.WaitCursor;
             if (simulate)
             {
-                this.ShowMsg("Evaluating Organisation ...");
+                ShowMsg("Evaluating Organisation ...");
             }
             else
             {
-                this.ShowMsg("Organising Tracks ...");
+                ShowMsg("Organising Tracks ...");
             }
 
             this.Refresh();
@@ -1092,10 +1092,10 @@ namespace iTunesAlbumBrowser
 
                 if (msg1 == string.Empty)
                 {
-                    this.ShowMsg("No Files Moved/Deleted.");
+                    ShowMsg("No Files Moved/Deleted.");
                 }
 
-                this.ShowMsg(string.Empty);
+                ShowMsg(string.Empty);
 
                 this.KeyDown -= this.hotKey;
                 this.progress.Visible = false;
@@ -1115,7 +1115,7 @@ namespace iTunesAlbumBrowser
                             }
                             else
                             {
-                                this.ShowMsg(string.Empty);
+                                ShowMsg(string.Empty);
                             }
                         }
                         else

@@ -12,7 +12,6 @@ using iTunesLib;
 using iTunesLibraryParser;
 
 using CustomControlLibrary;
-using FlavourBasicTools;
 
 namespace iTunesAlbumBrowser
 {

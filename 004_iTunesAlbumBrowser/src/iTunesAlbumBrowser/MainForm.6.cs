@@ -17,7 +17,6 @@ using iTunesLib;
 using iTunesLibraryParser;
 
 using FlavourWinLib;
-using FlavourPropertiesExtender;
 
 namespace iTunesAlbumBrowser
 {

@@ -5,11 +5,7 @@ using System.IO;
 using System.Text;
 using System.Diagnostics;
 using System.Windows.Forms;
-using myGeneral;
-using VelsalorCustomControls.SearchBox;
-using VelsalorCustomControls.Ovation;
 using CustomControlLibrary;
-using myiTunes;
 using iTunesLibraryParser;
 using iTunesLib;
 

@@ -522,6 +522,7 @@ namespace iTunesAlbumBrowser
                     if (rbMinimal.Checked)
                         Microsoft.Win32.Registry.SetValue(@"HKEY_CURRENT_USER\Software\iTunesAlbumBrowser", "Size", "Minimal");
                     else Microsoft.Win32.Registry.SetValue(@"HKEY_CURRENT_USER\Software\iTunesAlbumBrowser", "Size", "Medium");
+            Microsoft.Win32.Registry.SetValue(@"HKEY_CURRENT_USER\Software\iTunesAlbumBrowser", "Theme", FlavourWinLib.Flavour.FlavourDesc);
             #endregion
         }
 

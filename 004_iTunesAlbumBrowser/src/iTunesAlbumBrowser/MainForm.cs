@@ -98,6 +98,7 @@ namespace iTunesAlbumBrowser
                 return;
             }
 
+            FlavourWinLib.Flavour.SetFlavour(Microsoft.Win32.Registry.GetValue("HKEY_CURRENT_USER\\Software\\iTunesAlbumBrowser", "Theme", "").ToString());
             screenConfig = new FlavourWinLib.Config(this, fpExtender);
             screenConfig.FlavourEditStart += new FlavourWinLib.FlavourEditStartHandler(Config_FlavourEditStart);
             screenConfig.FlavourEditFinish += new FlavourWinLib.FlavourEditFinishHandler(Config_FlavourEditFinish);
@@ -126,6 +127,60 @@ namespace iTunesAlbumBrowser
             fullNP.ScriptErrorsSuppressed = true;
 
         } // MainForm
+
+        private void MainForm_Load(object sender, EventArgs e)
+        {
+            if (cancelOpen)
+                return;
+
+            // Filter presets: rows of Value 0 are headings, 4 are the player's playlists; parseXml
+            // adds the genres.
+            presets.Columns.Add("Value", typeof(int));
+            presets.Columns.Add("Label", typeof(string));
+            presets.Rows.Add(new object[] { 0, "Filters" });
+            presets.Rows.Add(new object[] { 1, "Albums with Covers" });
+            presets.Rows.Add(new object[] { 1, "Albums without Covers" });
+            presets.Rows.Add(new object[] { 1, "Tagged Albums" });
+            presets.Rows.Add(new object[] { 2, "Possible Compilations" });
+            presets.Rows.Add(new object[] { 0, "Playlists" });
+            foreach (IITPlaylist pl in myiTunes.LibrarySource.Playlists)
+            {
+                presets.Rows.Add(new object[] { 4, pl.Name });
+            }
+
+            foreach (string folder in new string[] { "Covers", "Reviews", "Albums", "Catalog" })
+            {
+                Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + folder);
+            }
+            CopyStringToHtmlFolder(AppDomain.CurrentDomain.BaseDirectory + "Albums\\", Properties.Resources.albumcss, "album.css", false);
+
+            GetOptions();
+            GetWindowSettings();
+            GetFavourites();
+            showThemes();
+
+            lookupalbumhandler = new LookupAlbumHandler(showNowPlaying);
+            lookupalbumhandler_morefromweb = new LookupAlbumHandler_MoreFromWeb(showNowPlaying_MoreFromWeb);
+            notifyUpdateHandler = new NotifyUpdateHandler(notifyUpdate);
+
+            myiTunes.OnPlayerPlayEvent += new _IiTunesEvents_OnPlayerPlayEventEventHandler(myiTunes_OnPlayerPlayEvent);
+            myiTunes.OnPlayerStopEvent += new _IiTunesEvents_OnPlayerStopEventEventHandler(myiTunes_OnPlayerStopEvent);
+            myiTunes.OnQuittingEvent += new _IiTunesEvents_OnQuittingEventEventHandler(myiTunes_OnQuittingEvent);
+            myiTunes.OnCOMCallsDisabledEvent += new _IiTunesEvents_OnCOMCallsDisabledEventEventHandler(myiTunes_OnCOMCallsDisabledEvent);
+            myiTunes.OnCOMCallsEnabledEvent += new _IiTunesEvents_OnCOMCallsEnabledEventEventHandler(myiTunes_OnCOMCallsEnabledEvent);
+
+            parseXml();
+            PlotAlbums();
+            posTimer.Start();
+            StartEvilLyrics();
+
+            if (CheckVersion)
+            {
+                Thread updateThread = new Thread(new ThreadStart(checkForUpdates));
+                updateThread.IsBackground = true;
+                updateThread.Start();
+            }
+        }
         #endregion constructor
 
 
@@ -661,7 +716,7 @@ namespace iTunesAlbumBrowser
 
             // Update the track count to the the total track - this is a one off request per album - in future it will use the
             // data that has been collect until the user requests a track count update from the menu
-            if (CheckTrackCount && t_trackcount > 0 && t_artist != "" && t_album != "" && ptype == PlaylistType.iDynamic)
+            if (CheckTrackCount && t_trackcount > 0 && t_artist != "" && t_album != "" && ptype == iTunesLibraryParser.Playlist.PlaylistClass.Album)
             {
                 try
                 {
