@@ -10,7 +10,7 @@ rm -rf "$out" && mkdir -p "$out"
 export MONO_IOMAP=all HOME=$(mktemp -d)
 status=0
 for class in $(sed -n 's/^public class \([A-Za-z]*Tests\).*/\1/p' tests/*.cs); do
-    xvfb-run -a -s "-screen 0 1280x1024x24" mono "$runner" tests/bin/Debug/net48/Tests.dll -noshadow -class "$class" -xml "$out/$class.xml" || status=1
+    timeout 900 xvfb-run -a -s "-screen 0 1280x1024x24" mono "$runner" tests/bin/Debug/net48/Tests.dll -noshadow -class "$class" -xml "$out/$class.xml" || status=1
 done
 python3 - "$out" <<'PY'
 import sys, glob, xml.etree.ElementTree as ET

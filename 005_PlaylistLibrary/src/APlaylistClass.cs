@@ -361,6 +361,19 @@ namespace PlaylistLibrary {
             }
             hdrPanel.Height = (int)(hdrPanel.Height * Dpi / 96.0);
             timer1.Start();
+            // The queue is mirrored into a player playlist of its own; "iTAB" names stay out of the
+            // auto-queue choices.
+            try {
+                myItunes = new iTunesAppClass();
+                myPlaylist = (IITUserPlaylist)myItunes.LibrarySource.Playlists.get_ItemByName("iTAB Queue");
+                if (myPlaylist == null) {
+                    myPlaylist = (IITUserPlaylist)myItunes.CreatePlaylist("iTAB Queue");
+                }
+                myItunes.OnPlayerPlayEvent += new _IiTunesEvents_OnPlayerPlayEventEventHandler(myItunes_OnPlayerPlayEvent);
+                myItunes.OnPlayerStopEvent += new _IiTunesEvents_OnPlayerStopEventEventHandler(myItunes_OnPlayerStopEvent);
+                getPlaying();
+                getAQ();
+            } catch { }
         }
 
         /// <summary>
@@ -408,7 +421,7 @@ namespace PlaylistLibrary {
         /// </summary>
         private void AutoQueueNow() {
             Random rnd = new Random();
-            int r = rnd.Next(aq.Tracks.Count);
+            int r = rnd.Next(aq.Tracks.Count) + 1;
             IITTrack trk = aq.Tracks[r];
             object o = trk;
             myPlaylist.AddTrack(ref o);
@@ -446,7 +459,7 @@ namespace PlaylistLibrary {
                         string album = r.IsAlbumNull() ? "" : r.Album;
                         string track = r.IsTrackNull() ? "" : r.Track;
                         string tag = r.IsTagNull() ? "" : r.Tag;
-                        this.AddTrack(artist, album, compilation, track, r.Stars, r.Secs, tag, r.PartOfAlbum, true);
+                        AddTrackInternal(artist, album, compilation, track, r.Stars, r.Secs, tag, r.PartOfAlbum, true);
                     }
                 }
                 DoResumeLayout();
@@ -576,8 +589,9 @@ namespace PlaylistLibrary {
             tracksToPlay = new ArrayList();
             currentTrack = null;
             if (myPlaylist != null) {
-                foreach (IITTrack track in myPlaylist.Tracks) {
-                    track.Delete();
+                // Each delete shifts the rest down, so slot 1 is deleted Count times.
+                for (int c = myPlaylist.Tracks.Count; c > 0; c--) {
+                    myPlaylist.Tracks[1].Delete();
                 }
             }
             RePaint();
@@ -1368,7 +1382,6 @@ namespace PlaylistLibrary {
                         Random rnd = new Random();
                         int r = rnd.Next(tracksToPlay.Count);
                         if (r < tracksToPlay.Count && r >= 0) {
-                            myPlaylist.AddFile(((plTrack)tracksToPlay[r])._tag.ToString());
                             AddTrack2iTunes((plTrack)tracksToPlay[r]);
                         }
                     }
@@ -1389,7 +1402,7 @@ namespace PlaylistLibrary {
                         // UI thread.
                         while (ok) {
                             Random rnd = new Random();
-                            int r = rnd.Next(aq.Tracks.Count);
+                            int r = rnd.Next(aq.Tracks.Count) + 1;
                             try {
                                 IITTrack trk = aq.Tracks[r];
                                 IITFileOrCDTrack fof = (IITFileOrCDTrack)trk;
