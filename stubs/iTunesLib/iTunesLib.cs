@@ -258,6 +258,7 @@ namespace iTunesLib
         public static ITPlayerState State = ITPlayerState.ITPlayerStateStopped;
         public static PlayerTrack Current;
         public static int Position, Volume = 100;
+        public static bool ForceToForeground, FullScreenVisuals, VisualsEnabled;
         public static Window EQ = new Window();
         public static event _IiTunesEvents_OnPlayerPlayEventEventHandler PlayEvent;
         public static event _IiTunesEvents_OnPlayerStopEventEventHandler StopEvent;
@@ -475,9 +476,9 @@ namespace iTunesLib
         public int PlayerPosition { get { return Player.Position; } set { Player.Position = value; } }
         public int SoundVolume { get { return Player.Volume; } set { Player.Volume = Math.Max(0, Math.Min(100, value)); } }
         public Window EQWindow { get { return Player.EQ; } }
-        public bool ForceToForegroundOnDialog { get; set; }
-        public bool FullScreenVisuals { get; set; }
-        public bool VisualsEnabled { get; set; }
+        public bool ForceToForegroundOnDialog { get { return Player.ForceToForeground; } set { Player.ForceToForeground = value; } }
+        public bool FullScreenVisuals { get { return Player.FullScreenVisuals; } set { Player.FullScreenVisuals = value; } }
+        public bool VisualsEnabled { get { return Player.VisualsEnabled; } set { Player.VisualsEnabled = value; } }
 
         public void PlayPause() { Player.PlayPause(); }
         public void Stop() { Player.Stop(); }

@@ -532,6 +532,27 @@ namespace iTunesAlbumBrowser
             }
         }
 
+        /// <summary>
+        /// The bar is filled for the share of the playing track already played.
+        /// </summary>
+        private void timeLine_Paint(object sender, PaintEventArgs e)
+        {
+            try
+            {
+                if (myiTunes != null && myiTunes.CurrentTrack != null && myiTunes.CurrentTrack.Duration > 0)
+                {
+                    int played = timeLine.Width * myiTunes.PlayerPosition / myiTunes.CurrentTrack.Duration;
+                    using (SolidBrush b = new SolidBrush(timeLine.ForeColor))
+                    {
+                        e.Graphics.FillRectangle(b, new Rectangle(0, 0, played, timeLine.Height));
+                    }
+                }
+            }
+            catch
+            {
+            }
+        }
+
         private string makeReviewStars(string doc)
         {
             string appDir = AppDomain.CurrentDomain.BaseDirectory + @"Reviews";

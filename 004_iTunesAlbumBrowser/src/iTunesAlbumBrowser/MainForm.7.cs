@@ -629,6 +629,24 @@ namespace iTunesAlbumBrowser
 			ChangeNowPlayingScore(score);
 		}
 
+		/// <summary>
+		/// Opens the track list of an album clicked in the full screen page: one that is plotted, or
+		/// one of the artist's other albums gathered in morePlaylists.
+		/// </summary>
+		public void PopAlbumFromHtml(string artist, string album) // invoked by hosted html so must be public
+		{
+			string key = Track.MakeAlbumKey(artist, album, false);
+			AlbumControl ac = (AlbumControl)(allAlbumControls[key] ?? allAlbumControls[Track.MakeAlbumKey(artist, album, true)]);
+			if (ac == null && morePlaylists.ContainsKey(key)) {
+				ac = new AlbumControl((Playlist)morePlaylists[key], 0);
+			}
+			if (ac != null) {
+				AlbumDetail detail = new AlbumDetail(ac, Cursor.Position);
+				detail.Show();
+				detail.Focus();
+			}
+		}
+
 		private void exitFS_Click(object sender, System.EventArgs e)
 		{
 			ExitFS();

@@ -311,7 +311,9 @@ namespace iTunesAlbumBrowser
             this.timeLine.Size = new Size(246, 7);
             this.timeLine.BackColor = Color.LightSteelBlue;
             this.timeLine.ForeColor = Color.Navy;
+            this.timeLine.Paint += new PaintEventHandler(this.timeLine_Paint);
             this.timeleft = TextLabel("timeleft", "", 290, 13, 40, 13);
+            this.sliderBox.Font = new Font(this.Font.FontFamily, 7f);
             this.sliderBox.Controls.AddRange(new Control[] { this.cArtist, this.cTrack, this.time, this.timeLine, this.timeleft });
             this.fullscreen = ImageButton("fullscreen", "[]", Properties.Resources.full, 0, 2, 24);
             this.min = ImageButton("min", "_", Properties.Resources.min, 0, 2, 24);
