@@ -52,10 +52,10 @@ static class App
     }
 
     /// <summary>Starts the program as Program.Main does and lets it finish its start-up.</summary>
-    public static MainForm Start()
+    public static MainForm Start(bool autoLookup = false)
     {
         WriteLibrary();
-        Registry.SetValue(Key, "AutoLookup", "false");
+        Registry.SetValue(Key, "AutoLookup", autoLookup.ToString().ToLower());
         Registry.SetValue(Key, "CheckVersion", "false");
         MainForm form = new MainForm();
         Program.AB = form;

@@ -243,8 +243,8 @@ namespace FlavourWinLib
                     {
                         // The file name must match the one CacheImage writes. For example, key
                         // "btnOk" gives Themes\<flavour>\btnOk.png under the application folder.
-                        String FavDir = String.Format(@"{0}Themes\{1}", AppDomain.CurrentDomain.BaseDirectory, Flavour.FlavourDesc);
-                        String bgPath = String.Format(@"{0}\{1}.png", FavDir, cKey);
+                        String FavDir = String.Format(@"{0}Themes/{1}", AppDomain.CurrentDomain.BaseDirectory, Flavour.FlavourDesc);
+                        String bgPath = String.Format(@"{0}/{1}.png", FavDir, cKey);
                         if (File.Exists(bgPath))
                         {
                             // Image.FromFile keeps the file locked until the image is disposed.
@@ -266,10 +266,10 @@ namespace FlavourWinLib
                 {
                     if (configRow.Image2 == "1")
                     {
-                        String FavDir = String.Format(@"{0}Themes\{1}", AppDomain.CurrentDomain.BaseDirectory, Flavour.FlavourDesc);
+                        String FavDir = String.Format(@"{0}Themes/{1}", AppDomain.CurrentDomain.BaseDirectory, Flavour.FlavourDesc);
                         // The suffixes are _2, _3, _bg, _bg2 and _bg3 for the other image slots.
                         // They are paired with the same suffixes in CacheImage.
-                        String bgPath = String.Format(@"{0}\{1}_2.png", FavDir, cKey);
+                        String bgPath = String.Format(@"{0}/{1}_2.png", FavDir, cKey);
                         if (File.Exists(bgPath))
                         {
                             Image bgim = Image.FromFile(bgPath);
@@ -288,8 +288,8 @@ namespace FlavourWinLib
                 {
                     if (configRow.Image3 == "1")
                     {
-                        String FavDir = String.Format(@"{0}Themes\{1}", AppDomain.CurrentDomain.BaseDirectory, Flavour.FlavourDesc);
-                        String bgPath = String.Format(@"{0}\{1}_3.png", FavDir, cKey);
+                        String FavDir = String.Format(@"{0}Themes/{1}", AppDomain.CurrentDomain.BaseDirectory, Flavour.FlavourDesc);
+                        String bgPath = String.Format(@"{0}/{1}_3.png", FavDir, cKey);
                         if (File.Exists(bgPath))
                         {
                             Image bgim = Image.FromFile(bgPath);
@@ -308,8 +308,8 @@ namespace FlavourWinLib
                 {
                     if (configRow.BackgroundImage == "1")
                     {
-                        String FavDir = String.Format(@"{0}Themes\{1}", AppDomain.CurrentDomain.BaseDirectory, Flavour.FlavourDesc);
-                        String bgPath = String.Format(@"{0}\{1}_bg.png", FavDir, cKey);
+                        String FavDir = String.Format(@"{0}Themes/{1}", AppDomain.CurrentDomain.BaseDirectory, Flavour.FlavourDesc);
+                        String bgPath = String.Format(@"{0}/{1}_bg.png", FavDir, cKey);
                         if (File.Exists(bgPath))
                         {
                             Image bgim = Image.FromFile(bgPath);
@@ -328,8 +328,8 @@ namespace FlavourWinLib
                 {
                     if (configRow.BackgroundImage2 == "1")
                     {
-                        String FavDir = String.Format(@"{0}Themes\{1}", AppDomain.CurrentDomain.BaseDirectory, Flavour.FlavourDesc);
-                        String bgPath = String.Format(@"{0}\{1}_bg2.png", FavDir, cKey);
+                        String FavDir = String.Format(@"{0}Themes/{1}", AppDomain.CurrentDomain.BaseDirectory, Flavour.FlavourDesc);
+                        String bgPath = String.Format(@"{0}/{1}_bg2.png", FavDir, cKey);
                         if (File.Exists(bgPath))
                         {
                             Image bgim = Image.FromFile(bgPath);
@@ -348,8 +348,8 @@ namespace FlavourWinLib
                 {
                     if (configRow.BackgroundImage3 == "1")
                     {
-                        String FavDir = String.Format(@"{0}Themes\{1}", AppDomain.CurrentDomain.BaseDirectory, Flavour.FlavourDesc);
-                        String bgPath = String.Format(@"{0}\{1}_bg3.png", FavDir, cKey);
+                        String FavDir = String.Format(@"{0}Themes/{1}", AppDomain.CurrentDomain.BaseDirectory, Flavour.FlavourDesc);
+                        String bgPath = String.Format(@"{0}/{1}_bg3.png", FavDir, cKey);
                         if (File.Exists(bgPath))
                         {
                             Image bgim = Image.FromFile(bgPath);
@@ -581,26 +581,26 @@ namespace FlavourWinLib
                     FavDir = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
                 }
                 else
-                    FavDir = String.Format(@"{0}Themes\{1}", AppDomain.CurrentDomain.BaseDirectory, Flavour.FlavourDesc);
+                    FavDir = String.Format(@"{0}Themes/{1}", AppDomain.CurrentDomain.BaseDirectory, Flavour.FlavourDesc);
 
                 String imPath = "";
                 if (ePropertyName == _IMAGE || ePropertyName == _BACKIMAGE)
                 {
                     // Image and BackgroundImage share a slot pattern. For example, key "btnOk"
                     // gives btnOk.png or btnOk_bg.png.
-                    imPath = String.Format(@"{0}\{1}{2}.png", FavDir, cKey, (ePropertyName == _BACKIMAGE ? "_bg" : ""));
+                    imPath = String.Format(@"{0}/{1}{2}.png", FavDir, cKey, (ePropertyName == _BACKIMAGE ? "_bg" : ""));
                     im.Save(imPath, ImageFormat.Png);
                 }
 
                 if (ePropertyName == _IMAGE2 || ePropertyName == _BACKIMAGE2)
                 {
-                    imPath = String.Format(@"{0}\{1}{2}.png", FavDir, cKey, (ePropertyName == _BACKIMAGE2 ? "_bg2" : "_2"));
+                    imPath = String.Format(@"{0}/{1}{2}.png", FavDir, cKey, (ePropertyName == _BACKIMAGE2 ? "_bg2" : "_2"));
                     im.Save(imPath, ImageFormat.Png);
                 }
 
                 if (ePropertyName == _IMAGE3 || ePropertyName == _BACKIMAGE3)
                 {
-                    imPath = String.Format(@"{0}\{1}{2}.png", FavDir, cKey, (ePropertyName == _BACKIMAGE3 ? "_bg3" : "_3"));
+                    imPath = String.Format(@"{0}/{1}{2}.png", FavDir, cKey, (ePropertyName == _BACKIMAGE3 ? "_bg3" : "_3"));
                     im.Save(imPath, ImageFormat.Png);
                 }
 

@@ -26,16 +26,16 @@ namespace iTunesAlbumBrowser
             string file;
             if (Artist == null || Artist == "")
             {
-                file = dir + @"\" + tofilename(Album + ".jpg");
+                file = dir + "/" + tofilename(Album + ".jpg");
             }
             else
                 if (Album == null || Album == "")
             {
-                file = dir + @"\" + tofilename(Artist + ".jpg");
+                file = dir + "/" + tofilename(Artist + ".jpg");
             }
             else
             {
-                file = dir + @"\" + tofilename(Artist + " - " + Album + ".jpg");
+                file = dir + "/" + tofilename(Artist + " - " + Album + ".jpg");
             }
             return file;
         }

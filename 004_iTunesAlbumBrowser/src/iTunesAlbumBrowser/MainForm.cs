@@ -49,7 +49,7 @@ namespace iTunesAlbumBrowser
         private string FilterPlaylistName = "";
         private System.Drawing.Rectangle frmRectangle = new System.Drawing.Rectangle();
         private string beforeLyricsText = "";
-        private string htmlFolder = AppDomain.CurrentDomain.BaseDirectory + "Catalog\\";
+        private string htmlFolder = AppDomain.CurrentDomain.BaseDirectory + "Catalog/";
 
 
         #region constructor
