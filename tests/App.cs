@@ -37,6 +37,8 @@ static class App
                 "<key>Total Time</key><integer>180000</integer><key>Track Number</key><integer>1</integer><key>Track Count</key><integer>1</integer>" +
                 "<key>Year</key><integer>{2}</integer><key>Date Added</key><date>2001-01-{1:00}T10:00:00Z</date><key>Rating</key><integer>60</integer>" +
                 "<key>Location</key><string>file://localhost/C:/Users/user/Music/iTunes/iTunes%20Media/Filler/{1}.mp3</string></dict>\n", 900 + i, i, 1980 + i);
+        fillers.Append("<key>950</key><dict><key>Track ID</key><integer>950</integer><key>Name</key><string>Moved Song</string><key>Artist</key><string>Archive Band</string>" +
+            "<key>Total Time</key><integer>120000</integer><key>Rating</key><integer>80</integer><key>Location</key><string>file://localhost/C:/Moved/Moved%20Song.mp3</string></dict>\n");
         xml = xml.Replace("\t</dict>\n\t<key>Playlists</key>", fillers + "\t</dict>\n\t<key>Playlists</key>");
         xml = xml.Replace("file://localhost/C:/Users/user/Music/iTunes/iTunes%20Media/", "file://localhost/" + Media.Replace(" ", "%20") + "/");
         foreach (string part in xml.Split(new[] { "<key>Location</key><string>file://localhost/" }, StringSplitOptions.None).Skip(1))
@@ -51,10 +53,23 @@ static class App
         File.WriteAllText(Path.Combine(Media, "..", "iTunes Music Library.xml"), xml);
     }
 
-    /// <summary>Starts the program as Program.Main does and lets it finish its start-up.</summary>
-    public static MainForm Start(bool autoLookup = false)
+    /// <summary>
+    /// Starts the program as Program.Main does, without the covers and pages earlier tests fetched
+    /// and, unless kept, in the same window and layout each time; lets it finish its start-up.
+    /// </summary>
+    public static MainForm Start(bool autoLookup = false, bool keepSettings = false)
     {
         WriteLibrary();
+        if (!keepSettings)
+        {
+            foreach (string[] setting in new[] { new[] { "WindowState", "Normal" }, new[] { "Width", "1000" }, new[] { "Height", "720" },
+                new[] { "PlaylistLeft", "true" }, new[] { "Page", "1" }, new[] { "Sort", "Date" }, new[] { "Arrange", "Album" },
+                new[] { "Display", "Cover" }, new[] { "Size", "Medium" }, new[] { "Theme", "" } })
+                Registry.SetValue(Key, setting[0], setting[1]);
+        }
+        foreach (string folder in new[] { "Covers", "Reviews", "Albums", "Catalog" })
+            if (Directory.Exists(Base + folder))
+                Directory.Delete(Base + folder, true);
         Registry.SetValue(Key, "AutoLookup", autoLookup.ToString().ToLower());
         Registry.SetValue(Key, "CheckVersion", "false");
         MainForm form = new MainForm();
@@ -147,6 +162,16 @@ static class App
     /// Runs action; each modal window it opens (a message box or a dialog) is closed, unless handle
     /// takes it (returns true) and closes it itself. Returns the window titles and texts seen.
     /// </summary>
+    /// <summary>Answers a message box with one of its buttons.</summary>
+    public static bool Answer(Form dialog, string button)
+    {
+        Button b = dialog.Controls.OfType<Button>().FirstOrDefault(x => x.Text.Replace("&", "") == button);
+        if (b == null)
+            return false;
+        dialog.BeginInvoke((Action)(() => b.PerformClick()));
+        return true;
+    }
+
     public static List<string> Dialogs(Action action, Func<Form, bool> handle = null)
     {
         List<string> seen = new List<string>();

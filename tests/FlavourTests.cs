@@ -129,7 +129,9 @@ public class FlavourTests : IDisposable
         SetInGrid(pf, "Text", "Go");
         SetInGrid(pf, "ForeColor", Color.Red);
         SetInGrid(pf, "ToolTip", "Press me");
+        SetInGrid(pf, "BackgroundImage", new Bitmap(8, 8));
         Assert.Equal("Go", f.btnOk.Text);
+        Assert.True(File.Exists(Path.Combine(Themes, "Mine", "btnOk_bg.png")));
 
         pf.tvControls.SelectedNode = pf.tvControls.Nodes[0].Nodes.Cast<TreeNode>().Single(n => (string)n.Tag == "lblTitle");
         Assert.Equal("lblTitle", ((PropertyBag)pf.PGrid().SelectedObject).Properties[0].DefaultValue);
@@ -145,7 +147,10 @@ public class FlavourTests : IDisposable
         f.Close();
 
         using (ThemedForm again = new ThemedForm())
+        {
             Assert.Equal(12f, again.lblTitle.Font.Size);
+            Assert.Equal(new Size(8, 8), again.btnOk.BackgroundImage.Size);
+        }
     }
 
     [Fact]

@@ -18,12 +18,6 @@ public class MainFormTests : IDisposable
     public MainFormTests()
     {
         File.Delete(App.Base + "\\" + Environment.UserName + "_Tags.xml");
-        Registry.SetValue(App.Key, "Sort", "Date");
-        Registry.SetValue(App.Key, "Arrange", "Album");
-        Registry.SetValue(App.Key, "Display", "Cover");
-        Registry.SetValue(App.Key, "Size", "Medium");
-        Registry.SetValue(App.Key, "Page", "1");
-        Registry.SetValue(App.Key, "Theme", "");
         form = App.Start();
     }
 
@@ -181,7 +175,7 @@ public class MainFormTests : IDisposable
         App.Menu(form, "Exit").PerformClick();
         Assert.True(form.IsDisposed);
 
-        form = App.Start();
+        form = App.Start(keepSettings: true);
         Assert.True(App.Find<iTunesRadioButton>(form, "rbAlbum").Checked);
         Assert.True(App.Find<iTunesRadioButton>(form, "rbSmall").Checked);
         Assert.Equal(new Size(880, 640), form.Size);

@@ -16,7 +16,6 @@ public class NowPlayingTests : IDisposable
 
     public NowPlayingTests()
     {
-        Registry.SetValue(App.Key, "Sort", "Date");
         Registry.SetValue(App.Key, "SaveLyrics", "true");
         form = App.Start();
         form.mainPlaylist.ClearPlaylist();

@@ -20,7 +20,6 @@ public class PlaylistTests : IDisposable
 
     public PlaylistTests()
     {
-        Registry.SetValue(App.Key, "Sort", "Date");
         Registry.SetValue(App.Key, "AutoQueue", "");
         form = App.Start();
         queue = form.mainPlaylist;

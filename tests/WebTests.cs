@@ -18,13 +18,9 @@ public class WebTests : IDisposable
 
     public WebTests()
     {
-        foreach (string folder in new[] { "Covers", "Reviews", "Albums" })
-            if (Directory.Exists(App.Base + folder))
-                Directory.Delete(App.Base + folder, true);
         File.Delete(App.Base + "/TrackCounts.xml");
         StartWeb(Path.Combine(App.Base, "catalogue.xml"));
         WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", Port);
-        Registry.SetValue(App.Key, "Sort", "Date");
     }
 
     public void Dispose()
@@ -147,6 +143,17 @@ public class WebTests : IDisposable
         Assert.Equal(6, harbour.AbsoluteMaxTracks);
         Registry.SetValue(App.Key, "Lyrics", "false");
         Registry.SetValue(App.Key, "CheckTrackCount", "false");
+    }
+
+    [Fact]
+    public void OptionsChecksEveryAlbumsTrackCountWithTheShop()
+    {
+        Start(false);
+        var seen = App.Dialogs(() => App.Menu(form, "Options...").PerformClick(), dialog =>
+            dialog is Options ? App.Answer(dialog, "Check Track Counts") : App.Answer(dialog, "Yes"));
+        Assert.Equal(1, seen.Count(s => s.Contains("Change the album track count")));
+        Assert.Equal(6, App.Albums(form).First(a => a.PlayList.Name == "Harbour Lights").PlayList.AbsoluteMaxTracks);
+        Assert.Contains("Changed Track Counts for 1 Albums", App.Status(form));
     }
 
     [Fact]

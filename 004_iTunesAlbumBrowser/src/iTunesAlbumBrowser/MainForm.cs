@@ -904,6 +904,11 @@ namespace iTunesAlbumBrowser
                 SortedList names = iTunesLibraryParser.LibraryParser.SearchNames;
                 int maxItems = names.Count;
 
+                // A refresh parses again, so the genres of the last parse go first.
+                foreach (DataRow genre in presets.Select("Value = 3 OR Label = 'Genres'"))
+                {
+                    presets.Rows.Remove(genre);
+                }
                 presets.Rows.Add(new object[] { 0, "Genres" });
 
                 foreach (string name in names.Values)
@@ -919,6 +924,8 @@ namespace iTunesAlbumBrowser
 
                 filterText.Text = "";
 
+                filterPresets.SelectedIndexChanged -= new EventHandler(filterPresets_SelectedIndexChanged);
+                filterPresets.SelectedValueChanged -= new EventHandler(filterPresets_SelectedValueChanged);
                 filterPresets.SelectedIndexChanged += new EventHandler(filterPresets_SelectedIndexChanged);
                 filterPresets.SelectedValueChanged += new EventHandler(filterPresets_SelectedValueChanged);
 
