@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Threading;
 using System.Windows.Forms;
 using iTunesAlbumBrowser;
 using iTunesLib;
@@ -35,6 +36,8 @@ public class WebTests : IDisposable
     {
         web = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(App.Base, "WebServices.exe") + "\" " + Port + " \"" + catalogue + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
         Assert.StartsWith("Listening", web.StandardOutput.ReadLine());
+        Process server = web;
+        new Thread(() => server.StandardOutput.ReadToEnd()) { IsBackground = true }.Start();
     }
 
     void StopWeb()

@@ -36,6 +36,9 @@ static class WebServices
         }
     }
 
+    /// <summary>
+    /// Answers the requests of one connection, which stays open between them as HTTP/1.1 has it.
+    /// </summary>
     static void Serve(TcpClient client)
     {
         using (client)
@@ -43,33 +46,38 @@ static class WebServices
         {
             try
             {
-                string[] requestLine = ReadLine(stream).Split(' ');
-                Dictionary<string, string> headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
                 for (string line = ReadLine(stream); line != ""; line = ReadLine(stream))
-                    headers[line.Substring(0, line.IndexOf(':'))] = line.Substring(line.IndexOf(':') + 1).Trim();
-                if (headers.ContainsKey("Expect"))
-                    Write(stream, Encoding.ASCII.GetBytes("HTTP/1.1 100 Continue\r\n\r\n"));
-                byte[] body = new byte[headers.ContainsKey("Content-Length") ? int.Parse(headers["Content-Length"]) : 0];
-                for (int read = 0; read < body.Length; )
-                    read += stream.Read(body, read, body.Length - read);
-
-                Uri uri = new Uri(requestLine[1]);
-                Console.WriteLine(requestLine[0] + " " + uri);
-                if (requestLine[0] == "POST" && uri.AbsolutePath == "/onca/soap")
-                    Respond(stream, "200 OK", "text/xml; charset=utf-8", Soap(body, uri));
-                else if (uri.AbsolutePath.StartsWith("/images/"))
-                    Respond(stream, "200 OK", "image/png", Cover(Path.GetFileNameWithoutExtension(uri.AbsolutePath)));
-                else if (uri.Host == "albumbrowser.example" && uri.AbsolutePath == "/index.html")
-                    Respond(stream, "200 OK", "text/html", Encoding.UTF8.GetBytes("<html><body><h1>iTunes Album Browser for Windows [" +
-                        catalogue.DocumentElement.GetAttribute("version") + "]</h1></body></html>"));
-                else
-                    Respond(stream, "404 Not Found", "text/html", Encoding.UTF8.GetBytes("<html><body>HTTP 404 Not Found</body></html>"));
+                    Answer(stream, line.Split(' '));
             }
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
             }
         }
+    }
+
+    static void Answer(Stream stream, string[] requestLine)
+    {
+        Dictionary<string, string> headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        for (string line = ReadLine(stream); line != ""; line = ReadLine(stream))
+            headers[line.Substring(0, line.IndexOf(':'))] = line.Substring(line.IndexOf(':') + 1).Trim();
+        if (headers.ContainsKey("Expect"))
+            Write(stream, Encoding.ASCII.GetBytes("HTTP/1.1 100 Continue\r\n\r\n"));
+        byte[] body = new byte[headers.ContainsKey("Content-Length") ? int.Parse(headers["Content-Length"]) : 0];
+        for (int read = 0; read < body.Length; )
+            read += stream.Read(body, read, body.Length - read);
+
+        Uri uri = new Uri(requestLine[1]);
+        Console.WriteLine(requestLine[0] + " " + uri);
+        if (requestLine[0] == "POST" && uri.AbsolutePath == "/onca/soap")
+            Respond(stream, "200 OK", "text/xml; charset=utf-8", Soap(body, uri));
+        else if (uri.AbsolutePath.StartsWith("/images/"))
+            Respond(stream, "200 OK", "image/png", Cover(Path.GetFileNameWithoutExtension(uri.AbsolutePath)));
+        else if (uri.Host == "albumbrowser.example" && uri.AbsolutePath == "/index.html")
+            Respond(stream, "200 OK", "text/html", Encoding.UTF8.GetBytes("<html><body><h1>iTunes Album Browser for Windows [" +
+                catalogue.DocumentElement.GetAttribute("version") + "]</h1></body></html>"));
+        else
+            Respond(stream, "404 Not Found", "text/html", Encoding.UTF8.GetBytes("<html><body>HTTP 404 Not Found</body></html>"));
     }
 
     static string ReadLine(Stream stream)
@@ -88,7 +96,7 @@ static class WebServices
 
     static void Respond(Stream stream, string status, string contentType, byte[] body)
     {
-        Write(stream, Encoding.ASCII.GetBytes("HTTP/1.1 " + status + "\r\nContent-Type: " + contentType + "\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n"));
+        Write(stream, Encoding.ASCII.GetBytes("HTTP/1.1 " + status + "\r\nContent-Type: " + contentType + "\r\nContent-Length: " + body.Length + "\r\n\r\n"));
         Write(stream, body);
     }
 
