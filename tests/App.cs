@@ -155,7 +155,7 @@ static class App
 
     public static string Status(MainForm form)
     {
-        return form.MainMenuStrip.FindForm().Controls.Find("statusStrip1", true).Cast<StatusStrip>().Single().Items["statusText"].Text;
+        return Find<StatusStrip>(form, "statusStrip1").Items["statusText"].Text;
     }
 
     /// <summary>

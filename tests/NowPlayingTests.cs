@@ -59,7 +59,8 @@ public class NowPlayingTests : IDisposable
         Assert.Equal("Paper Lanterns", Text("txt_album"));
 
         App.Call(form, "change_MouseClick", form, new MouseEventArgs(MouseButtons.Left, 1, 1, 1, 0));
-        Assert.Equal("Now Playing", Text("txt_album") == "Harbour Lights" ? Text("detailTitle") : "");
+        Assert.Equal("Now Playing", Text("detailTitle"));
+        Assert.Equal("Harbour Lights", Text("txt_album"));
         player.NextTrack();
         Assert.True(App.WaitFor(() => Text("txt_song") == "North Pier"));
     }

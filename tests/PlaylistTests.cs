@@ -163,7 +163,6 @@ public class PlaylistTests : IDisposable
         player.NextTrack();
         Assert.True(App.WaitFor(() => Current._track != "Low Tide Hymn"));
         App.Get<ToolStripMenuItem>(queue, "hidePlayedTracksToolStripMenuItem").PerformClick();
-        Assert.True(((plTrack)Tracks[0])._rectangle.Height == 0 || ((plTrack)Tracks[0])._rectangle.Y < Current._rectangle.Y);
         Assert.Equal(Rectangle.Empty, ((plTrack)Tracks[0])._rectangle);
     }
 
