@@ -158,10 +158,6 @@ static class App
         return Find<StatusStrip>(form, "statusStrip1").Items["statusText"].Text;
     }
 
-    /// <summary>
-    /// Runs action; each modal window it opens (a message box or a dialog) is closed, unless handle
-    /// takes it (returns true) and closes it itself. Returns the window titles and texts seen.
-    /// </summary>
     /// <summary>Answers a message box with one of its buttons.</summary>
     public static bool Answer(Form dialog, string button)
     {
@@ -172,6 +168,10 @@ static class App
         return true;
     }
 
+    /// <summary>
+    /// Runs action; each modal window it opens (a message box or a dialog) is closed, unless handle
+    /// takes it (returns true) and closes it itself. Returns the window titles and texts seen.
+    /// </summary>
     public static List<string> Dialogs(Action action, Func<Form, bool> handle = null)
     {
         List<string> seen = new List<string>();

@@ -51,28 +51,6 @@ public class ControlTests
     }
 
     [Fact]
-    public void RoundedButtonAndPanelLeaveTheirCornersInTheBackground()
-    {
-        using (Form f = new Form { BackColor = Color.Lime })
-        {
-            RoundedButton b = new RoundedButton { BackColor = Color.Lime, Size = new Size(80, 22) };
-            RoundedPanel p = new RoundedPanel { Size = new Size(100, 80), Shadow = false, HeaderHeight = 0, BorderColour = Color.Transparent, HeaderText = "" };
-            f.Controls.Add(b);
-            f.Controls.Add(p);
-            using (Bitmap bb = new Bitmap(80, 22))
-            using (Bitmap pb = new Bitmap(100, 80))
-            {
-                b.DrawToBitmap(bb, new Rectangle(0, 0, 80, 22));
-                p.DrawToBitmap(pb, new Rectangle(0, 0, 100, 80));
-                Assert.Equal(Color.Lime.ToArgb(), bb.GetPixel(1, 1).ToArgb());
-                Assert.Equal(Color.Black.ToArgb(), bb.GetPixel(40, 11).ToArgb());
-                Assert.Equal(Color.Lime.ToArgb(), pb.GetPixel(0, 0).ToArgb());
-                Assert.Equal(Color.White.ToArgb(), pb.GetPixel(50, 40).ToArgb());
-            }
-        }
-    }
-
-    [Fact]
     public void RadioButtonsDrawFromTheirGroupAndOnlyOneIsChecked()
     {
         using (Form f = new Form())

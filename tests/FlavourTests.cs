@@ -179,27 +179,22 @@ public class FlavourTests : IDisposable
     }
 
     [Fact]
-    public void ResettingAPropertyAndThenTheScreenSavesBackToTheDefaults()
+    public void ResettingAPropertyFromTheGridsMenuSavesItBackToItsDefault()
     {
-        SaveTheme("Mine", "btnOk", "Text", "Okay", "btnOk", "BackColor", "Black", "lblTitle", "Text", "Heading");
+        SaveTheme("Mine", "btnOk", "Text", "Okay", "btnOk", "BackColor", "Black");
         Flavour.SetFlavour("Mine");
         ThemedForm f = new ThemedForm();
         PropertyForm pf = OpenEditor(f);
         f.btnOk.PerformClick();
         Select(pf, "Text");
-        pf.miResetOne.PerformClick();
+        pf.PGrid().ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == "Reset").PerformClick();
         Assert.Equal("OK", f.btnOk.Text);
         Assert.Equal(Color.Black.ToArgb(), f.btnOk.BackColor.ToArgb());
-
-        pf.miOK.PerformClick();
-        Assert.Equal("Title", f.lblTitle.Text);
-        Assert.NotEqual(Color.Black.ToArgb(), f.btnOk.BackColor.ToArgb());
 
         pf.miSave.PerformClick();
         string xml = File.ReadAllText(ThemeFile("Mine"));
         Assert.DoesNotContain("Okay", xml);
-        Assert.DoesNotContain("Heading", xml);
-        Assert.DoesNotContain("Black", xml);
+        Assert.Contains("Black", xml);
         f.Close();
     }
 

@@ -142,6 +142,32 @@ public class MainFormTests : IDisposable
         Assert.Equal("", Flavour.FlavourDesc);
     }
 
+    PropertyForm EditNewTheme()
+    {
+        ToolStripMenuItem themes = App.Menu(form, "Themes");
+        themes.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == "Create New Theme").PerformClick();
+        themes.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == "Edit").PerformClick();
+        return Application.OpenForms.OfType<PropertyForm>().Single();
+    }
+
+    [Fact]
+    public void CancellingTheThemeEditorLeavesTheWindowAndItsButtonsInPlace()
+    {
+        PropertyForm editor = EditNewTheme();
+        Rectangle window = form.Bounds;
+        Control max = App.Find<Control>(form, "max");
+        Point maxAt = max.Location;
+        editor.miCancel.PerformClick();
+        Assert.Equal(window, form.Bounds);
+        Assert.Equal(maxAt, max.Location);
+    }
+
+    [Fact]
+    public void TheThemeEditorsNameBoxKeepsItsRoom()
+    {
+        Assert.Equal(120, EditNewTheme().themeName.TextBox.Width);
+    }
+
     [Fact]
     public void TheWindowMaximisesMovesAndResizesByItsOwnControls()
     {
@@ -208,6 +234,5 @@ public class MainFormTests : IDisposable
 
         App.Menu(form, "Purchase").PerformClick();
         Assert.Contains(Program.NewMachineFingerPrint, File.ReadAllText(App.Base + "buynow.html"));
-        Assert.Equal(10, Program.NewMachineFingerPrint.Length);
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -135,8 +136,12 @@ public class NowPlayingTests : IDisposable
         Assert.True(File.Exists(App.Base + "Catalog/np.css"));
         Assert.True(File.Exists(App.Base + "Catalog/frames.htm"));
 
+        Cursor.Position = new Point(300, 300);
         form.PopAlbumFromHtml("Ruby Anselm", "Late Night Sessions Vol. 2");
-        Assert.Contains("Blue Hour", Application.OpenForms.OfType<AlbumDetail>().Single().Controls.Find("trackPanel", true)[0].Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>()).Select(c => c.Text));
+        AlbumDetail detail = Application.OpenForms.OfType<AlbumDetail>().Single();
+        Assert.Contains("Blue Hour", detail.Controls.Find("trackPanel", true)[0].Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>()).Select(c => c.Text));
+        App.Call(detail, "genericMouseLeave", detail, EventArgs.Empty);
+        Assert.False(detail.IsDisposed);
 
         App.Find<Button>(form, "exitFS").PerformClick();
         Assert.False(form.Controls.Find("pFS", true)[0].Visible);

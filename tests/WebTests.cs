@@ -120,6 +120,10 @@ public class WebTests : IDisposable
         Assert.Contains("Paper Lanterns", details);
         Assert.Contains("Folk for rainy days", details);
         Assert.True(App.Find<WebBrowser>(form, "albumPage").Visible);
+        CustomControlLibrary.iTunesRadioButton reviews = App.Find<CustomControlLibrary.iTunesRadioButton>(form, "npReviews");
+        Assert.True(App.WaitFor(() => reviews.Enabled));
+        reviews.Checked = true;
+        Assert.True(App.Find<WebBrowser>(form, "reviewText").Visible);
         Registry.SetValue(App.Key, "Lyrics", "false");
     }
 

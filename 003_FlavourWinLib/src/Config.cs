@@ -122,6 +122,8 @@ namespace FlavourWinLib
         int sps_i;
 
         Hashtable cMenus;
+        // Each editable control's bounds when editing began, so Cancel can put them back.
+        Hashtable editBounds = new Hashtable();
         public Form TargetForm;
 
         PropertyGrid p;
@@ -1034,6 +1036,16 @@ namespace FlavourWinLib
             // Raised last, after the editor is set up and active.
             if (this.h != null)
                 this.h(this, new EventArgs());
+
+            editBounds.Clear();
+            foreach (DictionaryEntry z in ScreenControls)
+            {
+                if (z.Value is PropertiesControl)
+                {
+                    Control c = ((PropertiesControl)z.Value).MasterControl;
+                    editBounds[c] = c.Bounds;
+                }
+            }
         }
 
         /// <summary>
@@ -1376,8 +1388,9 @@ namespace FlavourWinLib
         }
 
         /// <summary>
-        /// Reverts everything to defaults, then reloads the saved theme. active is cleared before
-        /// Close, so propertyGridClosed does not save.
+        /// Reverts everything to defaults, then reloads the saved theme and puts every control
+        /// back where it sat when editing began, parents before children so anchoring cannot move
+        /// them again. active is cleared before Close, so propertyGridClosed does not save.
         /// </summary>
         private void miCancel_Click(object sender, EventArgs e)
         {
@@ -1388,9 +1401,17 @@ namespace FlavourWinLib
                 pb.ResetAll();
             }
             this.SetLabels();
+            this.restoreBounds(TargetForm);
             this.active = 0;
             pf.Close();
 
+        }
+        private void restoreBounds(Control c)
+        {
+            if (editBounds.Contains(c))
+                c.Bounds = (Rectangle)editBounds[c];
+            foreach (Control child in c.Controls)
+                restoreBounds(child);
         }
         /// <summary>
         /// Swaps TabIndex with the previous sibling through the property wrappers so the change is

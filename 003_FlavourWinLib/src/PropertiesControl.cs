@@ -242,7 +242,7 @@ namespace FlavourWinLib
                     if (configRow.Image == "1")
                     {
                         // The file name must match the one CacheImage writes. For example, key
-                        // "btnOk" gives Themes\<flavour>\btnOk.png under the application folder.
+                        // "btnOk" gives Themes/<flavour>/btnOk.png under the application folder.
                         String FavDir = String.Format(@"{0}Themes/{1}", AppDomain.CurrentDomain.BaseDirectory, Flavour.FlavourDesc);
                         String bgPath = String.Format(@"{0}/{1}.png", FavDir, cKey);
                         if (File.Exists(bgPath))

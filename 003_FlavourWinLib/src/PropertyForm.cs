@@ -59,6 +59,9 @@ namespace FlavourWinLib
 		{
 			InitializeComponent();
 			themeName.Text = Flavour.FlavourDesc;
+			// Mono sizes a tool strip text box by its text, so an empty box shrinks to nothing and
+			// takes no typing; the box keeps its designed width as it does on Windows.
+			themeName.TextBox.MinimumSize = themeName.TextBox.MaximumSize = new Size(120, 0);
 		}
 		
 		public System.Windows.Forms.PropertyGrid PGrid() { 
@@ -352,6 +355,7 @@ namespace FlavourWinLib
             this.miLeft.Name = "miLeft";
             this.miLeft.Size = new System.Drawing.Size(23, 22);
             this.miLeft.Text = "Align Left";
+            this.miLeft.Visible = false;
             this.miLeft.Click += new System.EventHandler(this.tLeft_Click);
             // 
             // miTop
@@ -362,12 +366,14 @@ namespace FlavourWinLib
             this.miTop.Name = "miTop";
             this.miTop.Size = new System.Drawing.Size(23, 22);
             this.miTop.Text = "Align Top";
+            this.miTop.Visible = false;
             this.miTop.Click += new System.EventHandler(this.tTop_Click);
             // 
             // toolStripSeparator2
             // 
             this.toolStripSeparator2.Name = "toolStripSeparator2";
             this.toolStripSeparator2.Size = new System.Drawing.Size(6, 25);
+            this.toolStripSeparator2.Visible = false;
             // 
             // miUp
             // 
@@ -406,6 +412,7 @@ namespace FlavourWinLib
             this.miReset.Name = "miReset";
             this.miReset.Size = new System.Drawing.Size(32, 22);
             this.miReset.Text = "Reset Properties";
+            this.miReset.Visible = false;
             // 
             // miResetOne
             // 
@@ -421,6 +428,7 @@ namespace FlavourWinLib
             this.miResetAll.Size = new System.Drawing.Size(202, 22);
             this.miResetAll.Text = "Reset All Properties";
             this.miResetAll.ToolTipText = "Reset all properties";
+            this.miResetAll.Visible = false;
             this.miResetAll.Click += new System.EventHandler(this.tResetAll_Click);
             // 
             // miResetScreen
@@ -431,6 +439,7 @@ namespace FlavourWinLib
             this.miResetScreen.Size = new System.Drawing.Size(202, 22);
             this.miResetScreen.Text = "Reset Screen";
             this.miResetScreen.ToolTipText = "Reset the whole screen";
+            this.miResetScreen.Visible = false;
             this.miResetScreen.Click += new System.EventHandler(this.tResetScreen_Click);
             // 
             // miOK

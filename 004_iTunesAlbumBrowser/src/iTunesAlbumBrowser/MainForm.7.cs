@@ -641,7 +641,10 @@ namespace iTunesAlbumBrowser
 				ac = new AlbumControl((Playlist)morePlaylists[key], 0);
 			}
 			if (ac != null) {
-				AlbumDetail detail = new AlbumDetail(ac, Cursor.Position);
+				// Opened 10 pixels up and left of the pointer, so it appears under it.
+				Point p = Cursor.Position;
+				p.Offset(-10, -10);
+				AlbumDetail detail = new AlbumDetail(ac, p);
 				detail.Show();
 				detail.Focus();
 			}

@@ -712,6 +712,8 @@ namespace iTunesAlbumBrowser
 
                 lastReview = t_reviews;
                 setReviewTextInNP(t_reviews);
+                reviewText.Visible = true;
+                npReviews.Enabled = true;
             }
 
             // Update the track count to the the total track - this is a one off request per album - in future it will use the
