@@ -115,6 +115,8 @@ public class WebTests : IDisposable
         string album = App.Base + "Albums/The Wandering Gulls - Harbour Lights.html";
         Assert.True(App.WaitFor(() => File.Exists(album) && File.Exists(review), 20000));
         Assert.Contains("Every song sounds like the sea", File.ReadAllText(review));
+        Assert.Contains("chapel &amp; boathouse", File.ReadAllText(review));
+        Assert.Contains("tea &amp; toast", File.ReadAllText(review));
         string details = File.ReadAllText(album);
         Assert.Contains("Fog Bell", details);
         Assert.Contains("Paper Lanterns", details);

@@ -216,7 +216,7 @@ namespace iTunesAlbumBrowser
                 {
                     try
                     {
-                        File.Create(file.Replace(".jpg", ".xxx"));
+                        File.Create(file.Replace(".jpg", ".xxx")).Close();
                     }
                     catch { }
                     return null;
@@ -425,7 +425,7 @@ namespace iTunesAlbumBrowser
                                             {
                                                 try
                                                 {
-                                                    reviewtext += "<b>" + htmlText(review.Source) + "</b><br>" + review.Content + "<br><br>";
+                                                    reviewtext += "<b>" + htmlText(review.Source) + "</b><br>" + htmlText(review.Content) + "<br><br>";
                                                 }
                                                 catch { ;}
                                             }
@@ -447,7 +447,7 @@ namespace iTunesAlbumBrowser
                                                         {
                                                             reviewtext += "<img src='astar.gif'>";
                                                         }
-                                                        reviewtext += " <b>" + htmlText(review.Summary) + "</b><br>" + review.Content + "<br><br>";
+                                                        reviewtext += " <b>" + htmlText(review.Summary) + "</b><br>" + htmlText(review.Content) + "<br><br>";
                                                     }
                                                     catch { ;}
                                                 }
@@ -541,11 +541,14 @@ namespace iTunesAlbumBrowser
 
         private  static Image GetImageFromURL(string url)
         {
-            WebClient wc = new WebClient();
-            Stream s = wc.OpenRead(url);
-            Bitmap bmp = new Bitmap(s);
-            s.Close();
-            return bmp;
+            // A bitmap read from a stream needs that stream for as long as it lives, so a copy is
+            // returned and the download is closed.
+            using (WebClient wc = new WebClient())
+            using (Stream s = wc.OpenRead(url))
+            using (Bitmap bmp = new Bitmap(s))
+            {
+                return new Bitmap(bmp);
+            }
         }
 
         public  Image[] GetCovers(string Artist, string Album)
@@ -616,6 +619,7 @@ namespace iTunesAlbumBrowser
                                     {
                                         foreach (AmazonWebService.Item Item in arrayOfItem)
                                         {
+                                            bmp = null;
                                             if (Item.LargeImage.URL != null)
                                             {
                                                 bmp = GetImageFromURL(Item.LargeImage.URL);

@@ -50,6 +50,7 @@ namespace iTunesAlbumBrowser
             // While screen configuration is active the shelf stays empty and nothing is laid out.
             if (screenConfig.isActive)
             {
+                this.pagedPanelInner.ResumeLayout();
                 return;
             }
             Program.DoDebug("SHOW PAGE from album " + startAlbum + " to album " + endAlbum + "on panel size " + this.pagedPanelInner.Size);
@@ -546,11 +547,14 @@ namespace iTunesAlbumBrowser
 
         private static Image GetImageFromURL(string url)
         {
-            WebClient wc = new WebClient();
-            Stream temps = wc.OpenRead(url);
-            Bitmap bitmap = new Bitmap(temps);
-            temps.Close();
-            return bitmap;
+            // A bitmap read from a stream needs that stream for as long as it lives, so a copy is
+            // returned and the download is closed.
+            using (WebClient wc = new WebClient())
+            using (Stream temps = wc.OpenRead(url))
+            using (Bitmap bitmap = new Bitmap(temps))
+            {
+                return new Bitmap(bitmap);
+            }
         }
 
         private void ac_DragEnter(object sender, DragEventArgs e)
