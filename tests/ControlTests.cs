@@ -50,6 +50,23 @@ public class ControlTests
         }
     }
 
+    class SizedRadioButton : iTunesRadioButton
+    {
+        public Size Default { get { return DefaultSize; } }
+    }
+
+    class SizedRoundedButton : RoundedButton
+    {
+        public Size Default { get { return DefaultSize; } }
+    }
+
+    [Fact]
+    public void ButtonsSizeToTheirTextBeforeTheyArePainted()
+    {
+        Assert.True(new SizedRadioButton { Text = "Album" }.Default.Width > 40);
+        Assert.True(new SizedRoundedButton { Text = "Album" }.Default.Width > 30);
+    }
+
     [Fact]
     public void RadioButtonsDrawFromTheirGroupAndOnlyOneIsChecked()
     {

@@ -44,6 +44,8 @@ namespace CustomControlLibrary
 			Brush b; 
 			Color foreCol = ForeColor; 
 			Color borderCol = Color.Gray; 
+			if (useFont != null)
+				useFont.Dispose();
 			
 			if (BeingPressed)
 			{
@@ -94,6 +96,7 @@ namespace CustomControlLibrary
 			{
 				g.DrawString(Text, useFont, fb, sr, frmt); 
 			}
+			frmt.Dispose();
 		}
 		
 		private void RoundedButton_MouseDown(object sender, MouseEventArgs mea)
@@ -112,11 +115,13 @@ namespace CustomControlLibrary
 		protected override Size DefaultSize
 		{
 			get {
-				Graphics g = CreateGraphics(); 
-				// useFont is set only by OnPaint, so this measures with whatever font was used in
-				// the last paint.
-				int w = (int)g.MeasureString(Text, useFont).Width; 
-				return new Size(w + 30, 22);
+				using (Graphics g = CreateGraphics())
+				{
+					// useFont is set only by OnPaint, so this measures with whatever font was used
+					// in the last paint, and with the control's Font before the first one.
+					int w = (int)g.MeasureString(Text, useFont ?? Font).Width; 
+					return new Size(w + 30, 22);
+				}
 			}
 		}
 
@@ -131,12 +136,14 @@ namespace CustomControlLibrary
 		{
 			focus = true; 
 			Refresh(); 
+			base.OnMouseEnter(ea);
 		}
 		
 		protected override void OnMouseLeave(EventArgs ea)
 		{
 			focus = false; 
 			Refresh(); 
+			base.OnMouseLeave(ea);
 		}
 
 		#region Designer

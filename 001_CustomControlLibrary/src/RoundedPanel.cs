@@ -112,6 +112,7 @@ namespace CustomControlLibrary
                     e.Graphics.DrawString(_ht,_hf,sb,6,6);
                 }
             }
+            base.OnPaint(e);
         }
 
         /// <summary>

@@ -103,7 +103,12 @@ namespace CustomControlLibrary
 			}
 
 			// Fonts are rebuilt on each paint so the bold and regular versions follow the current
-			// Font.
+			// Font; the previous pair is disposed first.
+			if (selectedFont != null)
+			{
+				selectedFont.Dispose();
+				unselectedFont.Dispose();
+			}
 			selectedFont = new Font(Font.FontFamily, Font.Size, FontStyle.Bold); 
 			unselectedFont = new Font(Font.FontFamily, Font.Size); 
 				
@@ -170,17 +175,21 @@ namespace CustomControlLibrary
 			{
 				gr.DrawString(Text, useFont, fb, sr, frmt); 
 			}
+			frmt.Dispose();
 		}
 		
 		// give some specific sizings for the panel insertion  
 		protected override Size DefaultSize
 		{
-			// DefaultSize reads selectedFont, which is set only once the button has painted; 40
-			// pixels cover the two end slices plus spacing.
+			// DefaultSize measures with selectedFont, which is set only once the button has
+			// painted, and with the control's Font before that; 40 pixels cover the two end slices
+			// plus spacing.
 			get {
-				Graphics g = CreateGraphics(); 
-				int w = (int)g.MeasureString(Text, selectedFont).Width; 
-				return new Size(w + 40, 22);
+				using (Graphics g = CreateGraphics())
+				{
+					int w = (int)g.MeasureString(Text, selectedFont ?? Font).Width; 
+					return new Size(w + 40, 22);
+				}
 			}
 		}
 		
@@ -226,12 +235,14 @@ namespace CustomControlLibrary
 		{
 			focus = true; 
 			Refresh(); 
+			base.OnMouseEnter(ea);
 		}
 		
 		protected override void OnMouseLeave(EventArgs ea)
 		{
 			focus = false; 
 			Refresh(); 
+			base.OnMouseLeave(ea);
 		}
 		
 	}
