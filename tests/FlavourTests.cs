@@ -19,7 +19,8 @@ public class FlavourTests : IDisposable
         public Label lblTitle = new Label { Name = "lblTitle", Text = "Title", Location = new Point(10, 50), TabIndex = 1 };
         public Config config;
 
-        public ThemedForm()
+        /// <summary>build adds to the form before the editor's Config reads it.</summary>
+        public ThemedForm(Action<ThemedForm> build = null)
         {
             Name = "TestForm";
             ClientSize = new Size(300, 200);
@@ -27,8 +28,36 @@ public class FlavourTests : IDisposable
             FlavourPropertiesExtender ext = new FlavourPropertiesExtender(components);
             Controls.Add(btnOk);
             Controls.Add(lblTitle);
+            if (build != null)
+                build(this);
             config = new Config(this, ext);
         }
+    }
+
+    /// <summary>A main menu, a context menu, a list view column and a data grid column.</summary>
+    static void MenusAndColumns(ThemedForm f)
+    {
+        f.Menu = new MainMenu(new[] { new MenuItem("File") });
+        f.ContextMenu = new ContextMenu(new[] { new MenuItem("Copy") });
+        ListView albums = new ListView { Name = "lvAlbums", View = View.Details, Location = new Point(10, 80), TabIndex = 2 };
+        albums.Columns.Add("Artist", 80);
+        DataGrid tracks = new DataGrid { Name = "dgTracks", Location = new Point(10, 130), TabIndex = 3 };
+        DataGridTableStyle style = new DataGridTableStyle();
+        style.GridColumnStyles.Add(new DataGridTextBoxColumn { MappingName = "Track", HeaderText = "Track", Width = 60 });
+        tracks.TableStyles.Add(style);
+        f.Controls.Add(albums);
+        f.Controls.Add(tracks);
+    }
+
+    static TreeNode Node(TreeNodeCollection nodes, string key)
+    {
+        foreach (TreeNode n in nodes)
+        {
+            TreeNode found = (string)n.Tag == key ? n : Node(n.Nodes, key);
+            if (found != null)
+                return found;
+        }
+        return null;
     }
 
     public FlavourTests()
@@ -154,27 +183,98 @@ public class FlavourTests : IDisposable
     }
 
     [Fact]
+    public void MovingAControlDownTheTreeReordersItAndKeepsTheMenus()
+    {
+        Flavour.SetFlavour("Mine");
+        ThemedForm f = new ThemedForm(MenusAndColumns);
+        PropertyForm pf = OpenEditor(f);
+        TreeNode root = pf.tvControls.Nodes[0];
+        pf.tvControls.SelectedNode = Node(root.Nodes, "btnOk");
+        pf.miDown.PerformClick();
+        Assert.Equal(1, f.btnOk.TabIndex);
+        Assert.Equal(new[] { "Main Menu", "lblTitle", "btnOk", "lvAlbums", "dgTracks", "Context Menu" }, root.Nodes.Cast<TreeNode>().Select(n => (string)n.Tag));
+        f.Close();
+    }
+
+    [Fact]
+    public void ClearingAPropertyEmptiesItForEveryKindOfItem()
+    {
+        Flavour.SetFlavour("Mine");
+        ThemedForm f = new ThemedForm(MenusAndColumns);
+        f.config.AddDynamicLabel("lblCount", "%1 albums");
+        f.btnOk.BackgroundImage = new Bitmap(8, 8);
+        PropertyForm pf = OpenEditor(f);
+        foreach (string[] item in new[] { new[] { "btnOk", "BackgroundImage" }, new[] { "mnuFile", "Text" }, new[] { "colArtist", "Heading" }, new[] { "colTrack", "Heading" }, new[] { "Extra Labels", "lblCount" } })
+        {
+            pf.tvControls.SelectedNode = Node(pf.tvControls.Nodes, item[0]);
+            Select(pf, item[1]);
+            typeof(Config).GetMethod("pf_ClearProperty", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f.config, new object[] { pf, EventArgs.Empty });
+        }
+        Assert.Null(f.btnOk.BackgroundImage);
+        Assert.Equal("", f.Menu.MenuItems[0].Text);
+        Assert.Equal("", ((ListView)f.Controls["lvAlbums"]).Columns[0].Text);
+        Assert.Equal("", ((DataGrid)f.Controls["dgTracks"]).TableStyles[0].GridColumnStyles[0].HeaderText);
+        Assert.Equal("", f.config.GetDynamicLabel("lblCount"));
+        f.Close();
+    }
+
+    [Fact]
+    public void TheEditorOpensOnceAndAlsoOnAFormWithoutAName()
+    {
+        Flavour.SetFlavour("Mine");
+        ThemedForm f = new ThemedForm(x => x.Name = "");
+        OpenEditor(f);
+        typeof(Config).GetMethod("HotKeys", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f.config, new object[] { f, new KeyEventArgs(Keys.F12 | Keys.Control) });
+        Assert.Single(Application.OpenForms.OfType<PropertyForm>());
+        f.Close();
+    }
+
+    [Fact]
+    public void AnOldFlavoursFolderBecomesTheThemesFolderOnce()
+    {
+        string flavours = AppDomain.CurrentDomain.BaseDirectory + "Flavours";
+        Directory.Delete(Themes, true);
+        Directory.CreateDirectory(Path.Combine(flavours, "Old"));
+        File.WriteAllText(Path.Combine(flavours, "Old", "btnOk.img"), "");
+        Flavour.SetFlavour("");
+        Assert.True(File.Exists(Path.Combine(Themes, "Old", "btnOk.png")));
+
+        Directory.CreateDirectory(Path.Combine(flavours, "Older"));
+        Flavour.SwitchFlavour("Old");
+        Assert.Equal("Old", Flavour.FlavourDesc);
+        Directory.Delete(flavours, true);
+    }
+
+    [Fact]
     public void DraggingTheOverlayMovesTheControlAndTheMoveIsSaved()
     {
         Flavour.SetFlavour("Mine");
         ThemedForm f = new ThemedForm();
         PropertyForm pf = OpenEditor(f);
         f.btnOk.PerformClick();
-        ResizeControl rc = f.Controls.OfType<ResizeControl>().Single();
-        rc.Refresh();
-        Action<string> mouse = name => typeof(ResizeControl).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance)
-            .Invoke(rc, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0) });
         Point start = f.PointToScreen(new Point(30, 20));
-        Cursor.Position = start;
-        mouse("OnMouseMove");
-        mouse("OnMouseDown");
-        Cursor.Position = new Point(start.X + 20, start.Y + 15);
-        mouse("OnMouseMove");
-        mouse("OnMouseUp");
+        Action<ResizeControl> drag = rc =>
+        {
+            Action<string> mouse = name => typeof(ResizeControl).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(rc, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0) });
+            rc.Refresh();
+            Cursor.Position = start;
+            mouse("OnMouseMove");
+            mouse("OnMouseDown");
+            Cursor.Position = new Point(start.X + 20, start.Y + 15);
+            mouse("OnMouseMove");
+            mouse("OnMouseUp");
+        };
+        drag(f.Controls.OfType<ResizeControl>().Single());
         Assert.Equal(new Point(30, 25), f.btnOk.Location);
 
         pf.miSave.PerformClick();
         Assert.Contains("<Value>30,25</Value>", File.ReadAllText(ThemeFile("Mine")));
+
+        ResizeControl bare = new ResizeControl(f.lblTitle);
+        f.Controls.Add(bare);
+        drag(bare);
+        Assert.Equal(new Point(30, 65), f.lblTitle.Location);
         f.Close();
     }
 

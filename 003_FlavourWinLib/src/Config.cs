@@ -509,10 +509,11 @@ namespace FlavourWinLib
                     FlavourConfigData xmlData = csHelper.Normalize(configSettings);
                     ShowData(xmlData, "On Saving Data (DB)");
                     Directory.CreateDirectory(xmlDir);
-                    StreamWriter myWriter = new StreamWriter(xmlFile);
-                    xmlData.WriteXml(myWriter);
-                    myWriter.Flush();
-                    myWriter.Close();
+                    using (StreamWriter myWriter = new StreamWriter(xmlFile))
+                    {
+                        xmlData.WriteXml(myWriter);
+                        myWriter.Flush();
+                    }
                     configSettings.AcceptChanges();
                     xmlData.AcceptChanges();
                 }
@@ -648,7 +649,7 @@ namespace FlavourWinLib
                 if (doSynchTree)
                 {
                     // The array is sized to rcs.Count, but only keys found in ScreenControls are
-                    // filled in. Any slots left over stay null.
+                    // filled in; it is then cut to those, as the grid takes no null object.
                     this.pbs = new PropertyBag[rcs.Count];
                     this.sps_i = 0;
                     foreach (DictionaryEntry z in rcs)
@@ -664,6 +665,7 @@ namespace FlavourWinLib
                         }
 
                     }
+                    Array.Resize(ref this.pbs, this.sps_i);
                     p.SelectedObjects = (object[])pbs;
                     // AfterSelect is detached while the node is selected in code, so selecting it
                     // does not call back into doConfig.
@@ -706,7 +708,7 @@ namespace FlavourWinLib
             {
                 Control c = (Control)sender;
                 Console.WriteLine("Arm:" + c.Name);
-                c.Parent.CreateGraphics();
+                c.Parent.CreateGraphics().Dispose();
                 Point cp = c.Parent.PointToScreen(c.Location);
                 Size s = c.Size;
                 Rectangle rec = new Rectangle(cp.X - 3, cp.Y - 3, s.Width + 6, s.Height + 6);
@@ -937,16 +939,23 @@ namespace FlavourWinLib
                     Hashtable ht = new Hashtable();
                     foreach (TreeNode tne in father.Nodes)
                     {
-                        // Sibling keys must be unique, because a duplicate key makes Hashtable.Add
-                        // throw.
-                        ht.Add(tne.Tag.ToString(), tne);
+                        string tag = tne.Tag.ToString();
+                        // Menus and extra labels are not child controls, and several context menus
+                        // share one key, so they go into the sort as nodes of their own. Control
+                        // keys must be unique, because a duplicate key makes Hashtable.Add throw.
+                        if (tag == _MAINMENU || tag == _CONTEXTMENU || tag == _DYNAMICLABELS)
+                            reTree.AddChild(new treeNode(tag, tne));
+                        else
+                            ht.Add(tag, tne);
 
                     }
                     father.Nodes.Clear();
                     foreach (object o2 in reTree.SortedChildren())
                     {
                         treeNode tne = (treeNode)o2;
-                        if (ht.Contains(tne.Key))
+                        if (tne.ScreenItem is TreeNode)
+                            father.Nodes.Add((TreeNode)tne.ScreenItem);
+                        else if (ht.Contains(tne.Key))
                         {
                             TreeNode ttt = (TreeNode)ht[tne.Key];
                             father.Nodes.Add(ttt);
@@ -976,8 +985,8 @@ namespace FlavourWinLib
         void HotKeys(object sender, KeyEventArgs e)
         {
             // Ctrl+F12 opens the editor, but only when a theme is active, because settings are
-            // stored per theme.
-            if (e.KeyCode == Keys.F12 && e.Control == true && Flavour.FlavourDesc != "")
+            // stored per theme, and only once.
+            if (e.KeyCode == Keys.F12 && e.Control == true && Flavour.FlavourDesc != "" && active == 0)
             {
                 this.EnterConfigMode();
             }

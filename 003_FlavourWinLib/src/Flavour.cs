@@ -52,8 +52,8 @@ namespace FlavourWinLib
 			string themeDir=string.Format("{0}Themes",AppDomain.CurrentDomain.BaseDirectory);
 			string flavourDir=string.Format("{0}Flavours",AppDomain.CurrentDomain.BaseDirectory);
 			// An older "Flavours" folder has its .img files renamed to .png and is moved to
-			// "Themes", so this runs only once.
-			if(Directory.Exists(flavourDir))
+			// "Themes", so this runs only once; where "Themes" is there already, it is left alone.
+			if(Directory.Exists(flavourDir) && !Directory.Exists(themeDir))
 			{
 				//This is mainly to make the solution work with binaries with older version
 				DirectoryInfo dir1=new DirectoryInfo(flavourDir);
@@ -89,17 +89,17 @@ namespace FlavourWinLib
 
 		public static void Rename(string oldName,string newName)
 		{
-			// Names in memory change before the folder move, so a failing MoveTo leaves them
-			// already showing newName.
-			if(FlavourDesc==oldName)
-				FlavourDesc=newName;
-			if(AllFlavours.Contains(oldName))
-				AllFlavours[AllFlavours.IndexOf(oldName)]=newName;
 			//Physically rename the directory
 			string oldDir=string.Format("{0}Themes\\{1}",AppDomain.CurrentDomain.BaseDirectory, oldName);
 			string newDir=string.Format("{0}Themes\\{1}",AppDomain.CurrentDomain.BaseDirectory, newName);
 			DirectoryInfo dir=new DirectoryInfo(oldDir);
 			dir.MoveTo(newDir);
+			// Names in memory change after the folder move, so a failing MoveTo leaves them on
+			// oldName.
+			if(FlavourDesc==oldName)
+				FlavourDesc=newName;
+			if(AllFlavours.Contains(oldName))
+				AllFlavours[AllFlavours.IndexOf(oldName)]=newName;
 		}
 
 	}

@@ -26,8 +26,8 @@ namespace FlavourWinLib {
 		public void AddDynamicLabel(string labelKey, string defaultText) {
 			if (!DynamicLabels.Contains(labelKey)) {
 				DynamicLabels.Add(labelKey, defaultText);
+				pbag.Properties.Add(new PropertySpec(labelKey, typeof(string), null, null, defaultText));
 			}
-			pbag.Properties.Add(new PropertySpec(labelKey, typeof(string), null, null, defaultText));
 		}
 
 		/// <summary>
@@ -107,7 +107,8 @@ namespace FlavourWinLib {
 				if (index >= 0) {
 					PropertySpec p = pbag.Properties[index];
 					SynchronizeRow();
-					SetValue(p.Name, null);
+					// Labels are text, cleared with "" because SetValue calls ToString on the value.
+					SetValue(p.Name, "");
 				}
 			} catch { };
 		}

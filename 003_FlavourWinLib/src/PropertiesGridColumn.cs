@@ -104,7 +104,8 @@ namespace FlavourWinLib
 				{
 					PropertySpec thisSpec = pbag.Properties[pos];
 					SynchronizeRow();
-					SetValue(thisSpec.Name, null);
+					// The heading is text, cleared with "" because SetValue calls ToString on it.
+					SetValue(thisSpec.Name, "");
 				}
 			}
 			catch

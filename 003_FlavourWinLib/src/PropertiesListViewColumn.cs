@@ -83,7 +83,8 @@ namespace FlavourWinLib
 				{
 					PropertySpec pro=pbag.Properties[i];
 					this.SynchronizeRow();
-					this.SetValue(pro.Name,null);
+					// The heading is text, cleared with "" because SetValue calls ToString on it.
+					this.SetValue(pro.Name,"");
 				}
 			}
 			catch

@@ -116,7 +116,9 @@ namespace FlavourWinLib
 				{
 					PropertySpec thisSpec = pbag.Properties[pos];
 					SynchronizeRow();
-					SetValue(thisSpec.Name, null);
+					// Text is cleared with "" because SetValue calls ToString on the value; Visible
+					// has no empty value, and the cast of null to bool fails into the catch.
+					SetValue(thisSpec.Name, thisSpec.TypeName.Contains("String") ? "" : null);
 				}
 			}
 			catch

@@ -179,13 +179,13 @@ namespace FlavourWinLib
 				{
 					case 0: 
 						newTopLeft = new Point(baseTopLeft.X + relDragX, baseTopLeft.Y + relDragY) ;
-						if (newTopLeft.X < 0) newTopLeft.X = 0 ; 
 						// Moving keeps the size, so the bottom and right edges are clamped by
 						// shifting the whole control back inside the parent. Top and left are
 						// checked last so they win when the control is larger than the parent.
 						if (newTopLeft.Y + BaseControl.Height > BaseControl.Parent.ClientRectangle.Height) newTopLeft.Y = BaseControl.Parent.ClientRectangle.Height - BaseControl.Height ; 
 						if (newTopLeft.Y < 0) newTopLeft.Y = 0 ;
 						if (newTopLeft.X + BaseControl.Width > BaseControl.Parent.ClientRectangle.Width) newTopLeft.X = BaseControl.Parent.ClientRectangle.Width - BaseControl.Width ; 
+						if (newTopLeft.X < 0) newTopLeft.X = 0 ; 
 						newBottomRight = new Point(newTopLeft.X + BaseControl.Width, newTopLeft.Y + BaseControl.Height) ;
 						break ; 
 					case 1:
@@ -258,13 +258,16 @@ namespace FlavourWinLib
 
 		protected override void OnMouseUp(MouseEventArgs e)
 		{
+			// Only the release that ends a drag compares corners; the others would compare
+			// those of the last drag again.
+			if (dragging == 0) return ;
 			dragging = 0 ; 
 			// Moved is raised only when the top-left changed; resized is raised when either corner
-			// changed, so a plain move raises both.
+			// changed, so a plain move raises both. Either is raised only when subscribed.
 			if (newTopLeft != baseTopLeft) 
-				controlMovedHandler.Invoke(BaseControl, new EventArgs()) ; 
+				controlMovedHandler?.Invoke(BaseControl, new EventArgs()) ; 
 			if ((newTopLeft != baseTopLeft) || (newBottomRight != baseBottomRight))
-				controlResizedHandler.Invoke(BaseControl, new EventArgs()) ; 
+				controlResizedHandler?.Invoke(BaseControl, new EventArgs()) ; 
 		}
 
 		#region ControlMovedEvent
