@@ -164,6 +164,17 @@ public class PlaylistTests : IDisposable
         Assert.True(App.WaitFor(() => Current._track != "Low Tide Hymn"));
         App.Get<ToolStripMenuItem>(queue, "hidePlayedTracksToolStripMenuItem").PerformClick();
         Assert.Equal(Rectangle.Empty, ((plTrack)Tracks[0])._rectangle);
+
+        queue.ClearPlaylist();
+        Queue("Paper Lanterns", true);
+        while (player.CurrentTrack != null)
+        {
+            string playing = player.CurrentTrack.Name;
+            player.PlayerPosition = player.CurrentTrack.Duration;
+            App.WaitFor(() => player.CurrentTrack == null || player.CurrentTrack.Name != playing);
+        }
+        App.Pump(300);
+        Assert.Null(App.Get<PictureBox>(queue, "pictureBox1").Image);
     }
 
     [Fact]
@@ -180,11 +191,24 @@ public class PlaylistTests : IDisposable
         Assert.Equal("Just One", Registry.GetValue(App.Key, "AutoQueue", ""));
 
         Queue("Paper Lanterns", true);
+        queue.Play();
+        Assert.Equal(ITPlayerState.ITPlayerStateStopped, player.PlayerState);
+        Assert.DoesNotContain(Tracks.Cast<plTrack>(), t => t._autoQueued);
+        player.PlayPause();
         player.PlayerPosition = player.CurrentTrack.Duration;
         App.WaitFor(() => Current._track != "Kite Weather");
         player.PlayerPosition = player.CurrentTrack.Duration;
         Assert.True(App.WaitFor(() => Tracks.Cast<plTrack>().Any(t => t._autoQueued)));
         Assert.Equal("Gull Song", Tracks.Cast<plTrack>().Last()._track);
+
+        player.CreatePlaylist("Nothing");
+        App.Call(queue, "getAQ");
+        autoQ.Text = "Nothing";
+        App.Call(queue, "autoQ_DropDownClosed", autoQ, EventArgs.Empty);
+        player.PlayerPosition = player.CurrentTrack.Duration;
+        Assert.True(App.WaitFor(() => Current._track == "Gull Song"));
+        App.Pump(300);
+        Assert.Equal(4, Tracks.Count);
     }
 
     [Fact]
@@ -195,6 +219,11 @@ public class PlaylistTests : IDisposable
         queue.SavePlaylist("Mix");
         queue.ClearPlaylist();
         queue.LoadPlaylist("Mix");
+        Assert.Equal(8, Tracks.Count);
+        string elsewhere = Path.Combine(Path.GetTempPath(), "Elsewhere.pls");
+        queue.SavePlaylist(elsewhere);
+        queue.ClearPlaylist();
+        queue.LoadPlaylist(elsewhere);
         Assert.Equal(8, Tracks.Count);
 
         App.Get<ToolStripMenuItem>(queue, "restoreLastPlaylistToolStripMenuItem").PerformClick();

@@ -377,7 +377,7 @@ namespace PlaylistLibrary {
         }
 
         /// <summary>
-        /// Names under playlistFolder are used as given; others become playlistFolder\name.pls. An
+        /// Full paths are used as given; other names become playlistFolder\name.pls. An
         /// empty queue writes nothing, so it never overwrites the last save. All errors are
         /// swallowed.
         /// </summary>
@@ -386,7 +386,7 @@ namespace PlaylistLibrary {
                 if (tracks.Count > 0) {
                     Cursor.Current = Cursors.WaitCursor;
                     string fname;
-                    if (name.StartsWith(playlistFolder)) {
+                    if (Path.IsPathRooted(name)) {
                         fname = name;
                     } else {
                         fname = playlistFolder + "\\" + name + ".pls";
@@ -408,7 +408,7 @@ namespace PlaylistLibrary {
                 currentTrack = (plTrack)tracks[0];
                 currentTrack._played = true;
                 setPlaylist();
-            } else if (aq != null) {
+            } else if (currentTrack == null && aq != null) {
                 AutoQueueNow();
             } else {
                 myItunes.PlayPause();
@@ -439,7 +439,7 @@ namespace PlaylistLibrary {
         public void LoadPlaylist(string name) {
             Cursor.Current = Cursors.WaitCursor;
             string fname;
-            if (name.StartsWith(playlistFolder)) {
+            if (Path.IsPathRooted(name)) {
                 fname = name;
             } else {
                 fname = playlistFolder + "\\" + name + ".pls";
@@ -822,6 +822,11 @@ namespace PlaylistLibrary {
                 }
             }
 
+            // Every track hidden leaves nothing to draw, as an empty queue does.
+            if (height == 0) {
+                queueImage = null;
+                return;
+            }
             int w = playlistPanel.Width;
             // When content is taller than the panel, 17 points are reserved for the vertical
             // scrollbar.
@@ -1396,13 +1401,12 @@ namespace PlaylistLibrary {
                         AddTrack2iTunes((plTrack)tracks[pos]);
                     } else if (pos == tracks.Count && aq != null) {
                         bool ok = true;
-                        // Retries until a track with a file location that is enabled is found; a
-                        // non-file track fails the cast and is swallowed by the catch. An
-                        // auto-queue playlist with no such track keeps this loop spinning on the
-                        // UI thread.
-                        while (ok) {
-                            Random rnd = new Random();
-                            int r = rnd.Next(aq.Tracks.Count) + 1;
+                        // Tries each track once, from a random one on, until one with a file
+                        // location that is enabled is found; a non-file track fails the cast and
+                        // is swallowed by the catch. A playlist with no such track queues nothing.
+                        int start = new Random().Next(aq.Tracks.Count);
+                        for (int n = 0; ok && n < aq.Tracks.Count; n++) {
+                            int r = (start + n) % aq.Tracks.Count + 1;
                             try {
                                 IITTrack trk = aq.Tracks[r];
                                 IITFileOrCDTrack fof = (IITFileOrCDTrack)trk;
