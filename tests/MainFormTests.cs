@@ -48,6 +48,20 @@ public class MainFormTests : IDisposable
     }
 
     [Fact]
+    public void TheLineScanOfTheLibraryReadsValuesInCharacterData()
+    {
+        string file = App.Base + "cdata.xml";
+        File.WriteAllText(file, "<plist><dict>\n<key>Tracks</key><dict>\n<key>118</key><dict>\n<key>Track ID</key><integer>118</integer>\n" +
+            "<key>Name</key><string>Hey Jude</string>\n<key>Artist</key><string><![CDATA[The Beatles]]></string>\n" +
+            "<key>Genre</key><string><![CDATA[Rock & Roll]]></string>\n<key>Location</key><string>file://localhost/C:/a.mp3</string>\n</dict>\n</dict>\n</dict></plist>");
+        LibraryParser parser = new LibraryParser(file);
+        parser.ParseLibrary2(1);
+        Track t = (Track)parser._tracks["118"];
+        Assert.Equal("The Beatles", t.Artist);
+        Assert.Equal("Rock & Roll", t.Genre);
+    }
+
+    [Fact]
     public void PagesTurnByButtonsKeysLinksAndTheWheel()
     {
         Assert.StartsWith("Page 1 of ", PageTitle);
@@ -121,6 +135,25 @@ public class MainFormTests : IDisposable
         Form detail = Application.OpenForms.OfType<AlbumDetail>().Single();
         Assert.Contains("Low Tide Hymn", Texts(detail));
         Assert.Contains("The Wandering Gulls", Texts(detail));
+    }
+
+    [Fact]
+    public void StarsInTheTrackListRateATrackAndLeavingTheListClosesIt()
+    {
+        AlbumControl roads = App.Albums(form).First(a => a.PlayList.Name == "Summer Roads: Indie Drive");
+        App.Call(roads, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, roads.Width / 2, roads.Width / 3, 0));
+        AlbumDetail detail = Application.OpenForms.OfType<AlbumDetail>().Single();
+        Control[] rows = App.Get<Panel>(detail, "trackPanel").Controls.Cast<Control>().ToArray();
+        Label stars = rows.SelectMany(r => r.Controls.OfType<Label>()).Single(l => l.Padding.Top == 2 && ((Track)l.Tag).Name == "Sparks & Embers");
+        App.Call(detail, "s_MouseClick", stars, new MouseEventArgs(MouseButtons.Left, 1, 1, 5, 0));
+        Assert.Equal(0, ((Track)stars.Tag).Rating);
+        App.Call(detail, "s_MouseClick", stars, new MouseEventArgs(MouseButtons.Left, 1, 16, 5, 0));
+        Assert.Equal(40, ((Track)stars.Tag).Rating);
+
+        Cursor.Position = new Point(detail.Right + 50, detail.Bottom + 50);
+        App.Call(detail, "genericMouseLeave", detail, EventArgs.Empty);
+        Assert.True(detail.IsDisposed);
+        Assert.All(rows, r => Assert.True(r.IsDisposed));
     }
 
     [Fact]

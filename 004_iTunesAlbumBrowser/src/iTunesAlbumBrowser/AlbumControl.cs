@@ -349,6 +349,7 @@ namespace iTunesAlbumBrowser
                         strFormat.LineAlignment = StringAlignment.Center;
                         g.DrawString(p.Name, font, brush, rec, strFormat);
                         brush.Dispose();
+                        font.Dispose();
                     }
                     else
                     {
@@ -378,8 +379,10 @@ namespace iTunesAlbumBrowser
                             strFormat.LineAlignment = StringAlignment.Center;
                             g.DrawString(p.Name, titleFont, titleBrush, bothRec, strFormat);
                             titleBrush.Dispose();
+                            titleFont.Dispose();
                         }
                         artistBrush.Dispose();
+                        artistFont.Dispose();
                     }
                     if (asize != AlbumControlSize.Minimal)
                     {
@@ -581,6 +584,7 @@ namespace iTunesAlbumBrowser
                         {
                             g.DrawString(p.Artist, font, b, ra, strFormat);
                         }
+                        font.Dispose();
 
                         strFormat.LineAlignment = StringAlignment.Near;
                         family = TitleFont.FontFamily;
@@ -589,6 +593,7 @@ namespace iTunesAlbumBrowser
                         {
                             g.DrawString(p.Name, font, b, rt, strFormat);
                         }
+                        font.Dispose();
                     }
                     else
                     {
@@ -600,6 +605,7 @@ namespace iTunesAlbumBrowser
                         {
                             g.DrawString(p.Name, font, b, cover, strFormat);
                         }
+                        font.Dispose();
                     }
                 }
 
@@ -611,12 +617,16 @@ namespace iTunesAlbumBrowser
                     sf.Alignment = StringAlignment.Center;
                     sf.LineAlignment = StringAlignment.Far;
                     using (Brush b = new SolidBrush(Color.Gray))
+                    using (Font searching = new Font(useFontFamily, 8))
                     {
-                        g.DrawString("Searching for Cover ...", new Font(useFontFamily, 8), b, cover, sf);
+                        g.DrawString("Searching for Cover ...", searching, b, cover, sf);
                     }
                 }
 
-                g.DrawRectangle(new Pen(CoverBorderColor), cover);
+                using (Pen border = new Pen(CoverBorderColor))
+                {
+                    g.DrawRectangle(border, cover);
+                }
 
                 DataRowCollection fr = Program.AB._favourites._Favourites.Rows;
                 // DataRowCollection.Contains with key values needs the favourites table to have a
@@ -662,7 +672,7 @@ namespace iTunesAlbumBrowser
                 alpha = (count * 255) / p.TrackCount;
             }
             Color onStarCol = Color.FromArgb(alpha, star_col);
-            Font starFont = new Font(FontFamily.GenericMonospace, 14.25f, FontStyle.Bold, GraphicsUnit.Point);
+            using (Font starFont = new Font(FontFamily.GenericMonospace, 14.25f, FontStyle.Bold, GraphicsUnit.Point))
             using (Brush brush = new SolidBrush(onStarCol))
             {
                 int i;
@@ -708,8 +718,10 @@ namespace iTunesAlbumBrowser
             while (wd > width && size > 10)
             {
                 size -= 1;
-                Font font = new Font(family, size);
-                wd = g.MeasureString(txt, font).Width;
+                using (Font font = new Font(family, size))
+                {
+                    wd = g.MeasureString(txt, font).Width;
+                }
             }
             return size;
         }

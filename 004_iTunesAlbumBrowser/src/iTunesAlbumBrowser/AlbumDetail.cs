@@ -383,7 +383,7 @@ namespace iTunesAlbumBrowser
             Graphics g = pea.Graphics;
 
             // Draw a star marker
-            Font starFont = new Font("Courier New", 11);
+            using (Font starFont = new Font("Courier New", 11))
             using (SolidBrush sb = new SolidBrush(Color.FromArgb(150, Color.Gray)))
             {
                 // Five faint dots mark the empty star slots beneath the star label, at the same x
@@ -454,8 +454,8 @@ namespace iTunesAlbumBrowser
                 // Ratings use a 0–100 scale with 20 per star, so 2 stars become 40.
                 int newStars = (int)((double)stars * (double)20);
                 // Clicking the current rating again drops it by half a star, so 40 becomes 30,
-                // shown as "*½".
-                if (iiTrack.Rating == newStars)
+                // shown as "*½"; an unrated track clicked left of the first star stays unrated.
+                if (iiTrack.Rating == newStars && newStars > 0)
                 {
                     newStars -= 10;
                 }
@@ -547,7 +547,9 @@ namespace iTunesAlbumBrowser
             Control c = (Control)sender;
             if (!r.Contains(Cursor.Position))
             {
-                trackPanel.Controls.Clear();
+                // Disposing each row also takes it out of the panel, and its labels with it.
+                while (trackPanel.Controls.Count > 0)
+                    trackPanel.Controls[0].Dispose();
                 this.Close();
                 this.Dispose();
             }

@@ -233,16 +233,14 @@ namespace iTunesAlbumBrowser
                 }
                 if (File.Exists(newFile))
                 {
-                    StreamReader sr = new StreamReader(newFile);
-                    _favourites.ReadXml(sr);
-                    sr.Close();
+                    using (StreamReader sr = new StreamReader(newFile))
+                        _favourites.ReadXml(sr);
                 }
                 String trackCountsFile = String.Format("{0}\\TrackCounts.xml", programPath);
                 if (File.Exists(trackCountsFile))
                 {
-                    StreamReader sr = new StreamReader(trackCountsFile);
-                    _trackCounts.ReadXml(sr);
-                    sr.Close();
+                    using (StreamReader sr = new StreamReader(trackCountsFile))
+                        _trackCounts.ReadXml(sr);
                 }
             }
             catch
@@ -259,10 +257,11 @@ namespace iTunesAlbumBrowser
             {
                 String programPath = String.Format("{0}", AppDomain.CurrentDomain.BaseDirectory);
                 String newFile = String.Format("{0}\\{1}_Tags.xml", programPath, Environment.UserName);
-                StreamWriter sw = new StreamWriter(newFile);
-                _favourites.WriteXml(sw);
-                sw.Flush();
-                sw.Close();
+                using (StreamWriter sw = new StreamWriter(newFile))
+                {
+                    _favourites.WriteXml(sw);
+                    sw.Flush();
+                }
             }
             catch
             {

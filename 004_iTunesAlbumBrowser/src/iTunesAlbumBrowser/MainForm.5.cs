@@ -539,7 +539,9 @@ namespace iTunesAlbumBrowser
             }
             try
             {
-                albums.TabPages.Clear();
+                // Disposing a page also takes it out of the control, with its labels and pictures.
+                while (albums.TabPages.Count > 0)
+                    albums.TabPages[0].Dispose();
                 SortedList artists = new SortedList();
 
 
@@ -650,10 +652,6 @@ namespace iTunesAlbumBrowser
                                 tp.Text = albumName.Substring(0, 20) + "...";
                             }
                             tp.AutoScroll = true;
-                            if (albumName == album)
-                            {
-                                albums.SelectedTab = tp;
-                            }
                             // With more than 15 entries, albums are grouped ten to a tab, each
                             // group in a nested TabControl. The "<All>" entry always stays a
                             // top-level tab.
@@ -695,6 +693,12 @@ namespace iTunesAlbumBrowser
                             else
                             {
                                 albums.TabPages.Add(tp);
+                            }
+                            // Selected once added: a page that is not yet in the control cannot
+                            // be selected.
+                            if (albumName == album)
+                            {
+                                albums.SelectedTab = tp;
                             }
 
                             if (albumName != "(No Album)" && albumName != "<All>")
@@ -1023,6 +1027,7 @@ namespace iTunesAlbumBrowser
                         e.Graphics.DrawString(label, f, drawBrush, r, drawFormat);
                     }
                 }
+                drawFormat.Dispose();
             }
         }
     }

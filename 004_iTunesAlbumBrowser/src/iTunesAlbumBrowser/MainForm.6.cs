@@ -203,6 +203,11 @@ namespace iTunesAlbumBrowser
             {
                 e.Graphics.DrawString(this.Text, fnt, drawBrush, this.ClientRectangle, sf);
             }
+            sf.Dispose();
+            if (fnt != c.Font)
+            {
+                fnt.Dispose();
+            }
         }
 
         private void movePanel_MouseDown(object sender, MouseEventArgs e)
@@ -271,6 +276,11 @@ namespace iTunesAlbumBrowser
                         ShowPage(currentAlbum);
                     }
                 }
+            }
+            else if (!screenConfig.isActive)
+            {
+                // Released without a move: the frame drawn on mouse down is drawn again to erase it.
+                ControlPaint.DrawReversibleFrame(frmRectangle, Color.Empty, FrameStyle.Thick);
             }
         }
 

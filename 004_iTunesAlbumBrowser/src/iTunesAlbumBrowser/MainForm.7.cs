@@ -419,6 +419,8 @@ namespace iTunesAlbumBrowser
 						CopyImageToHtmlFolder(htmlFolder, b, "ref.png", true);
 					}
 				}
+				i.Dispose();
+				im.Dispose();
 			} else {
 				css = css.Replace("/*coverVisibility*/", "display:none;");
 			}
@@ -558,7 +560,7 @@ namespace iTunesAlbumBrowser
 										album2 = (Playlist)morePlaylists[albumKey];
 									}
 									string trackName = t.Name.Replace(t.Artist +" - ", "");
-									if (! album.Contains(trackName)) {
+									if (! album.Contains(trackPrefix+trackName)) {
 										album.Add(trackPrefix+trackName, t);
 									}
 									if (album2 != null && t is IITFileOrCDTrack) {

@@ -24,6 +24,9 @@ namespace iTunesAlbumBrowser
             escaped = false;
             foreach (System.Collections.DictionaryEntry a in lp._tracks)
             {
+                // Pumps pending messages so an ESC keypress reaches hotKey and stops the check.
+                System.Windows.Forms.Application.DoEvents();
+                if (escaped) break;
                 progress.Value = ++i;
                 progress.ProgressBar.Refresh();
                 Track t = (Track)a.Value;
@@ -432,7 +435,7 @@ namespace iTunesAlbumBrowser
                 Program.DoDebug("From file " + localFilePath);
                 string tbc;
                 // create a temporary 300 by 300 image
-                System.Drawing.Image srcImage = System.Drawing.Image.FromFile(localFilePath);
+                System.Drawing.Image srcImage = CustomControlLibrary.Imaging.FromFile(localFilePath);
                 tbc = AppDomain.CurrentDomain.BaseDirectory + "TBC.jpg";
                 if (srcImage.Width < 300)
                 {

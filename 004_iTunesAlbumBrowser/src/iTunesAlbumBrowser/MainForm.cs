@@ -98,6 +98,9 @@ namespace iTunesAlbumBrowser
                 return;
             }
 
+            // Registry.GetValue answers null, not the default, while the key itself is missing, as
+            // it is on the first run; so the key is made before any setting is read.
+            Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\iTunesAlbumBrowser").Close();
             FlavourWinLib.Flavour.SetFlavour(Microsoft.Win32.Registry.GetValue("HKEY_CURRENT_USER\\Software\\iTunesAlbumBrowser", "Theme", "").ToString());
             screenConfig = new FlavourWinLib.Config(this, fpExtender);
             screenConfig.FlavourEditStart += new FlavourWinLib.FlavourEditStartHandler(Config_FlavourEditStart);
@@ -498,7 +501,7 @@ namespace iTunesAlbumBrowser
                 // Set the now playing track only after the dummy has been setup
                 nowPlayingTrack = t;
 
-                String key = iTunesLibraryParser.Track.MakeAlbumKey(GetArtist(t), t.Album, t.Compilation);
+                String key = t == null ? "" : iTunesLibraryParser.Track.MakeAlbumKey(GetArtist(t), t.Album, t.Compilation);
                 if (lp._albums.ContainsKey(key))
                 {
                     nowPlayingAlbum = lp._albums[key] as iTunesLibraryParser.Playlist;

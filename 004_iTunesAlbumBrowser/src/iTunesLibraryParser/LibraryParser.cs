@@ -284,6 +284,7 @@ namespace iTunesLibraryParser
             // any other external resource.
             reader.XmlResolver=null;
             XPathDocument doc = new XPathDocument( reader );
+            reader.Close();
 	        XPathNavigator nav = doc.CreateNavigator();
 			
 		    /////// Find Music Folder Property at the root of the document
@@ -304,7 +305,7 @@ namespace iTunesLibraryParser
 						// stay comparable.
 						_musicFolder = _originalMusicFolder.Replace("file://localhost//","//");
                         _musicFolder = _musicFolder.Replace("file://localhost/", string.Empty);
-				        _musicFolder = HttpUtility.UrlDecode(_musicFolder);
+				        _musicFolder = HttpUtility.UrlDecode(_musicFolder.Replace("+", "<PLUS>")).Replace("<PLUS>", "+");
                         _musicFolder = _musicFolder.Replace('/', Path.DirectorySeparatorChar);					
 					    break;
 				    }
@@ -882,8 +883,15 @@ namespace iTunesLibraryParser
 
                             int iValueFrom = line.IndexOf(">", iKeyTo + 6);
                             // The value is the text between the next '>' and the following '<', so
-                            // "<integer>118</integer>" gives "118".
-                            int iValueTo = line.IndexOf("<", iValueFrom);
+                            // "<integer>118</integer>" gives "118"; in a CDATA section it is the text
+                            // up to "]]>", so "<string><![CDATA[Rock & Roll]]></string>" gives
+                            // "Rock & Roll".
+                            bool cdata = iValueFrom > -1 && string.CompareOrdinal(line, iValueFrom + 1, "<![CDATA[", 0, 9) == 0;
+                            if (cdata)
+                            {
+                                iValueFrom += 9;
+                            }
+                            int iValueTo = line.IndexOf(cdata ? "]]>" : "<", iValueFrom);
                             if (iValueFrom > -1 && iValueTo > iValueFrom)
                             {
                                 value = line.Substring(iValueFrom + 1, iValueTo - iValueFrom - 1);

@@ -131,7 +131,7 @@ namespace iTunesLibraryParser
 					// Disc, track and insertion count are each padded to three digits, so disc 1,
 					// track 5, third added sorts as "001005002". The count keeps keys unique, so
 					// duplicate numbers don't make Add throw.
-					list.Add(t.DiscNumber.ToString("000") + t.TrackNumber.ToString("000") + count.ToString("000"), t);
+					list.Add(dNum.ToString("000") + tNum.ToString("000") + count.ToString("000"), t);
 					count++;
 				}
 				catch (Exception ex)
@@ -401,7 +401,7 @@ namespace iTunesLibraryParser
 				string genres = "";
 				foreach (Track t in _tracks)
 				{
-					if (t.Genre != "" && !genres.Contains(t.Genre))
+					if (t.Genre != "" && !genres.Contains("|" + t.Genre + "|"))
 					{
 						genres = genres + "|" + t.Genre + "|";
 					}
