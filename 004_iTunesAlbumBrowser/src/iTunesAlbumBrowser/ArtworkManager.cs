@@ -539,7 +539,7 @@ namespace iTunesAlbumBrowser
             return s;
         }
 
-        private  static Image GetImageFromURL(string url)
+        internal static Image GetImageFromURL(string url)
         {
             // A bitmap read from a stream needs that stream for as long as it lives, so a copy is
             // returned and the download is closed.

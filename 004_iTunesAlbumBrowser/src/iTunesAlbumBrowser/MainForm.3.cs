@@ -401,7 +401,7 @@ namespace iTunesAlbumBrowser
                     }
                     else
                     {
-                        newImage = GetImageFromURL(s);
+                        newImage = ArtworkManager.GetImageFromURL(s);
                         ShowMsg(s);
                     }
                 }
@@ -427,7 +427,7 @@ namespace iTunesAlbumBrowser
                             url = url.Replace("%2520", "%20");
                         }
 
-                        newImage = GetImageFromURL(url);
+                        newImage = ArtworkManager.GetImageFromURL(url);
                         ShowMsg(url);
                     }
                     else
@@ -542,18 +542,6 @@ namespace iTunesAlbumBrowser
                 }
 
                 Cursor.Current = Cursors.Default;
-            }
-        }
-
-        private static Image GetImageFromURL(string url)
-        {
-            // A bitmap read from a stream needs that stream for as long as it lives, so a copy is
-            // returned and the download is closed.
-            using (WebClient wc = new WebClient())
-            using (Stream temps = wc.OpenRead(url))
-            using (Bitmap bitmap = new Bitmap(temps))
-            {
-                return new Bitmap(bitmap);
             }
         }
 
