@@ -31,7 +31,7 @@ namespace CustomControlLibrary
 
         #endregion
 
-        bool ss;
+        bool showSeparator;
 
 		private Image image, image2, image3, bimage, bimage2, bimage3;
 
@@ -64,7 +64,7 @@ namespace CustomControlLibrary
 			Imaging.DrawTiledImage(g, BackgroundImage, r); 
 			// Setting ShowSeparator does not invalidate, so the change shows only on the next
 			// repaint.
-			if (ss)
+			if (showSeparator)
 			{
 				Imaging.DrawImage(g, Image2, 0,0); 
 			}
@@ -81,11 +81,11 @@ namespace CustomControlLibrary
 		public bool ShowSeparator
 		{
 			get {
-				return ss;
+				return showSeparator;
 			}
 
 			set {
-				ss = value;
+				showSeparator = value;
 			}
 		}
 

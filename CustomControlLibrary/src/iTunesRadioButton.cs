@@ -32,7 +32,7 @@ namespace CustomControlLibrary
 
 		#endregion
 		
-		private bool	focus; 
+		private bool	mouseOver; 
 		private System.Drawing.Font selectedFont, unselectedFont; 
  
  
@@ -133,7 +133,7 @@ namespace CustomControlLibrary
 				useFont = selectedFont; 
 			}
 			else 
-			if (focus)
+			if (mouseOver)
 			{
 				foreCol = ForeColor;
 				borderCol = Color.DarkGray;  
@@ -233,14 +233,14 @@ namespace CustomControlLibrary
 		
 		protected override void OnMouseEnter(EventArgs ea)
 		{
-			focus = true; 
+			mouseOver = true; 
 			Refresh(); 
 			base.OnMouseEnter(ea);
 		}
 		
 		protected override void OnMouseLeave(EventArgs ea)
 		{
-			focus = false; 
+			mouseOver = false; 
 			Refresh(); 
 			base.OnMouseLeave(ea);
 		}

@@ -20,10 +20,10 @@ namespace CustomControlLibrary
 			MouseUp += new MouseEventHandler(RoundedButton_MouseUp); 
 		}
 
-		private bool focus;
+		private bool mouseOver;
 		private Font useFont;
 		
-		private bool BeingPressed; 
+		private bool beingPressed; 
 
 		protected override void OnPaint(PaintEventArgs pea)
 		{
@@ -47,13 +47,13 @@ namespace CustomControlLibrary
 			if (useFont != null)
 				useFont.Dispose();
 			
-			if (BeingPressed)
+			if (beingPressed)
 			{
 				b = new SolidBrush(Color.DarkGray); 
 				useFont = new Font("Tahoma", 8, FontStyle.Bold); 
 			}
 			else
-			if (focus)
+			if (mouseOver)
 			{
 				b = new SolidBrush(Color.Black); 
 				useFont = new Font("Tahoma", 8, FontStyle.Bold); 
@@ -101,13 +101,13 @@ namespace CustomControlLibrary
 		
 		private void RoundedButton_MouseDown(object sender, MouseEventArgs mea)
 		{
-			BeingPressed = true; 
+			beingPressed = true; 
 			Refresh(); 
 		}
 		
 		private void RoundedButton_MouseUp(object sender, MouseEventArgs mea)
 		{
-			BeingPressed = false; 
+			beingPressed = false; 
 			Refresh(); 			
 		}
 
@@ -134,14 +134,14 @@ namespace CustomControlLibrary
 		
 		protected override void OnMouseEnter(EventArgs ea)
 		{
-			focus = true; 
+			mouseOver = true; 
 			Refresh(); 
 			base.OnMouseEnter(ea);
 		}
 		
 		protected override void OnMouseLeave(EventArgs ea)
 		{
-			focus = false; 
+			mouseOver = false; 
 			Refresh(); 
 			base.OnMouseLeave(ea);
 		}

@@ -11,7 +11,7 @@ namespace CustomControlLibrary
 	/// </summary>
 	public class MouseButton : Button
 	{
-		Image image2, image3, bimage2, bimage3, bimage; 
+		Image image2, image3, bimage2, bimage3, savedImage; 
 		
 		public MouseButton()
 		{
@@ -104,14 +104,14 @@ namespace CustomControlLibrary
 		/// </summary>
 		protected override void OnMouseEnter(EventArgs e)
 		{
-			bimage = Image; 
+			savedImage = Image; 
 			this.Image = image2; 
 			base.OnMouseEnter(e);
 		}
 
 		protected override void OnMouseLeave(EventArgs e)
 		{
-			this.Image = bimage; 
+			this.Image = savedImage; 
 			base.OnMouseLeave(e);
 		}
 		
