@@ -59,9 +59,9 @@ namespace FlavourWinLib
 					{ 
 						//Remove the row from the dataset
 						string origItemKey=dr["ItemKey",DataRowVersion.Original].ToString();
-						for(int maps=1;maps<colCount;maps++)
+						for(int col=1;col<colCount;col++)
 						{
-							string PropertyKey=sc.ScreenConfig.Columns[maps].ColumnName;
+							string PropertyKey=sc.ScreenConfig.Columns[col].ColumnName;
 							FlavourConfigData.FlavourPropertyRow rd=dbConfig.FlavourProperty.FindByItemKeyPropertyKey(origItemKey, PropertyKey);
 							if(rd!=null)
 								rd.Delete();
@@ -69,11 +69,11 @@ namespace FlavourWinLib
 					}
 					else //Inserts or Updates
 					{
-						for(int maps=1;maps<colCount;maps++)
+						for(int col=1;col<colCount;col++)
 						{
-							string PropertyKey=sc.ScreenConfig.Columns[maps].ColumnName;
+							string PropertyKey=sc.ScreenConfig.Columns[col].ColumnName;
 							// A null cell gives an empty string and counts as no value.
-							string newValue=dr[maps].ToString();
+							string newValue=dr[col].ToString();
 							FlavourConfigData.FlavourPropertyRow rd=dbConfig.FlavourProperty.FindByItemKeyPropertyKey(dr.ItemKey, PropertyKey);
 							// Empty removes an existing property and inserts nothing; an equal
 							// value is not rewritten.

@@ -113,20 +113,20 @@ namespace FlavourWinLib
         public ScreenConfigDataset configSettings;
         private int oldNodeIndex = -1;
 
-        Hashtable rcs;
-        int rcc;
+        Hashtable resizeControls;
+        int resizeControlCount;
 
         private treeNode controlTree;
-        PropertyBag[] pbs;
+        PropertyBag[] selectedBags;
 
-        int sps_i;
+        int selectedBagCount;
 
         Hashtable cMenus;
         // Each editable control's bounds when editing began, so Cancel can put them back.
         Hashtable editBounds = new Hashtable();
         public Form TargetForm;
 
-        PropertyGrid p;
+        PropertyGrid propertyGrid;
         PropertyForm pf;
         Control armedControl;
         int active;
@@ -212,7 +212,7 @@ namespace FlavourWinLib
             ScreenControlsAdd(_DYNAMICLABELS, dynamicLabels);
 
             // build control hierarchy
-            rcs = new Hashtable();
+            resizeControls = new Hashtable();
             cMenus = new Hashtable();
             Flavour.FlavourSwitched += new FlavourSwitchedHandler(flavourSwitched);
             this.ParseForm(f);
@@ -470,14 +470,14 @@ namespace FlavourWinLib
         /// Handlers added in EnterConfigMode are removed here. The unsubscription works because
         /// delegates to the same method on the same target compare equal.
         /// </summary>
-        private void propertyGridClosed(object sender, EventArgs e)
+        private void propertyFormClosed(object sender, EventArgs e)
         {
             // save data
             if (active == 1)
                 this.doSave();
 
-            if (this.j != null)
-                this.j(this, new EventArgs());
+            if (this.editFinishHandlers != null)
+                this.editFinishHandlers(this, new EventArgs());
 
             foreach (DictionaryEntry z in ScreenControls)
             {
@@ -487,9 +487,9 @@ namespace FlavourWinLib
                     PropertiesControl pc = (PropertiesControl)p;
                     if (!(pc.MasterControl is Form))
                     {
-                        pc.MasterControl.Click -= new EventHandler(this.Config_GotFocus);
+                        pc.MasterControl.Click -= new EventHandler(this.MasterControl_Click);
                         pc.MasterControl.MouseLeave -= new EventHandler(this.DisarmConfig);
-                        pc.MasterControl.MouseEnter -= new EventHandler(this.ArmConfg);
+                        pc.MasterControl.MouseEnter -= new EventHandler(this.ArmConfig);
                     }
                 }
             }
@@ -569,7 +569,7 @@ namespace FlavourWinLib
         /// </summary>
         private void clearAllResizeControls()
         {
-            foreach (DictionaryEntry de in rcs)
+            foreach (DictionaryEntry de in resizeControls)
             {
                 try
                 {
@@ -580,7 +580,7 @@ namespace FlavourWinLib
                 catch
                 { }
             }
-            rcs.Clear();
+            resizeControls.Clear();
         }
         /// <summary>
         /// Selects a control for editing. A plain click replaces the selection. Shift toggles the
@@ -593,7 +593,7 @@ namespace FlavourWinLib
 
             if (active == 1)
             {
-                if ((Control.ModifierKeys & Keys.Shift) == 0 && rcs != null)
+                if ((Control.ModifierKeys & Keys.Shift) == 0 && resizeControls != null)
                     this.clearAllResizeControls();
 
                 Control pc = c;
@@ -603,12 +603,12 @@ namespace FlavourWinLib
                 if (c is TabPage)
                     pc = c.Parent;
 
-                if ((Control.ModifierKeys & Keys.Shift) != 0 && rcs.ContainsKey(k))
+                if ((Control.ModifierKeys & Keys.Shift) != 0 && resizeControls.ContainsKey(k))
                 {
-                    ResizeControl rc = (ResizeControl)rcs[k];
+                    ResizeControl rc = (ResizeControl)resizeControls[k];
                     pc.Parent.Controls.Remove(rc);
                     TargetForm.Refresh();
-                    rcs.Remove(k);
+                    resizeControls.Remove(k);
                 }
                 else
                 {
@@ -638,48 +638,47 @@ namespace FlavourWinLib
                     else
                         rc.HasParent = false;					// still add it to the collection's even though not Form parent
 
-                    // rcs is keyed by control key, so adding a key already present throws. After
-                    // shift-removal the key is gone, which keeps this path valid.
-                    rcc++;
-                    rcs.Add(k, rc);
+                    // resizeControls is keyed by control key, so adding a key already present
+                    // throws. After shift-removal the key is gone, which keeps this path valid.
+                    resizeControlCount++;
+                    resizeControls.Add(k, rc);
                     rc.ControlMoved += new ControlMovedHandler(rc_ControlMoved);
                     rc.ControlResized += new ControlResizedHandler(rc_ControlResized);
                 }
 
                 if (doSynchTree)
                 {
-                    // The array is sized to rcs.Count, but only keys found in ScreenControls are
-                    // filled in; it is then cut to those, as the grid takes no null object.
-                    this.pbs = new PropertyBag[rcs.Count];
-                    this.sps_i = 0;
-                    foreach (DictionaryEntry z in rcs)
+                    // The array is sized to resizeControls.Count, but only keys found in
+                    // ScreenControls are filled in; it is then cut to those, as the grid takes no
+                    // null object.
+                    this.selectedBags = new PropertyBag[resizeControls.Count];
+                    this.selectedBagCount = 0;
+                    foreach (DictionaryEntry z in resizeControls)
                     {
-                        ResizeControl rc = (ResizeControl)z.Value;
-                        Control ctrl = rc.BaseControl;
                         if (ScreenControls.Contains(z.Key))
                         {
                             PropertiesControl ctrl_p = (PropertiesControl)ScreenControls[z.Key];
-                            this.pbs[this.sps_i] = ctrl_p.pbag;
-                            this.sps_i++;
+                            this.selectedBags[this.selectedBagCount] = ctrl_p.pbag;
+                            this.selectedBagCount++;
 
                         }
 
                     }
-                    Array.Resize(ref this.pbs, this.sps_i);
-                    p.SelectedObjects = (object[])pbs;
+                    Array.Resize(ref this.selectedBags, this.selectedBagCount);
+                    propertyGrid.SelectedObjects = selectedBags;
                     // AfterSelect is detached while the node is selected in code, so selecting it
                     // does not call back into doConfig.
                     pf.tvControls.AfterSelect -= new TreeViewEventHandler(tvControls_AfterSelect);
                     // A multi-selection hides the tree and enables the align-left and align-top
                     // commands, which need more than one control.
-                    if (this.sps_i == 1)
+                    if (this.selectedBagCount == 1)
                     {
                         pf.tvControls.Visible = true;
                         pf.tvControls.SelectedNode = (TreeNode)TreeNodes[this.GetKey(c)];
                         pf.miLeft.Enabled = false;
                         pf.miTop.Enabled = false;
                     }
-                    else if (this.sps_i > 1)
+                    else if (this.selectedBagCount > 1)
                     {
                         pf.tvControls.SelectedNode = null;
                         pf.tvControls.Visible = false;
@@ -690,7 +689,7 @@ namespace FlavourWinLib
 
                 }
                 
-                if (p.SelectedObjects.Length > 1)
+                if (propertyGrid.SelectedObjects.Length > 1)
                     pf.selectedProperty.Text = "Multiple Controls";
                 else
                     pf.selectedProperty.Text = c.Name;
@@ -702,7 +701,7 @@ namespace FlavourWinLib
         /// sized 50x20 gets a frame from screen point (7,7) sized 56x26. It also arms F12 to select
         /// the control under the mouse.
         /// </summary>
-        private void ArmConfg(object sender, EventArgs e)
+        private void ArmConfig(object sender, EventArgs e)
         {
             if (active == 1)
             {
@@ -725,7 +724,7 @@ namespace FlavourWinLib
                 if (this.armedControl != null)
                 {
                     TargetForm.Refresh();
-                    // Removing the handler balances each add made in ArmConfg. The Refresh erases
+                    // Removing the handler balances each add made in ArmConfig. The Refresh erases
                     // the reversible frame.
                     TargetForm.KeyDown -= new KeyEventHandler(hotKey);
                     this.armedControl = null;
@@ -749,13 +748,13 @@ namespace FlavourWinLib
         /// <summary>
         /// Moving or resizing through the grid repositions every overlay to match.
         /// </summary>
-        private void p_PropertyValueChanged(object s, PropertyValueChangedEventArgs e)
+        private void propertyGrid_PropertyValueChanged(object s, PropertyValueChangedEventArgs e)
         {
             if (active == 1)
             {
                 if (e.ChangedItem.Label == "Size" || e.ChangedItem.Label == "Location")
                 {
-                    foreach (DictionaryEntry de in rcs)
+                    foreach (DictionaryEntry de in resizeControls)
                     {
                         ResizeControl rc = (ResizeControl)de.Value;
                         rc.refreshLocation();
@@ -956,10 +955,7 @@ namespace FlavourWinLib
                         if (tne.ScreenItem is TreeNode)
                             father.Nodes.Add((TreeNode)tne.ScreenItem);
                         else if (ht.Contains(tne.Key))
-                        {
-                            TreeNode ttt = (TreeNode)ht[tne.Key];
-                            father.Nodes.Add(ttt);
-                        }
+                            father.Nodes.Add((TreeNode)ht[tne.Key]);
                     }
                     pf.tvControls.SelectedNode = (TreeNode)TreeNodes[tn.Tag.ToString()];
                     pf.tvControls.ResumeLayout();
@@ -995,8 +991,8 @@ namespace FlavourWinLib
         public void EnterConfigMode() 
         {
             this.pf = new PropertyForm();
-            this.p = pf.PGrid();
-            this.p.PropertyValueChanged += new PropertyValueChangedEventHandler(this.p_PropertyValueChanged);
+            this.propertyGrid = pf.PGrid();
+            this.propertyGrid.PropertyValueChanged += new PropertyValueChangedEventHandler(this.propertyGrid_PropertyValueChanged);
             this.pf.ResetOneProperty += new ResetOnePropertyHandler(this.pf_ResetOneProperty);
             this.pf.ClearProperty += new ClearPropertyHandler(this.pf_ClearProperty);
             this.pf.EditProperty += new EditPropertyHandler(this.pf_EditProperty);
@@ -1007,13 +1003,13 @@ namespace FlavourWinLib
             // Moves the target form to the right of the editor so both can be seen.
             TargetForm.Left = this.pf.Width;
             TargetForm.Top = 0;
-            this.pf.Closed += new EventHandler(this.propertyGridClosed);
+            this.pf.Closed += new EventHandler(this.propertyFormClosed);
             this.pf.miLeft.Click += new EventHandler(this.miLeft_Click);
             this.pf.miTop.Click += new EventHandler(this.miTop_Click);
             this.pf.miSave.Click += new EventHandler(this.miSave_Click);
             this.pf.miCancel.Click += new EventHandler(this.miCancel_Click);
             this.pf.miUp.Click += new EventHandler(this.miUp_Click);
-            this.pf.tvControls.MouseMove += new MouseEventHandler(this.tvControls_MouseMove1);
+            this.pf.tvControls.MouseMove += new MouseEventHandler(this.tvControls_MouseMove);
             this.pf.miDown.Click += new EventHandler(this.miDown_Click);
             this.pf.tvControls.AfterSelect += new TreeViewEventHandler(this.tvControls_AfterSelect);
 
@@ -1035,16 +1031,16 @@ namespace FlavourWinLib
                     PropertiesControl pc = (PropertiesControl)p;
                     if (!(pc.MasterControl is Form))
                     {
-                        pc.MasterControl.Click += new EventHandler(this.Config_GotFocus);
+                        pc.MasterControl.Click += new EventHandler(this.MasterControl_Click);
                         pc.MasterControl.MouseLeave += new EventHandler(this.DisarmConfig);
-                        pc.MasterControl.MouseEnter += new EventHandler(this.ArmConfg);
+                        pc.MasterControl.MouseEnter += new EventHandler(this.ArmConfig);
                     }
                 }
             }
 
             // Raised last, after the editor is set up and active.
-            if (this.h != null)
-                this.h(this, new EventArgs());
+            if (this.editStartHandlers != null)
+                this.editStartHandlers(this, new EventArgs());
 
             editBounds.Clear();
             foreach (DictionaryEntry z in ScreenControls)
@@ -1099,7 +1095,7 @@ namespace FlavourWinLib
                     ScreenControls.Clear();
                     TreeNodes.Clear();
                     configSettings.Clear();
-                    rcs.Clear();
+                    resizeControls.Clear();
                     cMenus.Clear();
                     Flavour.FlavourSwitched -= new FlavourSwitchedHandler(this.flavourSwitched);
                 }
@@ -1123,7 +1119,7 @@ namespace FlavourWinLib
                 {
                     PropertiesControl pc = (PropertiesControl)ScreenControls[k];
                     pc.RefreshLocation();
-                    this.p.Refresh();
+                    this.propertyGrid.Refresh();
                 }
             }
         }
@@ -1136,7 +1132,7 @@ namespace FlavourWinLib
                 {
                     PropertiesControl pc = (PropertiesControl)ScreenControls[k];
                     pc.RefreshSize();	//control is only resized 
-                    this.p.Refresh();
+                    this.propertyGrid.Refresh();
                 }
             }
         }
@@ -1270,7 +1266,7 @@ namespace FlavourWinLib
                 this.clearAllResizeControls();
             }
         }
-        private void tvControls_MouseMove1(object sender, MouseEventArgs e)
+        private void tvControls_MouseMove(object sender, MouseEventArgs e)
         {
 
             TreeNode tn = pf.tvControls.GetNodeAt(e.X, e.Y);
@@ -1319,7 +1315,7 @@ namespace FlavourWinLib
                 }
             }
         }
-        private void Config_GotFocus(object sender, EventArgs e)
+        private void MasterControl_Click(object sender, EventArgs e)
         {
             if (active == 1)
             {
@@ -1342,7 +1338,7 @@ namespace FlavourWinLib
         {
             Point baseX = new Point(-1, -1);
             Point rcX = new Point(-1, -1);
-            foreach (DictionaryEntry de in rcs)
+            foreach (DictionaryEntry de in resizeControls)
             {
                 ResizeControl rc = (ResizeControl)de.Value;
                 if (rc.HasParent)
@@ -1372,7 +1368,7 @@ namespace FlavourWinLib
         {
             Point baseY = new Point(-1, -1);
             Point rcY = new Point(-1, -1);
-            foreach (DictionaryEntry de in rcs)
+            foreach (DictionaryEntry de in resizeControls)
             {
                 ResizeControl rc = (ResizeControl)de.Value;
                 if (rc.HasParent)
@@ -1399,7 +1395,7 @@ namespace FlavourWinLib
         /// <summary>
         /// Reverts everything to defaults, then reloads the saved theme and puts every control
         /// back where it sat when editing began, parents before children so anchoring cannot move
-        /// them again. active is cleared before Close, so propertyGridClosed does not save.
+        /// them again. active is cleared before Close, so propertyFormClosed does not save.
         /// </summary>
         private void miCancel_Click(object sender, EventArgs e)
         {
@@ -1444,7 +1440,6 @@ namespace FlavourWinLib
                     ((PropertiesControl)oUp).SetPropertyValue("TabIndex", tempTabIndex);
 
                 }
-                string key = tn.Tag.ToString();
                 this.rebuildBranch();
 
             }
@@ -1468,7 +1463,6 @@ namespace FlavourWinLib
                     ((PropertiesControl)oUp).SetPropertyValue("TabIndex", tempTabIndex);
 
                 }
-                string key = tn.Tag.ToString();
                 this.rebuildBranch();
             }
         }
@@ -1526,24 +1520,24 @@ namespace FlavourWinLib
             return true;
         
         }
-        FlavourEditStartHandler h;
+        FlavourEditStartHandler editStartHandlers;
         public event FlavourEditStartHandler FlavourEditStart
         { 
             add{
-                h +=value;		// add it to the stack of handlers 
+                editStartHandlers += value;		// add it to the stack of handlers 
             }
             remove{
-                h -=value;
+                editStartHandlers -= value;
             }
         }
-        FlavourEditFinishHandler j;
+        FlavourEditFinishHandler editFinishHandlers;
         public event FlavourEditFinishHandler FlavourEditFinish
         { 
             add{
-                j+=value;		// add it to the stack of handlers 
+                editFinishHandlers += value;		// add it to the stack of handlers 
             }
             remove{
-                j-=value;
+                editFinishHandlers -= value;
             }
         }
     }

@@ -243,17 +243,17 @@ namespace FlavourWinLib
                     {
                         // The file name must match the one CacheImage writes. For example, key
                         // "btnOk" gives Themes/<flavour>/btnOk.png under the application folder.
-                        String FavDir = String.Format(@"{0}Themes/{1}", AppDomain.CurrentDomain.BaseDirectory, Flavour.FlavourDesc);
-                        String bgPath = String.Format(@"{0}/{1}.png", FavDir, cKey);
-                        if (File.Exists(bgPath))
+                        String themeDir = String.Format(@"{0}Themes/{1}", AppDomain.CurrentDomain.BaseDirectory, Flavour.FlavourDesc);
+                        String imagePath = String.Format(@"{0}/{1}.png", themeDir, cKey);
+                        if (File.Exists(imagePath))
                         {
                             // Image.FromFile keeps the file locked until the image is disposed.
                             // Copying into a new Bitmap and disposing the original frees the file,
                             // so CacheImage can overwrite it later.
-                            Image bgim = Image.FromFile(bgPath);
-                            Bitmap bgbmp = new Bitmap(bgim);
-                            bgim.Dispose();
-                            MasterControl.GetType().GetProperty(_IMAGE).SetValue(MasterControl, bgbmp, null);
+                            Image fileImage = Image.FromFile(imagePath);
+                            Bitmap copy = new Bitmap(fileImage);
+                            fileImage.Dispose();
+                            MasterControl.GetType().GetProperty(_IMAGE).SetValue(MasterControl, copy, null);
                         }
                     }
                     else if (configRow.Image == "0")
@@ -266,16 +266,16 @@ namespace FlavourWinLib
                 {
                     if (configRow.Image2 == "1")
                     {
-                        String FavDir = String.Format(@"{0}Themes/{1}", AppDomain.CurrentDomain.BaseDirectory, Flavour.FlavourDesc);
+                        String themeDir = String.Format(@"{0}Themes/{1}", AppDomain.CurrentDomain.BaseDirectory, Flavour.FlavourDesc);
                         // The suffixes are _2, _3, _bg, _bg2 and _bg3 for the other image slots.
                         // They are paired with the same suffixes in CacheImage.
-                        String bgPath = String.Format(@"{0}/{1}_2.png", FavDir, cKey);
-                        if (File.Exists(bgPath))
+                        String imagePath = String.Format(@"{0}/{1}_2.png", themeDir, cKey);
+                        if (File.Exists(imagePath))
                         {
-                            Image bgim = Image.FromFile(bgPath);
-                            Bitmap bgbmp = new Bitmap(bgim);
-                            bgim.Dispose();
-                            MasterControl.GetType().GetProperty(_IMAGE2).SetValue(MasterControl, bgbmp, null);
+                            Image fileImage = Image.FromFile(imagePath);
+                            Bitmap copy = new Bitmap(fileImage);
+                            fileImage.Dispose();
+                            MasterControl.GetType().GetProperty(_IMAGE2).SetValue(MasterControl, copy, null);
                         }
                     }
                     else if (configRow.Image2 == "0")
@@ -288,14 +288,14 @@ namespace FlavourWinLib
                 {
                     if (configRow.Image3 == "1")
                     {
-                        String FavDir = String.Format(@"{0}Themes/{1}", AppDomain.CurrentDomain.BaseDirectory, Flavour.FlavourDesc);
-                        String bgPath = String.Format(@"{0}/{1}_3.png", FavDir, cKey);
-                        if (File.Exists(bgPath))
+                        String themeDir = String.Format(@"{0}Themes/{1}", AppDomain.CurrentDomain.BaseDirectory, Flavour.FlavourDesc);
+                        String imagePath = String.Format(@"{0}/{1}_3.png", themeDir, cKey);
+                        if (File.Exists(imagePath))
                         {
-                            Image bgim = Image.FromFile(bgPath);
-                            Bitmap bgbmp = new Bitmap(bgim);
-                            bgim.Dispose();
-                            MasterControl.GetType().GetProperty(_IMAGE3).SetValue(MasterControl, bgbmp, null);
+                            Image fileImage = Image.FromFile(imagePath);
+                            Bitmap copy = new Bitmap(fileImage);
+                            fileImage.Dispose();
+                            MasterControl.GetType().GetProperty(_IMAGE3).SetValue(MasterControl, copy, null);
                         }
                     }
                     else if (configRow.Image3 == "0")
@@ -308,14 +308,14 @@ namespace FlavourWinLib
                 {
                     if (configRow.BackgroundImage == "1")
                     {
-                        String FavDir = String.Format(@"{0}Themes/{1}", AppDomain.CurrentDomain.BaseDirectory, Flavour.FlavourDesc);
-                        String bgPath = String.Format(@"{0}/{1}_bg.png", FavDir, cKey);
-                        if (File.Exists(bgPath))
+                        String themeDir = String.Format(@"{0}Themes/{1}", AppDomain.CurrentDomain.BaseDirectory, Flavour.FlavourDesc);
+                        String imagePath = String.Format(@"{0}/{1}_bg.png", themeDir, cKey);
+                        if (File.Exists(imagePath))
                         {
-                            Image bgim = Image.FromFile(bgPath);
-                            Bitmap bgbmp = new Bitmap(bgim);
-                            bgim.Dispose();
-                            MasterControl.GetType().GetProperty(_BACKIMAGE).SetValue(MasterControl, bgbmp, null);
+                            Image fileImage = Image.FromFile(imagePath);
+                            Bitmap copy = new Bitmap(fileImage);
+                            fileImage.Dispose();
+                            MasterControl.GetType().GetProperty(_BACKIMAGE).SetValue(MasterControl, copy, null);
                         }
                     }
                     else if (configRow.BackgroundImage == "0")
@@ -328,14 +328,14 @@ namespace FlavourWinLib
                 {
                     if (configRow.BackgroundImage2 == "1")
                     {
-                        String FavDir = String.Format(@"{0}Themes/{1}", AppDomain.CurrentDomain.BaseDirectory, Flavour.FlavourDesc);
-                        String bgPath = String.Format(@"{0}/{1}_bg2.png", FavDir, cKey);
-                        if (File.Exists(bgPath))
+                        String themeDir = String.Format(@"{0}Themes/{1}", AppDomain.CurrentDomain.BaseDirectory, Flavour.FlavourDesc);
+                        String imagePath = String.Format(@"{0}/{1}_bg2.png", themeDir, cKey);
+                        if (File.Exists(imagePath))
                         {
-                            Image bgim = Image.FromFile(bgPath);
-                            Bitmap bgbmp = new Bitmap(bgim);
-                            bgim.Dispose();
-                            MasterControl.GetType().GetProperty(_BACKIMAGE2).SetValue(MasterControl, bgbmp, null);
+                            Image fileImage = Image.FromFile(imagePath);
+                            Bitmap copy = new Bitmap(fileImage);
+                            fileImage.Dispose();
+                            MasterControl.GetType().GetProperty(_BACKIMAGE2).SetValue(MasterControl, copy, null);
                         }
                     }
                     else if (configRow.BackgroundImage2 == "0")
@@ -348,14 +348,14 @@ namespace FlavourWinLib
                 {
                     if (configRow.BackgroundImage3 == "1")
                     {
-                        String FavDir = String.Format(@"{0}Themes/{1}", AppDomain.CurrentDomain.BaseDirectory, Flavour.FlavourDesc);
-                        String bgPath = String.Format(@"{0}/{1}_bg3.png", FavDir, cKey);
-                        if (File.Exists(bgPath))
+                        String themeDir = String.Format(@"{0}Themes/{1}", AppDomain.CurrentDomain.BaseDirectory, Flavour.FlavourDesc);
+                        String imagePath = String.Format(@"{0}/{1}_bg3.png", themeDir, cKey);
+                        if (File.Exists(imagePath))
                         {
-                            Image bgim = Image.FromFile(bgPath);
-                            Bitmap bgbmp = new Bitmap(bgim);
-                            bgim.Dispose();
-                            MasterControl.GetType().GetProperty(_BACKIMAGE3).SetValue(MasterControl, bgbmp, null);
+                            Image fileImage = Image.FromFile(imagePath);
+                            Bitmap copy = new Bitmap(fileImage);
+                            fileImage.Dispose();
+                            MasterControl.GetType().GetProperty(_BACKIMAGE3).SetValue(MasterControl, copy, null);
                         }
                     }
                     else if (configRow.BackgroundImage3 == "0")
@@ -573,34 +573,34 @@ namespace FlavourWinLib
             if (eValue is Image)
             {
                 Image im = (Image)eValue;
-                string FavDir = "";
+                string folder = "";
                 // When copyToDesktop is true, the file goes to the user's desktop for editing, and
                 // the theme file is left unchanged.
                 if (copyToDesktop)
                 {
-                    FavDir = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
+                    folder = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
                 }
                 else
-                    FavDir = String.Format(@"{0}Themes/{1}", AppDomain.CurrentDomain.BaseDirectory, Flavour.FlavourDesc);
+                    folder = String.Format(@"{0}Themes/{1}", AppDomain.CurrentDomain.BaseDirectory, Flavour.FlavourDesc);
 
                 String imPath = "";
                 if (ePropertyName == _IMAGE || ePropertyName == _BACKIMAGE)
                 {
                     // Image and BackgroundImage share a slot pattern. For example, key "btnOk"
                     // gives btnOk.png or btnOk_bg.png.
-                    imPath = String.Format(@"{0}/{1}{2}.png", FavDir, cKey, (ePropertyName == _BACKIMAGE ? "_bg" : ""));
+                    imPath = String.Format(@"{0}/{1}{2}.png", folder, cKey, (ePropertyName == _BACKIMAGE ? "_bg" : ""));
                     im.Save(imPath, ImageFormat.Png);
                 }
 
                 if (ePropertyName == _IMAGE2 || ePropertyName == _BACKIMAGE2)
                 {
-                    imPath = String.Format(@"{0}/{1}{2}.png", FavDir, cKey, (ePropertyName == _BACKIMAGE2 ? "_bg2" : "_2"));
+                    imPath = String.Format(@"{0}/{1}{2}.png", folder, cKey, (ePropertyName == _BACKIMAGE2 ? "_bg2" : "_2"));
                     im.Save(imPath, ImageFormat.Png);
                 }
 
                 if (ePropertyName == _IMAGE3 || ePropertyName == _BACKIMAGE3)
                 {
-                    imPath = String.Format(@"{0}/{1}{2}.png", FavDir, cKey, (ePropertyName == _BACKIMAGE3 ? "_bg3" : "_3"));
+                    imPath = String.Format(@"{0}/{1}{2}.png", folder, cKey, (ePropertyName == _BACKIMAGE3 ? "_bg3" : "_3"));
                     im.Save(imPath, ImageFormat.Png);
                 }
 
@@ -660,12 +660,12 @@ namespace FlavourWinLib
                     PropertyDescriptor pd1 = TypeDescriptor.GetProperties(MasterControl)[_ALIGN];
                     if (pd1.PropertyType == typeof(HorizontalAlignment))
                     {
-                        MasterControl.GetType().GetProperty(_ALIGN).SetValue(MasterControl, (HorizontalAlignment)o, null);
+                        MasterControl.GetType().GetProperty(_ALIGN).SetValue(MasterControl, o, null);
                     }
                     else
                         if (pd1.PropertyType == typeof(ContentAlignment))
                         {
-                            MasterControl.GetType().GetProperty(_ALIGN).SetValue(MasterControl, (ContentAlignment)o, null);
+                            MasterControl.GetType().GetProperty(_ALIGN).SetValue(MasterControl, o, null);
                         }
                     break;
 
@@ -680,7 +680,7 @@ namespace FlavourWinLib
                     else
                         if (configRow != null)
                             configRow.Image = "1";
-                    MasterControl.GetType().GetProperty(_IMAGE).SetValue(MasterControl, (Image)o, null);
+                    MasterControl.GetType().GetProperty(_IMAGE).SetValue(MasterControl, o, null);
                     break;
 
                 case _IMAGE2:
@@ -692,7 +692,7 @@ namespace FlavourWinLib
                     else
                         if (configRow != null)
                             configRow.Image2 = "1";
-                    MasterControl.GetType().GetProperty(_IMAGE2).SetValue(MasterControl, (Image)o, null);
+                    MasterControl.GetType().GetProperty(_IMAGE2).SetValue(MasterControl, o, null);
                     break;
 
                 case _IMAGE3:
@@ -704,7 +704,7 @@ namespace FlavourWinLib
                     else
                         if (configRow != null)
                             configRow.Image3 = "1";
-                    MasterControl.GetType().GetProperty(_IMAGE3).SetValue(MasterControl, (Image)o, null);
+                    MasterControl.GetType().GetProperty(_IMAGE3).SetValue(MasterControl, o, null);
                     break;
 
                 case _BACKIMAGE:
@@ -717,7 +717,7 @@ namespace FlavourWinLib
                         if (configRow != null)
                             configRow.BackgroundImage = "1";
 
-                    MasterControl.GetType().GetProperty(_BACKIMAGE).SetValue(MasterControl, (Image)o, null);
+                    MasterControl.GetType().GetProperty(_BACKIMAGE).SetValue(MasterControl, o, null);
                     break;
 
                 case _BACKIMAGE2:
@@ -730,7 +730,7 @@ namespace FlavourWinLib
                         if (configRow != null)
                             configRow.BackgroundImage2 = "1";
 
-                    MasterControl.GetType().GetProperty(_BACKIMAGE2).SetValue(MasterControl, (Image)o, null);
+                    MasterControl.GetType().GetProperty(_BACKIMAGE2).SetValue(MasterControl, o, null);
                     break;
 
                 case _BACKIMAGE3:
@@ -743,7 +743,7 @@ namespace FlavourWinLib
                         if (configRow != null)
                             configRow.BackgroundImage3 = "1";
 
-                    MasterControl.GetType().GetProperty(_BACKIMAGE3).SetValue(MasterControl, (Image)o, null);
+                    MasterControl.GetType().GetProperty(_BACKIMAGE3).SetValue(MasterControl, o, null);
                     break;
 
                 case _TEXT:
@@ -861,13 +861,13 @@ namespace FlavourWinLib
                 case _BACKIMAGELAYOUT:
                     if (configRow != null)
                         configRow.BackgroundImageLayout = (isDefault(o, pName) ? "" : SerializeImageLayout((ImageLayout)o));
-                    MasterControl.GetType().GetProperty(_BACKIMAGELAYOUT).SetValue(MasterControl, (ImageLayout)o, null);
+                    MasterControl.GetType().GetProperty(_BACKIMAGELAYOUT).SetValue(MasterControl, o, null);
                     break;
 
                 case _BORDERSTYLE:
                     if (configRow != null)
                         configRow.BorderStyle = (isDefault(o, pName) ? "" : SerializeBorderStyle((BorderStyle)o));
-                    MasterControl.GetType().GetProperty(_BORDERSTYLE).SetValue(MasterControl, (BorderStyle)o, null);
+                    MasterControl.GetType().GetProperty(_BORDERSTYLE).SetValue(MasterControl, o, null);
                     break;
 
                 case _ACCTEXT:
