@@ -183,7 +183,7 @@ public class PlaylistTests : IDisposable
         IITUserPlaylist one = (IITUserPlaylist)player.CreatePlaylist("Just One");
         object gull = player.LibraryPlaylist.Search("Gull Song", ITPlaylistSearchField.ITPlaylistSearchFieldAll)[1];
         one.AddTrack(ref gull);
-        App.Call(queue, "getAQ");
+        App.Call(queue, "getAutoQueuePlaylists");
         ToolStripComboBox autoQ = App.Get<ToolStripComboBox>(queue, "autoQ");
         Assert.Contains("Road Trip", autoQ.Items.Cast<string>());
         autoQ.Text = "Just One";
@@ -202,7 +202,7 @@ public class PlaylistTests : IDisposable
         Assert.Equal("Gull Song", Tracks.Cast<plTrack>().Last()._track);
 
         player.CreatePlaylist("Nothing");
-        App.Call(queue, "getAQ");
+        App.Call(queue, "getAutoQueuePlaylists");
         autoQ.Text = "Nothing";
         App.Call(queue, "autoQ_DropDownClosed", autoQ, EventArgs.Empty);
         player.PlayerPosition = player.CurrentTrack.Duration;

@@ -50,7 +50,7 @@ namespace PlaylistLibrary {
         private iTunesAppClass myItunes;
         private IITUserPlaylist myPlaylist;
         private bool randomPlay;
-        private IITPlaylist aq;
+        private IITPlaylist autoQueuePlaylist;
         private bool suspended;
         private bool dragging;
         private object mouseDownItem;
@@ -338,11 +338,11 @@ namespace PlaylistLibrary {
                 autoQueuePlaylistName = "";
             }
             Directory.CreateDirectory(playlistFolder);
-            sizeP();
+            sizeAutoQueueItems();
             newTrackHandler = new NewTrackHandler(newTrack);
         }
 
-        private void sizeP() {
+        private void sizeAutoQueueItems() {
             toolStripLabel2.Size = new Size(Width, toolStripLabel2.Size.Height);
             autoQ.Size = new Size(Width, autoQ.Size.Height);
         }
@@ -372,7 +372,7 @@ namespace PlaylistLibrary {
                 myItunes.OnPlayerPlayEvent += new _IiTunesEvents_OnPlayerPlayEventEventHandler(myItunes_OnPlayerPlayEvent);
                 myItunes.OnPlayerStopEvent += new _IiTunesEvents_OnPlayerStopEventEventHandler(myItunes_OnPlayerStopEvent);
                 getPlaying();
-                getAQ();
+                getAutoQueuePlaylists();
             } catch { }
         }
 
@@ -408,7 +408,7 @@ namespace PlaylistLibrary {
                 currentTrack = (plTrack)tracks[0];
                 currentTrack._played = true;
                 setPlaylist();
-            } else if (currentTrack == null && aq != null) {
+            } else if (currentTrack == null && autoQueuePlaylist != null) {
                 AutoQueueNow();
             } else {
                 myItunes.PlayPause();
@@ -421,8 +421,8 @@ namespace PlaylistLibrary {
         /// </summary>
         private void AutoQueueNow() {
             Random rnd = new Random();
-            int r = rnd.Next(aq.Tracks.Count) + 1;
-            IITTrack trk = aq.Tracks[r];
+            int r = rnd.Next(autoQueuePlaylist.Tracks.Count) + 1;
+            IITTrack trk = autoQueuePlaylist.Tracks[r];
             object o = trk;
             myPlaylist.AddTrack(ref o);
             myPlaylist.Tracks[myPlaylist.Tracks.Count].Play();
@@ -555,7 +555,7 @@ namespace PlaylistLibrary {
             } catch { }
         }
 
-        private void getAQ() {
+        private void getAutoQueuePlaylists() {
             try {
                 SetAutoQueuePlaylist(autoQueuePlaylistName);
                 autoQ.Items.Add("");
@@ -569,15 +569,15 @@ namespace PlaylistLibrary {
         }
 
         /// <summary>
-        /// With several playlists of the same name the last match wins; with no match aq keeps its
-        /// previous value.
+        /// With several playlists of the same name the last match wins; with no match
+        /// autoQueuePlaylist keeps its previous value.
         /// </summary>
         private void SetAutoQueuePlaylist(string playlist) {
             if (myItunes != null) {
                 autoQueuePlaylistName = playlist;
                 foreach (IITPlaylist pl in myItunes.LibrarySource.Playlists) {
                     if (pl.Name == autoQueuePlaylistName) {
-                        aq = pl;
+                        autoQueuePlaylist = pl;
                     }
                 }
             }
@@ -740,7 +740,7 @@ namespace PlaylistLibrary {
         }
 
         public void NextTrack() {
-            if (aq != null && !RandomPlay) {
+            if (autoQueuePlaylist != null && !RandomPlay) {
                 if (myItunes.CurrentPlaylist != null && myItunes.CurrentPlaylist.Name == myPlaylist.Name) {
                     if (currentTrack != null && myItunes.CurrentTrack.PlayOrderIndex == myPlaylist.Tracks.Count) {
                         queueNext();
@@ -797,9 +797,9 @@ namespace PlaylistLibrary {
             }
             ArtworkManager am = new ArtworkManager();
             string album = "";
-            bool lastpoa = false;
+            bool lastPartOfAlbum = false;
             int height = 0;
-            int a;
+            int alpha;
             albums = new ArrayList();
             foreach (plTrack t in tracks) {
                 // Hidden played tracks get an empty rectangle so HitTest and the highlight ignore
@@ -810,7 +810,7 @@ namespace PlaylistLibrary {
                     if (t._partOfAlbum) {
                         // An album header (imgSize + 15 = 55 px) starts whenever the album changes
                         // or the previous row was a standalone track.
-                        if (t._album != album || !lastpoa) {
+                        if (t._album != album || !lastPartOfAlbum) {
                             height += imgSize + 15;
                         }
                         height += convertPoints(15);
@@ -818,7 +818,7 @@ namespace PlaylistLibrary {
                         height += convertPoints(40);
                     }
                     album = t._album;
-                    lastpoa = t._partOfAlbum;
+                    lastPartOfAlbum = t._partOfAlbum;
                 }
             }
 
@@ -843,16 +843,16 @@ namespace PlaylistLibrary {
                 Font fontAlbum = new Font(Font.FontFamily, Font.Size + 2, Font.Style);
 
                 foreach (plTrack t in tracks) {
-                    a = 255;
+                    alpha = 255;
                     // Unplayed auto-queued tracks are drawn with alpha 70 of 255 to show they are
                     // provisional.
                     if (t._autoQueued && !t._played) {
-                        a = 70;
+                        alpha = 70;
                     }
                     if (!t._played || !hidePlayedTracksToolStripMenuItem.Checked || t == currentTrack) {
                         if (t._partOfAlbum) {
                             //Start of an album
-                            if (t._album != album || !lastpoa) {
+                            if (t._album != album || !lastPartOfAlbum) {
                                 Rectangle albR = new Rectangle(0, y, w, imgSize + 15);
                                 plAlb = new plAlbum(t._album, t._compilation);
                                 plAlb._rectangle = albR;
@@ -924,8 +924,8 @@ namespace PlaylistLibrary {
                             plAlb = new plAlbum(t._album, t._compilation);
                             plAlb._rectangle = tr;
                             albums.Add(plAlb);
-                            Color c4 = Color.FromArgb(a, BackColor);
-                            Color c5 = Color.FromArgb(a / 4, BackColor);
+                            Color c4 = Color.FromArgb(alpha, BackColor);
+                            Color c5 = Color.FromArgb(alpha / 4, BackColor);
                             using (SolidBrush br0 = new SolidBrush(c5)) {
                                 gr.FillRectangle(br0, tr);
                             }
@@ -940,8 +940,7 @@ namespace PlaylistLibrary {
                                 gr.DrawImageUnscaled(im, new Point(5, y + 5));
                             }
                             Font f = Font;
-                            Color c0;
-                            c0 = Color.FromArgb(a, ForeColor);
+                            Color c0 = Color.FromArgb(alpha, ForeColor);
                             string artist = t._artist;
                             string track = t._track;
                             while (artist.Length > 15) {
@@ -981,7 +980,7 @@ namespace PlaylistLibrary {
                             sf.Alignment = StringAlignment.Far;
                             sf.LineAlignment = StringAlignment.Near;
                             Rectangle ttr = new Rectangle(5, y + 5, w - 10, convertPoints(40) - 5);
-                            Color c6 = Color.FromArgb(a, Color.DimGray);
+                            Color c6 = Color.FromArgb(alpha, Color.DimGray);
                             using (SolidBrush br1 = new SolidBrush(c6)) {
                                 gr.DrawString(display_time(t._secs), f, br1, ttr, sf);
                             }
@@ -989,7 +988,7 @@ namespace PlaylistLibrary {
                         t._rectangle = tr;
                         plAlb._tracks.Add(t);
                         album = t._album;
-                        lastpoa = t._partOfAlbum;
+                        lastPartOfAlbum = t._partOfAlbum;
                         if (t._partOfAlbum) {
                             y += convertPoints(15);
                         } else {
@@ -1008,7 +1007,7 @@ namespace PlaylistLibrary {
             if (tracks.Count > 0) {
                 RePaint();
             }
-            sizeP();
+            sizeAutoQueueItems();
         }
 
         /// <summary>
@@ -1399,18 +1398,18 @@ namespace PlaylistLibrary {
                     }
                     if (pos < tracks.Count && pos >= 0) {
                         AddTrack2iTunes((plTrack)tracks[pos]);
-                    } else if (pos == tracks.Count && aq != null) {
+                    } else if (pos == tracks.Count && autoQueuePlaylist != null) {
                         bool ok = true;
                         // Tries each track once, from a random one on, until one with a file
                         // location that is enabled is found; a non-file track fails the cast and
                         // is swallowed by the catch. A playlist with no such track queues nothing.
-                        int start = new Random().Next(aq.Tracks.Count);
-                        for (int n = 0; ok && n < aq.Tracks.Count; n++) {
-                            int r = (start + n) % aq.Tracks.Count + 1;
+                        int start = new Random().Next(autoQueuePlaylist.Tracks.Count);
+                        for (int n = 0; ok && n < autoQueuePlaylist.Tracks.Count; n++) {
+                            int r = (start + n) % autoQueuePlaylist.Tracks.Count + 1;
                             try {
-                                IITTrack trk = aq.Tracks[r];
-                                IITFileOrCDTrack fof = (IITFileOrCDTrack)trk;
-                                if (fof.Location != null && fof.Enabled) {
+                                IITTrack trk = autoQueuePlaylist.Tracks[r];
+                                IITFileOrCDTrack fileTrack = (IITFileOrCDTrack)trk;
+                                if (fileTrack.Location != null && fileTrack.Enabled) {
                                     object o = trk;
                                     myPlaylist.AddTrack(ref o);
                                     plTrack plt = new plTrack(trk.Artist, trk.Album, trk.Compilation, trk.Name, trk.Rating / 20d, trk.Duration, ((IITFileOrCDTrack)trk).Location, false);
@@ -1655,7 +1654,7 @@ namespace PlaylistLibrary {
             } else {
                 IITTrack t = iTunesUtil.GetItunesTrackFromText(plt._artist, plt._track, plt._album);
                 if (t != null) {
-                    object trk = (object)t;
+                    object trk = t;
                     myPlaylist.AddTrack(ref trk);
                 } else {
                     myPlaylist.AddFile(tag);
