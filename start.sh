@@ -8,7 +8,7 @@ dotnet build iTunesAlbumBrowser.slnx -nologo -v q
 export MONO_IOMAP=all http_proxy=http://127.0.0.1:8799
 mono stubs/WebServices/bin/Debug/net48/WebServices.exe 8799 > stubs/WebServices/bin/web.log 2>&1 &
 trap "kill $!" EXIT
-cd 004_iTunesAlbumBrowser/bin/Debug/net48
+cd iTunesAlbumBrowser/bin/Debug/net48
 if [ -z "$DISPLAY" ]; then
     xvfb-run -a -s "-screen 0 1280x1024x24" mono iTunesAlbumBrowser.exe "$@"
 else
