@@ -55,7 +55,7 @@ public class MainFormTests : IDisposable
             "<key>Name</key><string>Hey Jude</string>\n<key>Artist</key><string><![CDATA[The Beatles]]></string>\n" +
             "<key>Genre</key><string><![CDATA[Rock & Roll]]></string>\n<key>Location</key><string>file://localhost/C:/a.mp3</string>\n</dict>\n</dict>\n</dict></plist>");
         LibraryParser parser = new LibraryParser(file);
-        parser.ParseLibrary2(1);
+        parser.ParseLibraryLines(1);
         Track t = (Track)parser._tracks["118"];
         Assert.Equal("The Beatles", t.Artist);
         Assert.Equal("Rock & Roll", t.Genre);

@@ -32,7 +32,7 @@ namespace iTunesLibraryParser
         public Hashtable _tracks;
 		public Hashtable _artists;
 		public Hashtable _albums;
-        public Hashtable _albums2;
+        public Hashtable _potentialCompilations;
         public Hashtable _genres;
 
         private string FileLocation;
@@ -85,12 +85,12 @@ namespace iTunesLibraryParser
             }
         }
 
-        public Playlist[] Albums2
+        public Playlist[] PotentialCompilations
         {
             get
             {
-                Playlist[] plist = new Playlist[_albums2.Count];
-                _albums2.Values.CopyTo(plist, 0);
+                Playlist[] plist = new Playlist[_potentialCompilations.Count];
+                _potentialCompilations.Values.CopyTo(plist, 0);
                 return plist;
             }
         }
@@ -121,7 +121,7 @@ namespace iTunesLibraryParser
             Playlist[] list;
             if (type== Playlist.PlaylistClass.PotentialCompilationAlbum)
             {
-                list = this.Albums2;
+                list = this.PotentialCompilations;
             }
             else if (type == Playlist.PlaylistClass.Album)
             {
@@ -139,7 +139,7 @@ namespace iTunesLibraryParser
             {
                     
                 // SortedList.Add throws on a duplicate key, and the catch swallows it before ctr++
-                // runs. ctr therefore always equals the number of entries in plist, so list2 is
+                // runs. ctr therefore always equals the number of entries in plist, so sorted is
                 // sized exactly. A null entry left by DeleteArtist or DeleteAlbum is also dropped
                 // here.
                 try
@@ -229,9 +229,9 @@ namespace iTunesLibraryParser
                 catch {}
             }        
         
-            Playlist[] list2 = new Playlist[ctr];
-            plist.Values.CopyTo(list2,0);
-            return list2;
+            Playlist[] sorted = new Playlist[ctr];
+            plist.Values.CopyTo(sorted,0);
+            return sorted;
         }
 
         public static string getDefaultLibraryLocation()
@@ -250,7 +250,7 @@ namespace iTunesLibraryParser
             _tracks = new Hashtable();
             _artists = new Hashtable();
             _albums = new Hashtable();
-            _albums2 = new Hashtable();
+            _potentialCompilations = new Hashtable();
             _genres = new Hashtable();
             // SearchNames is static, so it is shared by every parser, and each parse resets it. It
             // maps upper-cased genre names to the first spelling seen.
@@ -606,15 +606,15 @@ namespace iTunesLibraryParser
                     // Keyed by upper-cased album name alone, so same-named albums by different
                     // artists fall into one candidate group. Tracks already flagged as
                     // compilations stay out.
-                    if (_albums2.Contains(t.Album.ToUpper()))
+                    if (_potentialCompilations.Contains(t.Album.ToUpper()))
                     {
-                        ((Playlist)_albums2[t.Album.ToUpper()]).AddTrack(t);
+                        ((Playlist)_potentialCompilations[t.Album.ToUpper()]).AddTrack(t);
                     }
                     else
                     {
                         // If this is a new album, then add it
 
-                        _albums2.Add(t.Album.ToUpper(),
+                        _potentialCompilations.Add(t.Album.ToUpper(),
                             new Playlist(t.Album.ToUpper(), t.Album, Playlist.PlaylistClass.Album, new Track[1] { t }));
                     }
                 }
@@ -665,15 +665,15 @@ namespace iTunesLibraryParser
         private void evaluatePossibleCompilations()
         {
             Program.DoDebug("evaluatePossibleCompilations");
-            // Albums2 returns a copied array, so removing from _albums2 while looping does not
-            // disturb the enumeration.
-            foreach (Playlist p in Albums2)
+            // PotentialCompilations returns a copied array, so removing from _potentialCompilations
+            // while looping does not disturb the enumeration.
+            foreach (Playlist p in PotentialCompilations)
             {
                 // && binds tighter than ||. An album is kept only if it has at least 5 tracks and
                 // its artist is "Various Artists" (any case) or empty.
                 if (p.Artist.ToUpper() != "VARIOUS ARTISTS" && p.Artist != "" || p.TrackCount < 5)
                 {
-                    _albums2.Remove(p.Name.ToUpper());
+                    _potentialCompilations.Remove(p.Name.ToUpper());
                 }
             }
             Program.DoDebug("end evaluatePossibleCompilations");
@@ -746,7 +746,7 @@ namespace iTunesLibraryParser
 
 			return list;
 		}		
-        public void ParseLibrary2(int minStarsForBestOfArtist)
+        public void ParseLibraryLines(int minStarsForBestOfArtist)
         {
             StreamReader reader = new StreamReader(FileLocation);
             string line;
@@ -754,7 +754,7 @@ namespace iTunesLibraryParser
             _tracks = new Hashtable();
             _artists = new Hashtable();
             _albums = new Hashtable();
-            _albums2 = new Hashtable();
+            _potentialCompilations = new Hashtable();
             _genres = new Hashtable();
             SearchNames = new SortedList();
             index = 0;

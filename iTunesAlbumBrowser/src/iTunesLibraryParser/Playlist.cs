@@ -16,7 +16,7 @@ namespace iTunesLibraryParser
 		private string _id;
 		private string _name;
 		private Track[] _tracks;
-		private int _abs = 0;
+		private int _albumTrackCount = 0;
 		private PlaylistClass _pClass;
 
 		public Playlist(string id, string name, PlaylistClass pClass, Track[] tracks)
@@ -45,13 +45,13 @@ namespace iTunesLibraryParser
 			{
 				_tracks[i].TrackCount = tc;
 			}
-			_abs = tc;
+			_albumTrackCount = tc;
 		}
 		public void ChangeRating(Track t, int newRating)
 		{
 			for (int i = 0; i < _tracks.Length; i++)
 			{
-				if (_tracks[i] != null && (object)_tracks[i] == (object)t)
+				if (_tracks[i] != null && _tracks[i] == t)
 				{
 					_tracks[i].Rating = newRating;
 					break;
@@ -224,8 +224,7 @@ namespace iTunesLibraryParser
 			{
 				// An empty playlist gives NaN rather than throwing, because this is float
 				// division.
-				float avg = (float)TrackPlayCount / (float)TrackCount;
-				return avg;
+				return (float)TrackPlayCount / TrackCount;
 			}
 		}
 
@@ -273,9 +272,9 @@ namespace iTunesLibraryParser
 		{
 			get
 			{
-				if (_abs > 0)
+				if (_albumTrackCount > 0)
 				{
-					return _abs;
+					return _albumTrackCount;
 				}
 				int mtrax = 0;
 				foreach (Track t in _tracks)
@@ -356,8 +355,7 @@ namespace iTunesLibraryParser
 		{
 			get
 			{
-				float avg = (float)Stars / _tracks.Length;
-				return avg;
+				return (float)Stars / _tracks.Length;
 			}
 		}
 
