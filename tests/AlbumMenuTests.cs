@@ -125,11 +125,11 @@ public class AlbumMenuTests : IDisposable
     public void AnAdministratorOverlaysASecondLibraryInTheAlbumDetail()
     {
         App.Menu(form, "Overlay Second Library...").PerformClick();
-        Assert.NotNull(MainForm.lib2);
+        Assert.NotNull(MainForm.secondLibrary);
         AlbumControl harbour = Album("Harbour Lights");
         App.Call(harbour, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, harbour.Width / 2, harbour.Width / 3, 0));
         AlbumDetail detail = Application.OpenForms.OfType<AlbumDetail>().Single();
-        Assert.Same(MainForm.lib2._albums[harbour.PlayList.Id], App.Get<Playlist>(detail, "a2"));
+        Assert.Same(MainForm.secondLibrary._albums[harbour.PlayList.Id], App.Get<Playlist>(detail, "secondLibraryPlaylist"));
     }
 
     [Fact]

@@ -56,13 +56,13 @@ namespace iTunesAlbumBrowser
         public static AlbumControlSize asize = AlbumControlSize.Medium;
         public static AlbumControlSort asort = AlbumControlSort.Date;
 
-        iTunesLibraryParser.Playlist p;
+        iTunesLibraryParser.Playlist playlist;
         /// <summary>
         /// This is set only in OnPaint. Until the first paint it is empty, so the hand cursor and
         /// the detail popup stay inactive.
         /// </summary>
         Rectangle clickRectangle;
-        bool focus = false;
+        bool hilited = false;
         public Image Artwork = null;
         int albumNo;
         /// <summary>
@@ -75,7 +75,7 @@ namespace iTunesAlbumBrowser
         {
             Program.DoDebug(". . " + _p.Name + " @ " + DateTime.Now.ToLongTimeString());
             this.InitializeComponent();
-            p = _p;
+            playlist = _p;
             albumNo = _albumNumber;
             this.MouseClick += new MouseEventHandler(AlbumControl_MouseClick);
             this.MouseMove += new MouseEventHandler(AlbumControl_MouseMove);
@@ -128,13 +128,13 @@ namespace iTunesAlbumBrowser
 
         public void Hilite()
         {
-            focus = true;
+            hilited = true;
             this.Invalidate();
         }
 
         public void DeHilite()
         {
-            focus = false;
+            hilited = false;
             this.Invalidate();
         }
 
@@ -174,9 +174,9 @@ namespace iTunesAlbumBrowser
 
         void AlbumControl_MouseLeave(object sender, EventArgs e)
         {
-            if (focus)
+            if (hilited)
             {
-                focus = false;
+                hilited = false;
             }
         }
 
@@ -190,7 +190,7 @@ namespace iTunesAlbumBrowser
         /// </summary>
         public void ReSize()
         {
-            Program.DoDebug("ReSize " + p.Name);
+            Program.DoDebug("ReSize " + playlist.Name);
             if (asize == AlbumControlSize.Minimal)
             {
                 if (atype == AlbumControlType.Cover)
@@ -275,7 +275,7 @@ namespace iTunesAlbumBrowser
 
         public iTunesLibraryParser.Playlist PlayList
         {
-            get { return p; }
+            get { return playlist; }
         }
 
         protected override void OnPaint(PaintEventArgs pe)
@@ -299,7 +299,7 @@ namespace iTunesAlbumBrowser
                         clickRectangle = new Rectangle(r.X + 75, r.Y + 5, r.Width - 150, r.Height - 10);
                     }
                     Image picSpine = Properties.Resources.cdspine;
-                    string txt = p.Artist.TrimStart() + p.Name.TrimStart();
+                    string txt = playlist.Artist.TrimStart() + playlist.Name.TrimStart();
                     // This is a 0–19 pixel horizontal shift taken from the second character of the
                     // trimmed artist plus name, so an album keeps the same stagger on every paint.
                     // For example, 'a' (97) gives 97 % 20 = 17. If the combined string is shorter
@@ -309,10 +309,10 @@ namespace iTunesAlbumBrowser
                     Rectangle picSpineRectangle = new Rectangle(wPos, r.Y, this.Width - 20, this.Height);
                     g.DrawImage(picSpine, picSpineRectangle);
 
-                    if (focus)
+                    if (hilited)
                     {
                         Brush b = new SolidBrush(HiliteColor);
-                        // The focus triangle needs 11 pixels left of the spine. With less room it
+                        // The highlight triangle needs 11 pixels left of the spine. With less room it
                         // goes just past the spine's right edge instead.
                         if (wPos > 11)
                         {
@@ -333,7 +333,7 @@ namespace iTunesAlbumBrowser
                     Color artist_col;
                     Color title_col;
                     Color other_col;
-                    DrawBackGround(g, rec, p.Artist, out artist_col, out title_col, out other_col);
+                    DrawBackGround(g, rec, playlist.Artist, out artist_col, out title_col, out other_col);
 
                     StringFormat strFormat = new StringFormat();
                     int CX = rec.X + (rec.Width / 2);
@@ -341,32 +341,32 @@ namespace iTunesAlbumBrowser
                     // Compilations, albums with no artist, and genre playlists show only the name,
                     // centred. The font is 30% of the strip height when the name is over 30
                     // characters, otherwise 40%.
-                    if (p.Artist == "Various Artists" || p.Artist == "" || p.Class == iTunesLibraryParser.Playlist.PlaylistClass.Genre)
+                    if (playlist.Artist == "Various Artists" || playlist.Artist == "" || playlist.Class == iTunesLibraryParser.Playlist.PlaylistClass.Genre)
                     {
-                        Font font = new System.Drawing.Font(TitleFont.FontFamily, (p.Name.Length > 30 ? rec.Height * 0.30f : rec.Height * 0.40f));
+                        Font font = new System.Drawing.Font(TitleFont.FontFamily, (playlist.Name.Length > 30 ? rec.Height * 0.30f : rec.Height * 0.40f));
                         Brush brush = new SolidBrush(artist_col);
                         strFormat.Alignment = StringAlignment.Center;
                         strFormat.LineAlignment = StringAlignment.Center;
-                        g.DrawString(p.Name, font, brush, rec, strFormat);
+                        g.DrawString(playlist.Name, font, brush, rec, strFormat);
                         brush.Dispose();
                         font.Dispose();
                     }
                     else
                     {
-                        Font artistFont = new System.Drawing.Font(ArtistFont.FontFamily, (p.Artist.Length > 20 ? rec.Height * 0.25f : rec.Height * 0.35f), FontStyle.Bold);
+                        Font artistFont = new System.Drawing.Font(ArtistFont.FontFamily, (playlist.Artist.Length > 20 ? rec.Height * 0.25f : rec.Height * 0.35f), FontStyle.Bold);
                         Brush artistBrush = new SolidBrush(artist_col);
-                        int Aw = (int)g.MeasureString(p.Artist, artistFont).Width;
-                        if (p.Name == "")
+                        int Aw = (int)g.MeasureString(playlist.Artist, artistFont).Width;
+                        if (playlist.Name == "")
                         {
                             strFormat.Alignment = StringAlignment.Center;
                             strFormat.LineAlignment = StringAlignment.Center;
-                            g.DrawString(p.Artist, artistFont, artistBrush, rec, strFormat);
+                            g.DrawString(playlist.Artist, artistFont, artistBrush, rec, strFormat);
                         }
                         else
                         {
-                            Font titleFont = new Font(TitleFont.FontFamily, (p.Name.Length > 20 ? rec.Height * 0.27f : rec.Height * 0.35f));
+                            Font titleFont = new Font(TitleFont.FontFamily, (playlist.Name.Length > 20 ? rec.Height * 0.27f : rec.Height * 0.35f));
                             Brush titleBrush = new SolidBrush(title_col);
-                            int Tw = (int)g.MeasureString(p.Name, titleFont).Width;
+                            int Tw = (int)g.MeasureString(playlist.Name, titleFont).Width;
                             // Artist and title are measured and put in one box centred on CX. The
                             // artist is left-aligned and the title right-aligned in it, so they
                             // sit side by side.
@@ -374,10 +374,10 @@ namespace iTunesAlbumBrowser
                             Rectangle bothRec = new Rectangle(x, rec.Y, Aw + Tw, rec.Height);
                             strFormat.Alignment = StringAlignment.Near;
                             strFormat.LineAlignment = StringAlignment.Center;
-                            g.DrawString(p.Artist, artistFont, artistBrush, bothRec, strFormat);
+                            g.DrawString(playlist.Artist, artistFont, artistBrush, bothRec, strFormat);
                             strFormat.Alignment = StringAlignment.Far;
                             strFormat.LineAlignment = StringAlignment.Center;
-                            g.DrawString(p.Name, titleFont, titleBrush, bothRec, strFormat);
+                            g.DrawString(playlist.Name, titleFont, titleBrush, bothRec, strFormat);
                             titleBrush.Dispose();
                             titleFont.Dispose();
                         }
@@ -399,33 +399,32 @@ namespace iTunesAlbumBrowser
                         {
                             if (asort == AlbumControlSort.Date)
                             {
-                                g.DrawString(p.Added.ToShortDateString(), InfoFont1, br, stringRectangle, sf);
+                                g.DrawString(playlist.Added.ToShortDateString(), InfoFont1, br, stringRectangle, sf);
                             }
                             else if (asort == AlbumControlSort.Ranking)
                             {
-                                g.DrawString(p.Rating.ToString("0.00"), InfoFont1, br, stringRectangle, sf);
+                                g.DrawString(playlist.Rating.ToString("0.00"), InfoFont1, br, stringRectangle, sf);
                             }
                             else if (asort == AlbumControlSort.Tracks)
                             {
-                                g.DrawString(p.TrackCount.ToString(), InfoFont1, br, stringRectangle, sf);
+                                g.DrawString(playlist.TrackCount.ToString(), InfoFont1, br, stringRectangle, sf);
                             }
                             else if (asort == AlbumControlSort.Plays)
                             {
-                                g.DrawString(p.AlbumPlayCount.ToString("0.00"), InfoFont1, br, stringRectangle, sf);
+                                g.DrawString(playlist.AlbumPlayCount.ToString("0.00"), InfoFont1, br, stringRectangle, sf);
                             }
                             else
                             {
                                 // Every sort not handled above lands here, including Album, Artist
                                 // and Year. The year is shown only for album playlists with a
                                 // positive year.
-                                if (p.Year > 0 && p.Class == iTunesLibraryParser.Playlist.PlaylistClass.Album)
+                                if (playlist.Year > 0 && playlist.Class == iTunesLibraryParser.Playlist.PlaylistClass.Album)
                                 {
-                                    g.DrawString(p.Year.ToString(), InfoFont1, br, stringRectangle, sf);
+                                    g.DrawString(playlist.Year.ToString(), InfoFont1, br, stringRectangle, sf);
                                 }
                             }
                         }
-                        drawStars(p, g, new Point(rec.X, rec.Y), StarColor);
-                        Rectangle bottomRect = new Rectangle(rec.X, rec.Y + 1, rec.Width - 3, rec.Height - 2);
+                        drawStars(playlist, g, new Point(rec.X, rec.Y), StarColor);
                     }
                 }
                 catch (Exception)
@@ -434,7 +433,7 @@ namespace iTunesAlbumBrowser
             }
             else //Tile Mode
             {
-                if (focus)
+                if (hilited)
                 {
                     using (Brush b = new SolidBrush(Color.FromArgb(100, HiliteColor)))
                     {
@@ -470,13 +469,13 @@ namespace iTunesAlbumBrowser
                 {
                     using (Brush b = new SolidBrush(ArtistColor))
                     {
-                        g.DrawString(p.Artist, ArtistFont, b, new Rectangle(3, r.Height - 51, r.Width - 17, 16));
+                        g.DrawString(playlist.Artist, ArtistFont, b, new Rectangle(3, r.Height - 51, r.Width - 17, 16));
                     }
                     using (Brush b = new SolidBrush(TitleColor))
                     {
-                        g.DrawString(p.Name, TitleFont, b, new Rectangle(3, r.Height - 36, r.Width, 16));
+                        g.DrawString(playlist.Name, TitleFont, b, new Rectangle(3, r.Height - 36, r.Width, 16));
                     }
-                    drawStars(p, g, new Point(0, r.Height - 22), StarColor);
+                    drawStars(playlist, g, new Point(0, r.Height - 22), StarColor);
 
                     Rectangle ratingRec = new Rectangle(r.Width - 80, r.Height - 24, 80, 24);
                     StringFormat rateFormat = new StringFormat();
@@ -485,30 +484,29 @@ namespace iTunesAlbumBrowser
 
                     // Tiles use the shared InfoFont unscaled. The spine scales its info font to
                     // the strip height.
-                    Font InfoFont1 = InfoFont;
                     using (Brush b = new SolidBrush(InfoColor))
                     {
                         if (asort == AlbumControlSort.Date)
                         {
-                            g.DrawString(p.Added.ToShortDateString(), InfoFont1, b, ratingRec, rateFormat);
+                            g.DrawString(playlist.Added.ToShortDateString(), InfoFont, b, ratingRec, rateFormat);
                         }
                         else if (asort == AlbumControlSort.Ranking)
                         {
-                            g.DrawString(p.Rating.ToString("0.00"), InfoFont1, b, ratingRec, rateFormat);
+                            g.DrawString(playlist.Rating.ToString("0.00"), InfoFont, b, ratingRec, rateFormat);
                         }
                         else if (asort == AlbumControlSort.Tracks)
                         {
-                            g.DrawString(p.TrackCount.ToString(), InfoFont1, b, ratingRec, rateFormat);
+                            g.DrawString(playlist.TrackCount.ToString(), InfoFont, b, ratingRec, rateFormat);
                         }
                         else if (asort== AlbumControlSort.Plays)
                         {
-                            g.DrawString(p.AlbumPlayCount.ToString("0.00"), InfoFont1, b, ratingRec, rateFormat);
+                            g.DrawString(playlist.AlbumPlayCount.ToString("0.00"), InfoFont, b, ratingRec, rateFormat);
                         }
                         else
                         {
-                            if (p.Year > 0 && p.Class == iTunesLibraryParser.Playlist.PlaylistClass.Album)
+                            if (playlist.Year > 0 && playlist.Class == iTunesLibraryParser.Playlist.PlaylistClass.Album)
                             {
-                                g.DrawString(p.Year.ToString(), InfoFont1, b, ratingRec, rateFormat);
+                                g.DrawString(playlist.Year.ToString(), InfoFont, b, ratingRec, rateFormat);
                             }
                         }
                     }
@@ -525,7 +523,7 @@ namespace iTunesAlbumBrowser
                 {
                     using (ArtworkManager am = new ArtworkManager())
                     {
-                        using (Image img = am.GetCover(p, false, false))
+                        using (Image img = am.GetCover(playlist, false, false))
                         {
                             if (img != null)
                             {
@@ -542,11 +540,11 @@ namespace iTunesAlbumBrowser
                     }
 
                     // A background search starts only when there is no cover,
-                    // ArtworkManager.IsUnregistered(p) returns true, lookup is enabled, no search
-                    // is already running, and the playlist is not a genre. The flag is set on the
-                    // UI thread. RunWorkerCompleted is raised back on that thread, which clears
-                    // it.
-                    if (Artwork == null && ArtworkManager.IsUnregistered(p) && lookupArt && !searchingForArt && p.Class!=iTunesLibraryParser.Playlist.PlaylistClass.Genre)
+                    // ArtworkManager.IsUnregistered(playlist) returns true, lookup is enabled, no
+                    // search is already running, and the playlist is not a genre. The flag is set
+                    // on the UI thread. RunWorkerCompleted is raised back on that thread, which
+                    // clears it.
+                    if (Artwork == null && ArtworkManager.IsUnregistered(playlist) && lookupArt && !searchingForArt && playlist.Class!=iTunesLibraryParser.Playlist.PlaylistClass.Genre)
                     {
                         System.ComponentModel.BackgroundWorker imageWorker = new BackgroundWorker();
                         imageWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(imageWorker_DoWork);
@@ -564,7 +562,7 @@ namespace iTunesAlbumBrowser
                     Color artist_col;
                     Color title_col;
                     Color other_col;
-                    DrawBackGround(g, cover, p.Artist, out artist_col, out title_col, out other_col);
+                    DrawBackGround(g, cover, playlist.Artist, out artist_col, out title_col, out other_col);
 
                     ImageAttributes imageAttributes = Imaging.TransparentImageAttributes(60);
                     Image cd = Properties.Resources.blankcd;
@@ -572,26 +570,26 @@ namespace iTunesAlbumBrowser
 
                     strFormat = new StringFormat();
                     FontFamily family = ArtistFont.FontFamily;
-                    if (p.Artist != "Various Artists" && p.Artist != "" && p.Class != iTunesLibraryParser.Playlist.PlaylistClass.Genre)
+                    if (playlist.Artist != "Various Artists" && playlist.Artist != "" && playlist.Class != iTunesLibraryParser.Playlist.PlaylistClass.Genre)
                     {
                         strFormat.Alignment = StringAlignment.Center;
                         strFormat.LineAlignment = StringAlignment.Far;
                         Rectangle ra = new Rectangle(cover.X, cover.Y, cover.Width, cover.Height / 2);
                         Rectangle rt = new Rectangle(cover.X, cover.Y + cover.Height / 2, cover.Width, cover.Height / 2);
 
-                        Font font = new System.Drawing.Font(family, txtSize(g, family, p.Artist, cover.Width));
+                        Font font = new System.Drawing.Font(family, txtSize(g, family, playlist.Artist, cover.Width));
                         using (Brush b = new SolidBrush(artist_col))
                         {
-                            g.DrawString(p.Artist, font, b, ra, strFormat);
+                            g.DrawString(playlist.Artist, font, b, ra, strFormat);
                         }
                         font.Dispose();
 
                         strFormat.LineAlignment = StringAlignment.Near;
                         family = TitleFont.FontFamily;
-                        font = new System.Drawing.Font(family, txtSize(g, family, p.Name, cover.Width));
+                        font = new System.Drawing.Font(family, txtSize(g, family, playlist.Name, cover.Width));
                         using (Brush b = new SolidBrush(title_col))
                         {
-                            g.DrawString(p.Name, font, b, rt, strFormat);
+                            g.DrawString(playlist.Name, font, b, rt, strFormat);
                         }
                         font.Dispose();
                     }
@@ -600,10 +598,10 @@ namespace iTunesAlbumBrowser
                         family = TitleFont.FontFamily;
                         strFormat.Alignment = StringAlignment.Center;
                         strFormat.LineAlignment = StringAlignment.Center;
-                        Font font = new System.Drawing.Font(family, txtSize(g, family, p.Name, cover.Width));
+                        Font font = new System.Drawing.Font(family, txtSize(g, family, playlist.Name, cover.Width));
                         using (Brush b = new SolidBrush(title_col))
                         {
-                            g.DrawString(p.Name, font, b, cover, strFormat);
+                            g.DrawString(playlist.Name, font, b, cover, strFormat);
                         }
                         font.Dispose();
                     }
@@ -631,7 +629,7 @@ namespace iTunesAlbumBrowser
                 DataRowCollection fr = Program.AB._favourites._Favourites.Rows;
                 // DataRowCollection.Contains with key values needs the favourites table to have a
                 // primary key. That key must be artist then name, in that order.
-                if (fr.Contains(new object[2]{p.Artist,p.Name}))
+                if (fr.Contains(new object[2]{playlist.Artist,playlist.Name}))
                 {
                     g.DrawImageUnscaled(iTunesAlbumBrowser.Properties.Resources.star30, new Point(0, 0));
                 }
@@ -738,7 +736,7 @@ namespace iTunesAlbumBrowser
             Color first;
             Color second;
             int code = 0;
-            if (p.Artist == "Various Artists" || p_artist == "" || p.Artist == "Genre:")
+            if (playlist.Artist == "Various Artists" || p_artist == "" || playlist.Artist == "Genre:")
             {
                 artist_col = Color.DimGray;
                 title_col = Color.DimGray;
@@ -753,7 +751,7 @@ namespace iTunesAlbumBrowser
                 first = Color.Black;
                 second = Color.White;
                 other_col = Color.Black;
-                string S = p.Artist;
+                string S = playlist.Artist;
                 char c;
                 for (int i = 0; i < S.Length; i++)
                 {
@@ -910,9 +908,9 @@ namespace iTunesAlbumBrowser
         /// </summary>
         private void imageWorker_DoWork(object sender, DoWorkEventArgs e)
         {
-            Console.WriteLine("*** Search Image for " + p.Artist + "/" + p.Name);
+            Console.WriteLine("*** Search Image for " + playlist.Artist + "/" + playlist.Name);
             ArtworkManager am = new ArtworkManager();
-            Image img = am.GetCover(p, lookupArt, false);
+            Image img = am.GetCover(playlist, lookupArt, false);
             am.Dispose();
             if (img != null)
             {
@@ -930,7 +928,7 @@ namespace iTunesAlbumBrowser
 
         private void imageWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            Console.WriteLine("*** Refresh Image for " + p.Artist + "/" + p.Name);
+            Console.WriteLine("*** Refresh Image for " + playlist.Artist + "/" + playlist.Name);
             // The flag is cleared before the invalidate, so the next paint neither shows the
             // searching caption nor starts another worker while Artwork is still null.
             searchingForArt = false;

@@ -8,9 +8,9 @@ using iTunesLibraryParser;
 
 namespace iTunesAlbumBrowser
 {
-    #region Appearance properties
     public class AlbumDetail : Form
     {
+        #region Appearance properties
         public static Color BackgroundColor = Color.WhiteSmoke;
         public static Color StripeColor = Color.White;
         public static Color HeaderColor = Color.FromArgb(160, 172, 204);
@@ -30,11 +30,11 @@ namespace iTunesAlbumBrowser
         #endregion
 
         #region Variables
-        Playlist p;
+        Playlist playlist;
         AlbumControl ac;
         Image cover;
         int lineHeight;
-        Playlist a2;
+        Playlist secondLibraryPlaylist;
         int starWidth;
         #endregion
 
@@ -58,20 +58,20 @@ namespace iTunesAlbumBrowser
         public AlbumDetail(AlbumControl _ac, Point preferredPosition)
         {
             InitializeComponent();
-            // lib2 may be null, and then a2 stays null.
-            if (MainForm.lib2 != null)
+            // secondLibrary may be null, and then secondLibraryPlaylist stays null.
+            if (MainForm.secondLibrary != null)
             {
-                if (MainForm.ptype == Playlist.PlaylistClass.Album)
+                if (MainForm.playlistType == Playlist.PlaylistClass.Album)
                 {
-                    a2 = (Playlist)MainForm.lib2._albums[_ac.PlayList.Id];
+                    secondLibraryPlaylist = (Playlist)MainForm.secondLibrary._albums[_ac.PlayList.Id];
                 }
-                else if (MainForm.ptype == Playlist.PlaylistClass.Artist)
+                else if (MainForm.playlistType == Playlist.PlaylistClass.Artist)
                 {
-                    a2 = (Playlist)MainForm.lib2._artists[_ac.PlayList.Id];
+                    secondLibraryPlaylist = (Playlist)MainForm.secondLibrary._artists[_ac.PlayList.Id];
                 }
-                else if (MainForm.ptype == Playlist.PlaylistClass.Genre)
+                else if (MainForm.playlistType == Playlist.PlaylistClass.Genre)
                 {
-                    a2 = (Playlist)MainForm.lib2._genres[_ac.PlayList.Id];
+                    secondLibraryPlaylist = (Playlist)MainForm.secondLibrary._genres[_ac.PlayList.Id];
                 }
             }
             // Row height is 16 points, scaled to the display DPI.
@@ -95,12 +95,12 @@ namespace iTunesAlbumBrowser
             ftracks.ForeColor = InfoColor;
             mainPanel.BackColor = BackgroundColor;
             ac = _ac;
-            p = ac.PlayList;
+            playlist = ac.PlayList;
             int extra = 0;
             {
                 // Each track needs one line height; the extra 110 covers the 100 px header plus
                 // padding and border.
-                int calcHeight = p.TrackCount * lineHeight;
+                int calcHeight = playlist.TrackCount * lineHeight;
                 calcHeight += 110;
                 // When the list will not fit within Program.AB, the height is capped and extra
                 // width is reserved so rows do not run under the trackPanel scrollbar.
@@ -113,7 +113,7 @@ namespace iTunesAlbumBrowser
                 // Get Cover
                 {
                     ArtworkManager aw = new ArtworkManager();
-                    cover = aw.GetCover(p, false, false);
+                    cover = aw.GetCover(playlist, false, false);
                     aw.Dispose();
                 }
 
@@ -157,12 +157,12 @@ namespace iTunesAlbumBrowser
                             coverPic.BackgroundImage = Imaging.GenerateThumbnail(Properties.Resources.blankcd, coverPic.Size);
                         }
 
-                        artist.Text = p.Artist;
-                        album.Text = p.Name;
+                        artist.Text = playlist.Artist;
+                        album.Text = playlist.Name;
 
                         int lineTop = 2;
                         {
-                            iTunesLibraryParser.Track[] tracks = p.Tracks();
+                            iTunesLibraryParser.Track[] tracks = playlist.Tracks();
                             {
                                 int line = lineTop;
                                 {
@@ -201,7 +201,7 @@ namespace iTunesAlbumBrowser
                                         // Compilations, an empty artist, and genre lists show each
                                         // track's artist, since the header cannot name a single
                                         // one.
-                                        if (p.Artist.StartsWith("Various") || p.Artist == "" || p.Artist == "Genre:")
+                                        if (playlist.Artist.StartsWith("Various") || playlist.Artist == "" || playlist.Artist == "Genre:")
                                         {
                                             strLabel = t.Artist + ": " + n;
                                         }
@@ -220,7 +220,7 @@ namespace iTunesAlbumBrowser
                                         l.BackColor = Color.Transparent;
 
                                         // Add the disc/track number and nudge
-                                        if (MainForm.ptype == Playlist.PlaylistClass.Album)
+                                        if (MainForm.playlistType == Playlist.PlaylistClass.Album)
                                         {
                                             Label num = new Label();
                                             num.AutoSize = false;
@@ -308,7 +308,7 @@ namespace iTunesAlbumBrowser
 
                                         // A divider is drawn only when the disc number rises, and
                                         // only in album view.
-                                        if (lastDiscNumber < t.DiscNumber && MainForm.ptype == Playlist.PlaylistClass.Album)
+                                        if (lastDiscNumber < t.DiscNumber && MainForm.playlistType == Playlist.PlaylistClass.Album)
                                         {
                                             // From here on, this row's panel no longer carries its
                                             // Track; its child labels still do.
@@ -325,27 +325,27 @@ namespace iTunesAlbumBrowser
                                     }
 
                                     // Add the rating label
-                                    rating.Text = "Score: " + p.Rating.ToString("0.00");
+                                    rating.Text = "Score: " + playlist.Rating.ToString("0.00");
 
                                     // Add the various text labels
                                     {
                                         // Number of tracks
                                         string fulltracks = "";
-                                        int tr = p.AbsoluteMaxTracks;
+                                        int tr = playlist.AbsoluteMaxTracks;
                                         // "(of N)" appears only when the library knows of more
                                         // tracks than this playlist holds.
-                                        if (tr > p.TrackCount)
+                                        if (tr > playlist.TrackCount)
                                         {
                                             fulltracks = " (of " + tr.ToString() + ")";
                                         }
-                                        ftracks.Text = p.TrackCount.ToString() + " tracks" + fulltracks + ", " + p.TrackPlayCount.ToString() + " plays.";
+                                        ftracks.Text = playlist.TrackCount.ToString() + " tracks" + fulltracks + ", " + playlist.TrackPlayCount.ToString() + " plays.";
 
                                         year.Text = "";
                                         // A year of 0 is treated as unknown and left blank; only
                                         // album view shows a year.
-                                        if (MainForm.ptype == Playlist.PlaylistClass.Album && p.Year != 0)
+                                        if (MainForm.playlistType == Playlist.PlaylistClass.Album && playlist.Year != 0)
                                         {
-                                            year.Text = p.Year.ToString();
+                                            year.Text = playlist.Year.ToString();
                                         }
 
 
@@ -373,7 +373,7 @@ namespace iTunesAlbumBrowser
             }
             else
             {
-                return (int)((float)pts * (MainForm.Dpi / 96));
+                return (int)(pts * (MainForm.Dpi / 96));
             }
         }
 
@@ -408,15 +408,15 @@ namespace iTunesAlbumBrowser
             {
                 e.Graphics.DrawRectangle(p, 0, 1, starWidth, s.Height - 3);
             }
-            // a2 stays null when MainForm.lib2 is null or ptype is not Album, Artist or Genre, and
-            // then no rating bar is drawn.
-            if (a2 != null)
+            // secondLibraryPlaylist stays null when MainForm.secondLibrary is null or playlistType is
+            // not Album, Artist or Genre, and then no rating bar is drawn.
+            if (secondLibraryPlaylist != null)
             {
                 int rating = 0;
                 Track t = (Track)s.Tag;
                 // The displayed rating comes from the parsed library playlist, matched on track
                 // name; the first track with the same name wins.
-                Track[] tr = a2.Tracks();
+                Track[] tr = secondLibraryPlaylist.Tracks();
                 foreach (Track at in tr)
                 {
                     if (at.Name == t.Name)
@@ -452,7 +452,7 @@ namespace iTunesAlbumBrowser
                 int stars = (e.X + 2) / convertPoints(9);
                 Program.DoDebug("Change rating of " + iiTrack.Name + ", x" + e.X.ToString() + " = " + stars.ToString() + "*");
                 // Ratings use a 0–100 scale with 20 per star, so 2 stars become 40.
-                int newStars = (int)((double)stars * (double)20);
+                int newStars = stars * 20;
                 // Clicking the current rating again drops it by half a star, so 40 becomes 30,
                 // shown as "*½"; an unrated track clicked left of the first star stays unrated.
                 if (iiTrack.Rating == newStars && newStars > 0)
@@ -460,7 +460,7 @@ namespace iTunesAlbumBrowser
                     newStars -= 10;
                 }
                 iiTrack.Rating = newStars;
-                p.ChangeRating(t, newStars);
+                playlist.ChangeRating(t, newStars);
                 string starString = new string('*', newStars / 20);
                 if ((newStars % 20) == 10)
                 {
@@ -470,7 +470,7 @@ namespace iTunesAlbumBrowser
                 s.ForeColor = Color.Gold;
                 // The header score is recomputed after ChangeRating, so it includes the new
                 // rating.
-                rating.Text = "Score: " + p.Rating.ToString("0.00");
+                rating.Text = "Score: " + playlist.Rating.ToString("0.00");
                 // Repaints the album control so it reflects the new score.
                 ac.Invalidate();
                 Program.AB.mainPlaylist.ChangeRating(t.Artist, t.Name, stars);
@@ -482,14 +482,12 @@ namespace iTunesAlbumBrowser
         private void l_MouseLeave(object sender, System.EventArgs e)
         {
             Label l = (Label)sender;
-            Track t = (Track)l.Tag;
             l.ForeColor = Color.Black;
         }
 
         private void l_MouseEnter(object sender, System.EventArgs e)
         {
             Label l = (Label)sender;
-            Track t = (Track)l.Tag;
             l.ForeColor = Color.RoyalBlue;
         }
 
@@ -544,7 +542,6 @@ namespace iTunesAlbumBrowser
                 Rectangle b = this.Bounds;
                 r = new Rectangle(b.X + 2, this.Bounds.Y + 2, this.Width - 4, this.Height - 4);
             }
-            Control c = (Control)sender;
             if (!r.Contains(Cursor.Position))
             {
                 // Disposing each row also takes it out of the panel, and its labels with it.
@@ -599,7 +596,7 @@ namespace iTunesAlbumBrowser
         {
             string ret;
 
-            int mins = (int)(secs / 60);
+            int mins = secs / 60;
 
             ret = mins.ToString() + ":" + (Math.Abs(secs % 60)).ToString("00");
             // For a value between -1 and -59, mins is 0 and would lose the sign: -30 gives "0:30"
@@ -644,7 +641,7 @@ namespace iTunesAlbumBrowser
         {
             // Clearing first makes the album replace what is in the main playlist, not add to it.
             Program.AB.mainPlaylist.ClearPlaylist();
-            Program.AB.playAlbum(p, false);
+            Program.AB.playAlbum(playlist, false);
             playNowImg.Image = Properties.Resources.play;
         }
 
@@ -654,11 +651,11 @@ namespace iTunesAlbumBrowser
             // the album next.
             if (Control.ModifierKeys == Keys.Control || Control.ModifierKeys == Keys.Shift)
             {
-                Program.AB.playAlbum(p, false);
+                Program.AB.playAlbum(playlist, false);
             }
             else
             {
-                Program.AB.playAlbum(p, true);
+                Program.AB.playAlbum(playlist, true);
             }
             this.addPL.Image = Properties.Resources.plus;
         }

@@ -416,10 +416,10 @@ namespace iTunesAlbumBrowser
                                         }
                                         details += "\n</ul>\n</div><!--TRACKS_END-->\n";
                                     }
-                                    AmazonWebService.EditorialReview[] editorialReivew = Item.EditorialReviews;
-                                    if (editorialReivew != null)
+                                    AmazonWebService.EditorialReview[] editorialReviews = Item.EditorialReviews;
+                                    if (editorialReviews != null)
                                     {
-                                        foreach (AmazonWebService.EditorialReview review in editorialReivew)
+                                        foreach (AmazonWebService.EditorialReview review in editorialReviews)
                                         {
                                             if (review != null)
                                             {
@@ -535,8 +535,7 @@ namespace iTunesAlbumBrowser
 
         static string tofilename(string fromFile)
         {
-            string s = fromFile.Replace('\\', '_').Replace('/', '_').Replace(':', '_').Replace('*', '_').Replace('?', '_').Replace('"', '_').Replace('<', '_').Replace('>', '_').Replace('|', '_');
-            return s;
+            return fromFile.Replace('\\', '_').Replace('/', '_').Replace(':', '_').Replace('*', '_').Replace('?', '_').Replace('"', '_').Replace('<', '_').Replace('>', '_').Replace('|', '_');
         }
 
         internal static Image GetImageFromURL(string url)

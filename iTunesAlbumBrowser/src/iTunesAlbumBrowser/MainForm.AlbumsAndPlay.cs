@@ -40,7 +40,7 @@ namespace iTunesAlbumBrowser
 
             // Wheel paging is detached while a range page is shown.
             this.MouseWheel -= this.Form1_MouseWheel;
-            firstOffet = new Point(3, 3);
+            firstOffset = new Point(3, 3);
             this.pageLinkPanel.Visible = false;
             this.pageLabel.Visible = false;
 
@@ -57,7 +57,7 @@ namespace iTunesAlbumBrowser
             this.pageLinkPanel.Controls.Clear();
 
             // calculate rows and columns
-            AlbumControl a = (AlbumControl)bufferedAlbumControls[0];
+            AlbumControl firstControl = (AlbumControl)bufferedAlbumControls[0];
 
             // Covers get a gap between them; other control types are laid out edge to edge.
             int edge = 0;
@@ -66,8 +66,8 @@ namespace iTunesAlbumBrowser
                 edge = 8;
             }
 
-            int HPadding = firstOffet.X;
-            int VPadding = firstOffet.Y;
+            int HPadding = firstOffset.X;
+            int VPadding = firstOffset.Y;
 
             if (AlbumControl.atype == AlbumControl.AlbumControlType.Cover)
             {
@@ -80,8 +80,8 @@ namespace iTunesAlbumBrowser
 
             // The extra edge in the numerator allows for one fewer gap than cells. Example: height
             // 600, edge 8, padding 3, control height 150 gives (600 + 8 - 3) / 158 = 3 rows.
-            this.rows = (this.pagedPanelInner.Height + edge - VPadding) / (a.Height + edge);
-            this.columns = (this.pagedPanelInner.Width + edge - HPadding) / (a.Width + edge);
+            this.rows = (this.pagedPanelInner.Height + edge - VPadding) / (firstControl.Height + edge);
+            this.columns = (this.pagedPanelInner.Width + edge - HPadding) / (firstControl.Width + edge);
 
             // Clamped to 1 so a panel smaller than one control still shows one, and the later
             // divisions by rows or columns never divide by zero.
@@ -110,7 +110,7 @@ namespace iTunesAlbumBrowser
                 columns = bufferedAlbumControls.Count + ((columns - 1) / rows);
             }
 
-            int offSetnubmer = 0;
+            int offsetNumber = 0;
             int myrow = 0;
             int mycol = 0;
             if (rows == 0)
@@ -125,7 +125,7 @@ namespace iTunesAlbumBrowser
 
             this.pageful = rows * columns;
 
-            Program.DoDebug("Rows=" + rows + " Columns=" + columns + " based on control size " + a.Size + " + padding " + edge);
+            Program.DoDebug("Rows=" + rows + " Columns=" + columns + " based on control size " + firstControl.Size + " + padding " + edge);
 
             int VoffSet = edge;
             int HoffSet = edge;
@@ -136,8 +136,8 @@ namespace iTunesAlbumBrowser
                 // Leftover width is split into columns + 1 equal gaps, so the left margin matches
                 // the gaps. Example: width 800, padding 20 and four 150-wide covers give (800 - 20
                 // - 600) / 5 = 36.
-                HoffSet = (this.pagedPanelInner.Width - HPadding - (columns * a.Width)) / (columns + 1);
-                firstOffet.X = HoffSet;
+                HoffSet = (this.pagedPanelInner.Width - HPadding - (columns * firstControl.Width)) / (columns + 1);
+                firstOffset.X = HoffSet;
             }
 
             for (int i = startAlbum; i <= endAlbum; i++)
@@ -146,18 +146,18 @@ namespace iTunesAlbumBrowser
                 // the buffered count.
                 AlbumControl ac = (AlbumControl)bufferedAlbumControls[i - 1];
 
-                offSetnubmer = i - startAlbum + 1;
+                offsetNumber = i - startAlbum + 1;
                 if (AlbumControl.atype == AlbumControl.AlbumControlType.Cover)
                 {
                     // Numbering is row-major; with 4 columns the 5th album lands at row 2, column
                     // 1.
-                    myrow = ((offSetnubmer - 1) / columns) + 1;
-                    mycol = offSetnubmer - ((myrow - 1) * columns);
+                    myrow = ((offsetNumber - 1) / columns) + 1;
+                    mycol = offsetNumber - ((myrow - 1) * columns);
                 }
                 else
                 {
-                    mycol = ((offSetnubmer - 1) / rows) + 1;
-                    myrow = offSetnubmer - ((mycol - 1) * rows);
+                    mycol = ((offsetNumber - 1) / rows) + 1;
+                    myrow = offsetNumber - ((mycol - 1) * rows);
 
                     // In column-major layout the last albums are pushed down so the final column
                     // is bottom-aligned. Example: with 3 rows and two albums left for the last
@@ -172,9 +172,9 @@ namespace iTunesAlbumBrowser
                     }
                 }
 
-                Point newLocation = new System.Drawing.Point(firstOffet.X + ((mycol - 1) * (a.Width + HoffSet)), firstOffet.Y + ((myrow - 1) * (a.Height + VoffSet)));
+                Point newLocation = new System.Drawing.Point(firstOffset.X + ((mycol - 1) * (firstControl.Width + HoffSet)), firstOffset.Y + ((myrow - 1) * (firstControl.Height + VoffSet)));
                 ac.Location = newLocation;
-                Program.DoDebug(". [" + i + "] offset=" + offSetnubmer + " row=" + myrow + " col=" + mycol + " loc=" + ac.Location + "=" + newLocation);
+                Program.DoDebug(". [" + i + "] offset=" + offsetNumber + " row=" + myrow + " col=" + mycol + " loc=" + ac.Location + "=" + newLocation);
                 this.pagedPanelInner.Controls.Add(ac);
                 Program.DoDebug(". . " + ac.PlayList.Artist + "/" + ac.PlayList.Name + " " + this.pagedPanelInner.Controls.Count);
             }
@@ -334,10 +334,10 @@ namespace iTunesAlbumBrowser
             {
                 // Casting the HTML-Document into a string.
                 StreamReader objReader = new StreamReader(revfilename);
-                string xx = objReader.ReadToEnd();
+                string review = objReader.ReadToEnd();
                 objReader.Close();
-                this.setReviewTextInNP(xx);
-                this.lastReview = xx;
+                this.setReviewTextInNP(review);
+                this.lastReview = review;
                 this.reviewText.Visible = true;
                 this.npReviews.Enabled = true;
             }
@@ -347,10 +347,10 @@ namespace iTunesAlbumBrowser
             {
                 // Casting the HTML-Document into a string.
                 StreamReader objReader = new StreamReader(albfilename);
-                string xx = objReader.ReadToEnd();
+                string links = objReader.ReadToEnd();
                 objReader.Close();
-                this.lastLinks = xx;
-                this.albumPage.DocumentText = xx;
+                this.lastLinks = links;
+                this.albumPage.DocumentText = links;
                 this.albumPage.Visible = true;
             }
 
@@ -511,8 +511,7 @@ namespace iTunesAlbumBrowser
             {
                 if (sender is AlbumControl)
                 {
-                    AlbumControl a = (AlbumControl)sender;
-                    a.Refresh();
+                    ((AlbumControl)sender).Refresh();
                 }
                 else
                 {
@@ -661,8 +660,7 @@ namespace iTunesAlbumBrowser
 
         public void playAlbum(AlbumControl ac, bool enqueue)
         {
-            Playlist p = ac.PlayList;
-            this.playAlbum(p, enqueue);
+            this.playAlbum(ac.PlayList, enqueue);
         }
 
         public void playAlbum(Playlist p, bool doEnqueue)
@@ -679,13 +677,12 @@ namespace iTunesAlbumBrowser
                 return;
             }
 
-            bool isAlbum = ptype == Playlist.PlaylistClass.Album;
+            bool isAlbum = playlistType == Playlist.PlaylistClass.Album;
             ShowMsg("Adding Album: " + p.Artist + " - " + p.Name + " ...");
             // Lets the message paint before the queueing, which may be slow.
             Application.DoEvents();
 
             Cursor.Current = Cursors.WaitCursor;
-            string msg = string.Empty;
 
             // Both enqueueing and random-play mode add the tracks randomly.
             bool doRandom = doEnqueue;
@@ -696,8 +693,8 @@ namespace iTunesAlbumBrowser
 
             int found = 0;
             Track[] ts;
-            // Playlist type 0 or a forced order keeps the track order; other types shuffle.
-            if ((int)ptype == 0 || forceOrder)
+            // Albums, or a forced order, keep the track order; other playlist types shuffle.
+            if (playlistType == Playlist.PlaylistClass.Album || forceOrder)
             {
                 ts = p.Tracks();
             }
@@ -706,12 +703,9 @@ namespace iTunesAlbumBrowser
                 ts = p.RandomTracks();
             }
 
-            Track[] tts = new Track[ts.Length];
-            tts = ts;
-
             ArrayList al = new ArrayList();
 
-            foreach (Track t in tts)
+            foreach (Track t in ts)
             {
                 // The rating is divided as a double here, so half stars survive, unlike the
                 // integer division in playTrack.
@@ -720,8 +714,7 @@ namespace iTunesAlbumBrowser
 
             found = this.mainPlaylist.AddTracks(al, doRandom);
 
-            msg = "Queued Album: " + p.Artist + " - " + p.Name + " (" + found + " tracks found).";
-            ShowMsg(msg);
+            ShowMsg("Queued Album: " + p.Artist + " - " + p.Name + " (" + found + " tracks found).");
 
             Cursor.Current = Cursors.Default;
         }
@@ -750,7 +743,7 @@ namespace iTunesAlbumBrowser
         {
             // Kept for the menu item handlers, which act on the control the menu was opened over.
             this.srcControl = ((ContextMenuStrip)sender).SourceControl;
-            if ((int)ptype == 0)
+            if (playlistType == Playlist.PlaylistClass.Album)
             {
                 this.deleteAlbumToolStripMenuItem.Enabled = true;
                 this.importAlbumArtintoiTunesToolStripMenuItem.Enabled = true;
@@ -895,10 +888,10 @@ namespace iTunesAlbumBrowser
         {
             int backedup = 0;
             int moved = 0;
-            int back3 = 0;
+            int movedBack = 0;
             int errors = 0;
 
-            string msg1 = string.Empty;
+            string summary = string.Empty;
             Cursor.Current = Cursors.WaitCursor;
             if (simulate)
             {
@@ -929,13 +922,13 @@ namespace iTunesAlbumBrowser
                 FileInfo fi = null;
                 try
                 {
-                    IITFileOrCDTrack t1 = t as IITFileOrCDTrack;
-                    if (t1 != null && t1.Location != null)
+                    IITFileOrCDTrack fileTrack = t as IITFileOrCDTrack;
+                    if (fileTrack != null && fileTrack.Location != null)
                     {
                         // add check for managed drive
-                        if (!t1.Location.ToLower().Contains("hudba")
-                           && !t1.Location.ToLower().Contains("jana")
-                           && !t1.Location.StartsWith(this.BackupDrive))
+                        if (!fileTrack.Location.ToLower().Contains("hudba")
+                           && !fileTrack.Location.ToLower().Contains("jana")
+                           && !fileTrack.Location.StartsWith(this.BackupDrive))
                         {
                             // Only tracks outside the "hudba" and "jana" paths and not already on
                             // the backup drive reach here.
@@ -944,23 +937,23 @@ namespace iTunesAlbumBrowser
 
                             // fi stays null for missing files. needsMove is then false, so the
                             // size reads below never see null.
-                            if (File.Exists(t1.Location))
+                            if (File.Exists(fileTrack.Location))
                             {
-                                fi = new FileInfo(t1.Location);
+                                fi = new FileInfo(fileTrack.Location);
                                 // A rating of 20 (one star) always archives the track.
-                                if (t1.Rating == 20)
+                                if (fileTrack.Rating == 20)
                                 {
                                     needsMove = true;
                                 }
                                 else
                                 {
                                     // other conditions
-                                    TimeSpan spanLastPlayed = System.DateTime.Now.Subtract(t1.PlayedDate);
+                                    TimeSpan spanLastPlayed = System.DateTime.Now.Subtract(fileTrack.PlayedDate);
                                     TimeSpan spanLastModified = System.DateTime.Now.Subtract(fi.LastWriteTime);
                                     // Otherwise, two stars or fewer, including unrated, archive
                                     // only when the track is both unplayed for over 200 days and
                                     // unmodified for over 300.
-                                    if (t1.Rating <= 40
+                                    if (fileTrack.Rating <= 40
                                         && spanLastPlayed.Days > 200  // not played for
                                         && spanLastModified.Days > 300)
                                     {
@@ -970,7 +963,7 @@ namespace iTunesAlbumBrowser
 
                                 // Four stars and up are backed up. A move takes precedence,
                                 // because the move branch continues to the next track.
-                                if (t1.Rating >= 80)
+                                if (fileTrack.Rating >= 80)
                                 {
                                     needsBackup = true;
                                 }
@@ -983,11 +976,11 @@ namespace iTunesAlbumBrowser
                                     // The archive keeps the path below the drive. Example: with
                                     // BackupDrive "E:", C:\Music\a.mp3 becomes E:\Music
                                     // Archive\Music\a.mp3. Every "C:" in the path is replaced.
-                                    string xx = t1.Location.Replace("C:", this.BackupDrive + "\\Music Archive");
-                                    Program.DoDebug("Move: " + xx);
+                                    string archivePath = fileTrack.Location.Replace("C:", this.BackupDrive + "\\Music Archive");
+                                    Program.DoDebug("Move: " + archivePath);
                                     if (!simulate)
                                     {
-                                        relocateFile(t1, xx);
+                                        relocateFile(fileTrack, archivePath);
                                     }
 
                                     // Sizes are counted in KB here and divided by 1024 again for
@@ -999,7 +992,7 @@ namespace iTunesAlbumBrowser
                                 }
                                 catch (Exception ex)
                                 {
-                                    Program.DoDebug(t1.Location + ": MOVE Exception " + ex.Message);
+                                    Program.DoDebug(fileTrack.Location + ": MOVE Exception " + ex.Message);
                                     errors++;
                                     continue;
                                 }
@@ -1009,21 +1002,21 @@ namespace iTunesAlbumBrowser
                             {
                                 try
                                 {
-                                    string xx = t1.Location.Replace("C:", this.BackupDrive + "\\Music Backup");
+                                    string backupPath = fileTrack.Location.Replace("C:", this.BackupDrive + "\\Music Backup");
                                     // Existing backup copies are left alone, so a file that has
                                     // since changed isn't copied again.
-                                    if (!File.Exists(xx))
+                                    if (!File.Exists(backupPath))
                                     {
-                                        Program.DoDebug("Copy: " + xx);
+                                        Program.DoDebug("Copy: " + backupPath);
                                         if (!simulate)
                                         {
-                                            int from = xx.LastIndexOf("\\");
+                                            int from = backupPath.LastIndexOf("\\");
                                             // The target folder is created first because File.Copy
                                             // won't create directories.
-                                            DirectoryInfo d = new DirectoryInfo(xx.Substring(0, from));
+                                            DirectoryInfo d = new DirectoryInfo(backupPath.Substring(0, from));
                                             d.Create();
 
-                                            File.Copy(t1.Location, xx, true);
+                                            File.Copy(fileTrack.Location, backupPath, true);
                                         }
 
                                         backupsize += (int)fi.Length / 1024;
@@ -1032,7 +1025,7 @@ namespace iTunesAlbumBrowser
                                 }
                                 catch (Exception ex)
                                 {
-                                    Program.DoDebug(t1.Location + ": COPY Exception " + ex.Message);
+                                    Program.DoDebug(fileTrack.Location + ": COPY Exception " + ex.Message);
                                     errors++;
                                 }
                             }
@@ -1048,41 +1041,41 @@ namespace iTunesAlbumBrowser
             }
 
             {
-                msg1 = "";
-                int intmov = movesize / 1024;
-                int backedupsize = backupsize / 1024;
+                summary = "";
+                int movedMb = movesize / 1024;
+                int backedUpMb = backupsize / 1024;
                 if (deleted > 0)
                 {
-                    msg1 += "Sent " + deleted + " Track(s) to Recycle Bin and removed from iTunes.\n";
+                    summary += "Sent " + deleted + " Track(s) to Recycle Bin and removed from iTunes.\n";
                 }
 
                 if (backedup > 0)
                 {
-                    msg1 += "Copied " + backedup + " Track(s) [" + backedupsize + " Mb] to Backup Drive E:.\n";
+                    summary += "Copied " + backedup + " Track(s) [" + backedUpMb + " Mb] to Backup Drive E:.\n";
                 }
 
                 if (moved > 0)
                 {
-                    msg1 += "Moved " + moved + " Track(s) [" + intmov + " Mb] to Backup Drive E:.\n ";
+                    summary += "Moved " + moved + " Track(s) [" + movedMb + " Mb] to Backup Drive E:.\n ";
                 }
 
-                if (back3 > 0)
+                if (movedBack > 0)
                 {
-                    msg1 += "Moved " + back3 + " Track(s) back to Drive C:.\n";
+                    summary += "Moved " + movedBack + " Track(s) back to Drive C:.\n";
                 }
 
                 if (errors > 0)
                 {
-                    msg1 += errors + " Error(s) moving/copying.\n";
+                    summary += errors + " Error(s) moving/copying.\n";
                 }
 
                 if (simulate)
                 {
                     // The same counts are reported, reworded as what would happen.
-                    msg1 = msg1.Replace("Sent", "Would send").Replace("Copied", "Would copy").Replace("Moved", "Would move");
+                    summary = summary.Replace("Sent", "Would send").Replace("Copied", "Would copy").Replace("Moved", "Would move");
                 }
 
-                if (msg1 == string.Empty)
+                if (summary == string.Empty)
                 {
                     ShowMsg("No Files Moved/Deleted.");
                 }
@@ -1093,13 +1086,13 @@ namespace iTunesAlbumBrowser
                 this.progress.Visible = false;
                 Cursor.Current = Cursors.Default;
                 {
-                    if (msg1 != string.Empty)
+                    if (summary != string.Empty)
                     {
                         if (simulate)
                         {
                             // After a simulation the summary is offered for confirmation, and Yes
                             // re-runs the whole pass for real.
-                            DialogResult dr = MessageBox.Show(msg1 + "\nDo you want to do this?", "Simulation Results", MessageBoxButtons.YesNo);
+                            DialogResult dr = MessageBox.Show(summary + "\nDo you want to do this?", "Simulation Results", MessageBoxButtons.YesNo);
                             if (dr == System.Windows.Forms.DialogResult.Yes)
                             {
                                 // update
@@ -1112,9 +1105,9 @@ namespace iTunesAlbumBrowser
                         }
                         else
                         {
-                            if (msg1 != string.Empty)
+                            if (summary != string.Empty)
                             {
-                                MessageBox.Show(msg1, "Organisation Results");
+                                MessageBox.Show(summary, "Organisation Results");
                             }
                         }
                     }

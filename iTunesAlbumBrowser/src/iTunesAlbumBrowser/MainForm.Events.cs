@@ -280,9 +280,9 @@ namespace iTunesAlbumBrowser
             // once escaped is true.
             this.KeyDown += new KeyEventHandler(hotKey);
             escaped = false;
-            string thumb;
-            string cover;
-            ArtworkManager sw = new ArtworkManager();
+            string review;
+            string details;
+            ArtworkManager am = new ArtworkManager();
             ShowMsg("Checking Track Counts (press ESC to abort) ... ");
             foreach (Playlist p in pall)
             {
@@ -293,7 +293,7 @@ namespace iTunesAlbumBrowser
                 // DoEvents on every album lets key presses and repaints through during this long
                 // scan on the UI thread.
                 Application.DoEvents();
-                sw.GetExtraInfo(p.Artist, p.Name, out thumb, out cover, out trackCount);
+                am.GetExtraInfo(p.Artist, p.Name, out review, out details, out trackCount);
                 // An album is offered a change only when both names are known and the looked-up
                 // count exceeds AbsoluteMaxTracks. Nothing changes unless the user answers Yes.
                 if (p.Artist != "" && p.Name != "" && trackCount > p.AbsoluteMaxTracks)
@@ -672,8 +672,8 @@ namespace iTunesAlbumBrowser
                                     tPage = new TabPage();
                                     // Counts 11 to 19 give "Tab 2", so the group number is one
                                     // more than the tens digit of count.
-                                    int gg = (count + 10) / 10;
-                                    tPage.Name = "Tab " + gg.ToString();
+                                    int tabNumber = (count + 10) / 10;
+                                    tPage.Name = "Tab " + tabNumber.ToString();
                                     // PadRight(3) keeps Substring(0, 3) from throwing on album
                                     // names shorter than three characters.
                                     tPage.Text = albumName.PadRight(3).Substring(0, 3) + " - ";

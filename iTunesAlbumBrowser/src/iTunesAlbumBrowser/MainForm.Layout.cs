@@ -21,8 +21,8 @@ namespace iTunesAlbumBrowser
         public static Mode CurrentMode = Mode.Catalog;
         public static float Dpi = 96;
         public static bool GetLargeArtwork = true;
-        public static LibraryParser lib2;
-        public static Playlist.PlaylistClass ptype = Playlist.PlaylistClass.Album;
+        public static LibraryParser secondLibrary;
+        public static Playlist.PlaylistClass playlistType = Playlist.PlaylistClass.Album;
         static ToolStripStatusLabel msgLine;
 
         public Favourites _favourites;
@@ -47,7 +47,7 @@ namespace iTunesAlbumBrowser
         AlbumControl nowPlayingAlbumControl, hilitedAlbum;
         Control srcControl;
         Rectangle dragBox;
-        Point firstOffet;
+        Point firstOffset;
         Size lastSize;
         FormWindowState lastWS;
         System.Windows.Forms.Timer endOfClicks;

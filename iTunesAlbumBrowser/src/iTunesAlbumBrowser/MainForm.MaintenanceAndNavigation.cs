@@ -11,7 +11,7 @@ namespace iTunesAlbumBrowser
 
         private void DoCheck(bool simulate)
         {
-            int c = 0, e = 0, er = 0;
+            int toDriveC = 0, toBackupDrive = 0, errors = 0;
             System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
             ShowMsg("Checking Tracks ...");
             this.Refresh();
@@ -44,12 +44,12 @@ namespace iTunesAlbumBrowser
                                 {
                                     Program.DoDebug("LinktoE: " + newloc);
                                     if (!simulate) relocateFile(t, newloc);
-                                    ++e;
+                                    ++toBackupDrive;
                                 }
                                 catch (Exception ex)
                                 {
                                     Program.DoDebug(t.Location + ": LinktoE Exception " + ex.Message);
-                                    ++er;
+                                    ++errors;
                                 }
                             }
                         }
@@ -63,12 +63,12 @@ namespace iTunesAlbumBrowser
                                     {
                                         Program.DoDebug("LinktoC: " + newloc);
                                         if (!simulate) relocateFile(t, newloc);
-                                        ++c;
+                                        ++toDriveC;
                                     }
                                     catch (Exception ex)
                                     {
                                         Program.DoDebug(t.Location + ": LinktoC Exception " + ex.Message);
-                                        ++er;
+                                        ++errors;
                                     }
                                 }
                             }
@@ -84,9 +84,9 @@ namespace iTunesAlbumBrowser
 
             {
                 string msg = "";
-                if (c > 0) msg += "Relinked " + c + " Track(s) to Drive C:." + "\n ";
-                if (e > 0) msg += "Relinked " + e + " Track(s) to Drive E:." + "\n";
-                if (er > 0) msg += er + " Error(s) relinking." + "\n";
+                if (toDriveC > 0) msg += "Relinked " + toDriveC + " Track(s) to Drive C:." + "\n ";
+                if (toBackupDrive > 0) msg += "Relinked " + toBackupDrive + " Track(s) to Drive E:." + "\n";
+                if (errors > 0) msg += errors + " Error(s) relinking." + "\n";
 
                 if (simulate)
                     msg = msg.Replace("Relinked", "Would relink");
@@ -367,8 +367,7 @@ namespace iTunesAlbumBrowser
 
         private static string tofilename(string fromFile)
         {
-            string ret = fromFile.Replace('\\', '_').Replace('/', '_').Replace(':', '_').Replace('*', '_').Replace('?', '_').Replace('"', '_').Replace('<', '_').Replace('>', '_').Replace('|', '_').Replace('\'', '_');
-            return ret;
+            return fromFile.Replace('\\', '_').Replace('/', '_').Replace(':', '_').Replace('*', '_').Replace('?', '_').Replace('"', '_').Replace('<', '_').Replace('>', '_').Replace('|', '_').Replace('\'', '_');
         }
 
         private void googleImageSearchToolStripMenuItem_Click(object sender, EventArgs e)
@@ -675,7 +674,7 @@ namespace iTunesAlbumBrowser
         {
             if (rbAlbumView.Checked)
             {
-                ptype = Playlist.PlaylistClass.Album;
+                playlistType = Playlist.PlaylistClass.Album;
                 setOrderBy(false);
                 PlotAlbums();
             }
@@ -685,7 +684,7 @@ namespace iTunesAlbumBrowser
         {
             if (rbArtistView.Checked)
             {
-                ptype = Playlist.PlaylistClass.Artist;
+                playlistType = Playlist.PlaylistClass.Artist;
                 setOrderBy(false);
                 PlotAlbums();
             }
@@ -694,7 +693,7 @@ namespace iTunesAlbumBrowser
         {
             if (rbGenreView.Checked)
             {
-                ptype = Playlist.PlaylistClass.Genre;
+                playlistType = Playlist.PlaylistClass.Genre;
                 setOrderBy(false);
                 PlotAlbums();
             }
@@ -702,7 +701,7 @@ namespace iTunesAlbumBrowser
 
         private void setOrderBy(bool turnOn)
         {
-            if (ptype == Playlist.PlaylistClass.Album)
+            if (playlistType == Playlist.PlaylistClass.Album)
             {
                 if (turnOn) rbAlbumView.Checked = true;
                 rbAlbum.Text = "Album";
@@ -710,7 +709,7 @@ namespace iTunesAlbumBrowser
                 rbAlbum.Enabled = true;
                 rbYear.Enabled = true;
             }
-            else if (ptype == Playlist.PlaylistClass.Artist)
+            else if (playlistType == Playlist.PlaylistClass.Artist)
             {
                 if (turnOn) rbArtistView.Checked = true;
                 rbAlbum.Enabled = false;
@@ -720,7 +719,7 @@ namespace iTunesAlbumBrowser
                 if ((rbAlbum.Checked || rbYear.Checked))
                     rbArtist.Checked = true;
             }
-            else if (ptype == Playlist.PlaylistClass.Genre)
+            else if (playlistType == Playlist.PlaylistClass.Genre)
             {
                 if (turnOn) rbGenreView.Checked = true;
                 rbAlbum.Enabled = true;

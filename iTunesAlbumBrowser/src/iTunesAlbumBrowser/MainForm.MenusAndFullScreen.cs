@@ -39,7 +39,7 @@ namespace iTunesAlbumBrowser
 								if (t.Location.Contains("C:")) {
 									tap.AddFile(t.Location);
 								} else if (t.ItunesTrack != null) {
-									object ot = (object)(t.ItunesTrack);
+									object ot = t.ItunesTrack;
 									tap.AddTrack(ref ot);
 								} else {
 									tap.AddFile(t.Location);
@@ -301,7 +301,7 @@ namespace iTunesAlbumBrowser
 
 		private Playlist[] GetAlbums()
 		{
-			Playlist.PlaylistClass pt = ptype;
+			Playlist.PlaylistClass pt = playlistType;
 			int minTracks;
 			if (pt == Playlist.PlaylistClass.Album) {
 				minTracks = AlbumMinTracks;
@@ -428,7 +428,7 @@ namespace iTunesAlbumBrowser
 				html = html.Replace("[ALBUM]", System.Net.WebUtility.HtmlEncode(album + (artist.ToUpper() == GetArtist(nowPlayingTrack).ToUpper()?"":" ("+GetArtist(nowPlayingTrack)+")")));
 				html = html.Replace("[TRACK]", System.Net.WebUtility.HtmlEncode(track));
 				StringBuilder sbStars = new StringBuilder();
-				int starIdx = (int)nowPlayingTrack.Rating;
+				int starIdx = nowPlayingTrack.Rating;
 				int starCount = starIdx/20;
 				sbStars.Append("<div style='display:inline;' onClick=\"window.external.SetNPRating(0)\">&nbsp;</div>");
 				for (int j = 1; j <= starCount; j++) {
@@ -448,7 +448,7 @@ namespace iTunesAlbumBrowser
 					sbInfo.AppendFormat("Score: {0}, ", pl.Rating.ToString("0.00"));
 					int ptc = pl.AbsoluteMaxTracks;
 					sbInfo.AppendFormat("{0} tracks{1}, {2} plays", pl.TrackCount.ToString(), ptc>pl.TrackCount?" (of "+ptc.ToString()+")":"", pl.TrackPlayCount.ToString());
-					if (ptype == Playlist.PlaylistClass.Album && pl.Year != 0) {
+					if (playlistType == Playlist.PlaylistClass.Album && pl.Year != 0) {
 						sbInfo.AppendFormat(", {0}", pl.Year.ToString());
 					}
 				}
@@ -545,42 +545,40 @@ namespace iTunesAlbumBrowser
 										}
 									}
 									SortedList album;
-									Playlist album2;
+									Playlist morePlaylist;
 									if (! trackList.ContainsKey(nameToUse)) {
 										album = new SortedList();
 										trackList.Add(nameToUse, album);
 										if (! allAlbumControls.ContainsKey(albumKey) && ! allAlbumControls.ContainsKey(Track.MakeAlbumKey(t.Artist, t.Album, true))) {
-											album2 = new Playlist(albumKey, t.Album, Playlist.PlaylistClass.Album, new Track[]{});
-											morePlaylists.Add(albumKey, album2);
+											morePlaylist = new Playlist(albumKey, t.Album, Playlist.PlaylistClass.Album, new Track[]{});
+											morePlaylists.Add(albumKey, morePlaylist);
 										} else {
-											album2 = null;
+											morePlaylist = null;
 										}
 									} else {
 										album = (SortedList)trackList[nameToUse];
-										album2 = (Playlist)morePlaylists[albumKey];
+										morePlaylist = (Playlist)morePlaylists[albumKey];
 									}
 									string trackName = t.Name.Replace(t.Artist +" - ", "");
 									if (! album.Contains(trackPrefix+trackName)) {
 										album.Add(trackPrefix+trackName, t);
 									}
-									if (album2 != null && t is IITFileOrCDTrack) {
+									if (morePlaylist != null && t is IITFileOrCDTrack) {
 										IITFileOrCDTrack ft = (IITFileOrCDTrack)t;
-										DateTime track = Convert.ToDateTime(t.Time);
-										int trackTime = track.Hour * 60 + track.Minute;
-										album2.AddTrack(new Track(album2.TrackCount+1, album2.TrackCount+1, ft.Name, ft.Artist, ft.Location, true, ft.Rating,
+										DateTime time = Convert.ToDateTime(t.Time);
+										int trackTime = time.Hour * 60 + time.Minute;
+										morePlaylist.AddTrack(new Track(morePlaylist.TrackCount+1, morePlaylist.TrackCount+1, ft.Name, ft.Artist, ft.Location, true, ft.Rating,
 											ft.Genre, ft.Album/* skip playlist and album artist*/, trackTime, ft.DateAdded, ft.TrackNumber,
 											ft.TrackCount, ft.DiscNumber, ft.Year, ft.Compilation, ft.PlayedCount));
 									}
 								}
 								} catch {}
 							}
-							int ic = 0;
 							sb.Append("<div class='more'>");
 							sb.Append("<div class='subheading'>All by <b>");
 							sb.Append(System.Net.WebUtility.HtmlEncode(artist));
 							sb.Append("</b> in your collection</div>");
 							foreach (DictionaryEntry albumEntry in trackList) {
-								ic++;
 								string albumName = albumEntry.Key.ToString();
 								SortedList songs = (SortedList)albumEntry.Value;
 								string jsArtist = System.Net.WebUtility.HtmlEncode(artist.Replace("\\", "\\\\").Replace("'", "\\'"));

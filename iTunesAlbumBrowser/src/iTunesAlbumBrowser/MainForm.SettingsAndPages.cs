@@ -71,15 +71,14 @@ namespace iTunesAlbumBrowser
 
         private void GetWindowSettings()
         {
-            String wnStyle;
-            wnStyle = Microsoft.Win32.Registry.GetValue("HKEY_CURRENT_USER\\Software\\iTunesAlbumBrowser", "WindowState", "Normal").ToString();
+            String windowState = Microsoft.Win32.Registry.GetValue("HKEY_CURRENT_USER\\Software\\iTunesAlbumBrowser", "WindowState", "Normal").ToString();
             // Any value other than "Maximized" or "Normal" leaves the designer size and position
             // unchanged.
-            if (wnStyle == "Maximized")
+            if (windowState == "Maximized")
             {
                 enterMax(false);
             }
-            else if (wnStyle == "Normal")
+            else if (windowState == "Normal")
             {
                 // The defaults are the current values, so missing entries keep the form as
                 // designed.
@@ -106,10 +105,9 @@ namespace iTunesAlbumBrowser
 
             playlistPanel.Height = int.Parse(Microsoft.Win32.Registry.GetValue("HKEY_CURRENT_USER\\Software\\iTunesAlbumBrowser", "PlaylistHeight", "182").ToString());
 
-            String s;
-            s = Microsoft.Win32.Registry.GetValue("HKEY_CURRENT_USER\\Software\\iTunesAlbumBrowser", "Display", "Cover").ToString();
+            String display = Microsoft.Win32.Registry.GetValue("HKEY_CURRENT_USER\\Software\\iTunesAlbumBrowser", "Display", "Cover").ToString();
             // Any value other than "Cover" selects spines.
-            if (s == "Cover")
+            if (display == "Cover")
             {
                 rbCover.Checked = true;
                 AlbumControl.atype = AlbumControl.AlbumControlType.Cover;
@@ -120,51 +118,49 @@ namespace iTunesAlbumBrowser
                 AlbumControl.atype = AlbumControl.AlbumControlType.Spine;
             }
 
-            String a;
-            a = Microsoft.Win32.Registry.GetValue("HKEY_CURRENT_USER\\Software\\iTunesAlbumBrowser", "Arrange", "Album").ToString();
+            String arrange = Microsoft.Win32.Registry.GetValue("HKEY_CURRENT_USER\\Software\\iTunesAlbumBrowser", "Arrange", "Album").ToString();
             // Any value other than "Artist" or "Album" arranges by genre.
-            if (a == "Artist")
+            if (arrange == "Artist")
             {
-                ptype = iTunesLibraryParser.Playlist.PlaylistClass.Artist;
+                playlistType = iTunesLibraryParser.Playlist.PlaylistClass.Artist;
             }
-            else if (a == "Album")
+            else if (arrange == "Album")
             {
-                ptype = iTunesLibraryParser.Playlist.PlaylistClass.Album;
+                playlistType = iTunesLibraryParser.Playlist.PlaylistClass.Album;
             }
             else 
             {
-                ptype = iTunesLibraryParser.Playlist.PlaylistClass.Genre;
+                playlistType = iTunesLibraryParser.Playlist.PlaylistClass.Genre;
             }
 
-            String srt;
-            srt = Microsoft.Win32.Registry.GetValue("HKEY_CURRENT_USER\\Software\\iTunesAlbumBrowser", "Sort", "Date").ToString();
+            String sort = Microsoft.Win32.Registry.GetValue("HKEY_CURRENT_USER\\Software\\iTunesAlbumBrowser", "Sort", "Date").ToString();
             // The default is "Date", and an unrecognised value falls back to Year.
-            if (srt == "Album")
+            if (sort == "Album")
             {
                 rbAlbum.Checked = true;
                 AlbumControl.asort = AlbumControl.AlbumControlSort.Album;
             }
-            else if (srt == "Artist")
+            else if (sort == "Artist")
             {
                 rbArtist.Checked = true;
                 AlbumControl.asort = AlbumControl.AlbumControlSort.Artist;
             }
-            else if (srt == "Date")
+            else if (sort == "Date")
             {
                 rbDate.Checked = true;
                 AlbumControl.asort = AlbumControl.AlbumControlSort.Date;
             }
-            else if (srt == "Tracks")
+            else if (sort == "Tracks")
             {
                 rbTracks.Checked = true;
                 AlbumControl.asort = AlbumControl.AlbumControlSort.Tracks;
             }
-            else if (srt == "Ranking")
+            else if (sort == "Ranking")
             {
                 rbRanking.Checked = true;
                 AlbumControl.asort = AlbumControl.AlbumControlSort.Ranking;
             }
-            else if (srt == "Plays")
+            else if (sort == "Plays")
             {
                 rbPlays.Checked = true;
                 AlbumControl.asort = AlbumControl.AlbumControlSort.Plays;
@@ -177,25 +173,24 @@ namespace iTunesAlbumBrowser
             // This runs after asort and the radio button are set.
             setOrderBy(true);
 
-            String sz;
-            sz = Microsoft.Win32.Registry.GetValue("HKEY_CURRENT_USER\\Software\\iTunesAlbumBrowser", "Size", "Medium").ToString();
+            String size = Microsoft.Win32.Registry.GetValue("HKEY_CURRENT_USER\\Software\\iTunesAlbumBrowser", "Size", "Medium").ToString();
             // All size buttons are cleared first so exactly one ends up checked. An unrecognised
             // size falls back to Medium.
             rbSmall.Checked = false;
             rbMedium.Checked = false;
             rbLarge.Checked = false;
             rbMinimal.Checked = false;
-            if (sz == "Minimal")
+            if (size == "Minimal")
             {
                 AlbumControl.asize = AlbumControl.AlbumControlSize.Minimal;
                 rbMinimal.Checked = true;
             }
-            else if (sz == "Large")
+            else if (size == "Large")
             {
                 AlbumControl.asize = AlbumControl.AlbumControlSize.Large;
                 rbLarge.Checked = true;
             }
-            else if (sz == "Small")
+            else if (size == "Small")
             {
                 AlbumControl.asize = AlbumControl.AlbumControlSize.Small;
                 rbSmall.Checked = true;
@@ -645,7 +640,7 @@ namespace iTunesAlbumBrowser
             {
                 this.MouseWheel += new MouseEventHandler(this.Form1_MouseWheel);
             }
-            firstOffet = new Point(3, 3);
+            firstOffset = new Point(3, 3);
             {
                 if (style == 0)
                 {
@@ -702,7 +697,7 @@ namespace iTunesAlbumBrowser
                         padding = 8;
                     }
 
-                    int offsetX = firstOffet.X, offsetY = firstOffet.Y;
+                    int offsetX = firstOffset.X, offsetY = firstOffset.Y;
                     // Outside paged mode, 20 pixels are held back in the fit calculation: width
                     // for covers, height for spines.
                     if (style != 1)
@@ -833,13 +828,13 @@ namespace iTunesAlbumBrowser
                         // margin matches the space between covers. An 800-pixel panel, offsetX 20
                         // and 4 covers 150 wide give (800-20-600)/5 = 36.
                         paddingX = (pagedPanelInner.Width - offsetX - (columns * firstControl.Width)) / (columns + 1);
-                        firstOffet.X = paddingX;
+                        firstOffset.X = paddingX;
                         if (style == 1)
                         {
                             // Rows are spread vertically only in paged mode. When scrolling,
                             // paddingY stays at the fixed 8 so the list doesn't stretch.
                             paddingY = (pagedPanelInner.Height - offsetY - (rows * firstControl.Height)) / (rows + 1);
-                            firstOffet.Y = paddingY;
+                            firstOffset.Y = paddingY;
                         }
                     }
                     else
@@ -847,7 +842,7 @@ namespace iTunesAlbumBrowser
                         if (style == 1)
                         {
                             paddingX = (pagedPanelInner.Width - offsetX - (columns * firstControl.Width)) / (columns + 1);
-                            firstOffet.X = paddingX;
+                            firstOffset.X = paddingX;
                         }
                     }
 
@@ -879,7 +874,7 @@ namespace iTunesAlbumBrowser
                         }
                         // Positions are 1-based row and column scaled by control size plus gap,
                         // measured from the margin computed above.
-                        Point newLocation = new Point(firstOffet.X + ((col - 1) * (firstControl.Width + paddingX)), firstOffet.Y + ((row - 1) * (firstControl.Height + paddingY)));
+                        Point newLocation = new Point(firstOffset.X + ((col - 1) * (firstControl.Width + paddingX)), firstOffset.Y + ((row - 1) * (firstControl.Height + paddingY)));
                         ac.Location = newLocation;
 
                         Program.DoDebug(". [" + album.ToString() + "] offset=" + offset.ToString() + " row=" + row.ToString() + " col=" + col.ToString() + " loc=" + ac.Location.ToString() + "=" + newLocation.ToString());

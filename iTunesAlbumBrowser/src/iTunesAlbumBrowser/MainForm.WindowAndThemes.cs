@@ -124,7 +124,7 @@ namespace iTunesAlbumBrowser
 
         private void filterText_KeyPress(object sender, KeyPressEventArgs e)
         {
-            if (e.KeyChar == 13)
+            if (e.KeyChar == (char)Keys.Enter)
             {
                 // Enter moves focus on as Tab would. Handled stops the character from reaching the
                 // text box.
@@ -232,12 +232,12 @@ namespace iTunesAlbumBrowser
         {
             if (moving)
             {
-                Point nt = new Point();
+                Point newLocation = new Point();
                 // moveX/moveY are the press offset inside the panel. The panel moves with the
                 // form, so adding the mouse delta keeps the grab point under the cursor.
-                nt.X = Location.X + (e.X - moveX);
-                nt.Y = Location.Y + (e.Y - moveY);
-                this.Location = nt;
+                newLocation.X = Location.X + (e.X - moveX);
+                newLocation.Y = Location.Y + (e.Y - moveY);
+                this.Location = newLocation;
             }
         }
 
@@ -293,19 +293,19 @@ namespace iTunesAlbumBrowser
                     // The new size runs from the form's top-left corner to the cursor in screen
                     // coordinates, then is clamped to MinimumSize. For example, a cursor at 900
                     // with the form at 100 gives a width of 800.
-                    int Width = Cursor.Position.X - Location.X;
-                    int Height = Cursor.Position.Y - Location.Y;
+                    int newWidth = Cursor.Position.X - Location.X;
+                    int newHeight = Cursor.Position.Y - Location.Y;
 
-                    if (Width < this.MinimumSize.Width)
+                    if (newWidth < this.MinimumSize.Width)
                     {
-                        Width = this.MinimumSize.Width;
+                        newWidth = this.MinimumSize.Width;
                     }
-                    if (Height < this.MinimumSize.Height)
+                    if (newHeight < this.MinimumSize.Height)
                     {
-                        Height = this.MinimumSize.Height;
+                        newHeight = this.MinimumSize.Height;
                     }
-                    frmWidth = Width;
-                    frmHeight = Height;
+                    frmWidth = newWidth;
+                    frmHeight = newHeight;
 
                     // A last size of zero means no frame has been sized yet, so the current size
                     // becomes the starting point.
@@ -603,8 +603,7 @@ namespace iTunesAlbumBrowser
                 FreezePainting = true;
                 ToolStripMenuItem i = (ToolStripMenuItem)sender;
                 i.Checked = true;
-                string check = i.Text;
-                Flavour.SwitchFlavour(check);
+                Flavour.SwitchFlavour(i.Text);
                 showThemes();
             }
             finally
@@ -841,18 +840,18 @@ namespace iTunesAlbumBrowser
                 {
                     try
                     {
-                        bool startEL = false;
-                        // startEL turns true when a process named EvilLyrics is already running.
+                        bool running = false;
+                        // running turns true when a process named EvilLyrics is already running.
                         // The program is launched only when none is found.
                         foreach (Process p in Process.GetProcesses())
                         {
                             if (p.ProcessName == "EvilLyrics")
                             {
-                                startEL = true;
+                                running = true;
                                 break;
                             }
                         }
-                        if (!startEL)
+                        if (!running)
                         {
                             Process.Start(EvilLyricsPath);
                         }
@@ -1084,8 +1083,8 @@ namespace iTunesAlbumBrowser
             }
             if (File.Exists(path))
             {
-                lib2 = new LibraryParser(path);
-                lib2.ParseLibrary("", 1);
+                secondLibrary = new LibraryParser(path);
+                secondLibrary.ParseLibrary("", 1);
             }
         }
 

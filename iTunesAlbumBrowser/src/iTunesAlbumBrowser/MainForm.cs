@@ -451,8 +451,8 @@ namespace iTunesAlbumBrowser
             {
                 string npArtist = "";
                 string npAlbum = "";
-                string trackArt = "";
-                string trackText = "";
+                string reviews = "";
+                string trackListing = "";
                 int trackCount = 0;
 
                 if (o is IITTrack)
@@ -462,7 +462,7 @@ namespace iTunesAlbumBrowser
                     npAlbum = iTrack.Album;
 
                     Console.WriteLine("  npThreadStart: (Start) [" + iTrack.Artist + "/" + iTrack.Album + "]");
-                    aw.GetExtraInfo(npArtist, npAlbum, out trackArt, out trackText, out trackCount);
+                    aw.GetExtraInfo(npArtist, npAlbum, out reviews, out trackListing, out trackCount);
                 }
                 else if (o is AlbumControl)
                 {
@@ -471,11 +471,11 @@ namespace iTunesAlbumBrowser
                     npAlbum = ac.PlayList.Name;
 
                     Console.WriteLine("  npThreadStart: (Start) [" + ac.PlayList.Artist + "/" + ac.PlayList.Name + "]");
-                    aw.GetExtraInfo(ac.PlayList.Artist, ac.PlayList.Name, out trackArt, out trackText, out trackCount);
+                    aw.GetExtraInfo(ac.PlayList.Artist, ac.PlayList.Name, out reviews, out trackListing, out trackCount);
                 }
 
                 Console.WriteLine("  npThreadStart: Update UI on main thread [" + npArtist + "/" + npAlbum + "]");
-                this.Invoke(lookupalbumhandler_morefromweb, new object[] { trackArt, trackText, trackCount, npArtist, npAlbum });
+                this.Invoke(lookupalbumhandler_morefromweb, new object[] { reviews, trackListing, trackCount, npArtist, npAlbum });
                 Console.WriteLine("  npThreadStart: (End) [" + npArtist + "/" + npAlbum + "]");
             }
             catch (System.Threading.ThreadAbortException e)
@@ -564,12 +564,12 @@ namespace iTunesAlbumBrowser
 
                             // Get the image for the individual track being played, unless it is part of a compilation
                             // in which case get the image for the album
-                            ArtworkManager bgimg = new ArtworkManager();
+                            ArtworkManager am = new ArtworkManager();
                             if (t.Compilation)
-                                CoverArt.BackgroundImage = CustomControlLibrary.Imaging.GenerateThumbnail(bgimg.GetCover("", t_album, false, false), CoverArt.Size);
+                                CoverArt.BackgroundImage = CustomControlLibrary.Imaging.GenerateThumbnail(am.GetCover("", t_album, false, false), CoverArt.Size);
                             else
-                                CoverArt.BackgroundImage = CustomControlLibrary.Imaging.GenerateThumbnail(bgimg.GetCover(t_artist, t_album, false, false), CoverArt.Size);
-                            bgimg.Dispose();
+                                CoverArt.BackgroundImage = CustomControlLibrary.Imaging.GenerateThumbnail(am.GetCover(t_artist, t_album, false, false), CoverArt.Size);
+                            am.Dispose();
 
                             if (CoverArt.BackgroundImage == null)
                                 CoverArt.BackgroundImage = CustomControlLibrary.Imaging.GenerateThumbnail(Properties.Resources.blankcd, CoverArt.Size);
@@ -721,7 +721,7 @@ namespace iTunesAlbumBrowser
 
             // Update the track count to the the total track - this is a one off request per album - in future it will use the
             // data that has been collect until the user requests a track count update from the menu
-            if (CheckTrackCount && t_trackcount > 0 && t_artist != "" && t_album != "" && ptype == iTunesLibraryParser.Playlist.PlaylistClass.Album)
+            if (CheckTrackCount && t_trackcount > 0 && t_artist != "" && t_album != "" && playlistType == iTunesLibraryParser.Playlist.PlaylistClass.Album)
             {
                 try
                 {
@@ -877,8 +877,7 @@ namespace iTunesAlbumBrowser
                 pl.ChangeRating(nowPlayingTrack.Name, nowPlayingTrack.Rating);
                 if (nowPlayingAlbumControl != null)
                 {
-                    AlbumControl ctl = nowPlayingAlbumControl;
-                    ctl.Refresh();
+                    nowPlayingAlbumControl.Refresh();
                 }
             }
 
@@ -907,7 +906,6 @@ namespace iTunesAlbumBrowser
                 Program.DoDebug("Build Searchnames");
 
                 SortedList names = iTunesLibraryParser.LibraryParser.SearchNames;
-                int maxItems = names.Count;
 
                 // A refresh parses again, so the genres of the last parse go first.
                 foreach (DataRow genre in presets.Select("Value = 3 OR Label = 'Genres'"))
